@@ -12,6 +12,8 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
     private string appId;
     [SerializeField]
     private string appKey;
+    [SerializeField]
+    private string serverUrl = "https://api.buddyplatform.com";
 
     private string appAccessToken;
     private string userAccessToken;
@@ -197,7 +199,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
         Debug.Log("Buddy: Initializing...");
 
         string time = string.Empty;
-        rest = new REST("https://api.buddyplatform.com");
+        rest = new REST(serverUrl);
         
         var www = rest.Post("/devices", "{appid: '" + appId + "', appkey: '" + appKey + "', platform: 'REST Client'}", headers);
         yield return www;
@@ -667,6 +669,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
 
     public static void GetMetadata(string key, Action<Dictionary<string, object>> onDone = null)
     {
+        MonoSingleton<BuddyHelper>.Instance.StartCoroutine(MonoSingleton<BuddyHelper>.Instance.GetMetadataCoroutine(key, onDone));
     }
 
     IEnumerator GetMetadataCoroutine(string key, Action<Dictionary<string, object>> onDone)
