@@ -25,7 +25,7 @@ public class EntryPoint : MonoBehaviour {
     /// </summary>
     void Start() {       
         _transform = transform;
-        _shipTransform = (Talrorex.StateMachineController.current as InGameStateMachineController).shipController.shipWorld;
+        _shipTransform = (Bingo.Talrorex.StateMachineController.current as InGameStateMachineController).shipController.shipWorld;
 
         initPos = _transform.localPosition;
         initRotation = _transform.rotation;

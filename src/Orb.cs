@@ -1,5 +1,6 @@
 using UnityEngine;
 using Bingo.Talrorex;
+using Bingo;
 
 /// <summary>
 /// A collectible orb that can be pulled by the magnet, auto-collected, or nudged away from

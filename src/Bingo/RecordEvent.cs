@@ -1,0 +1,10 @@
+namespace Bingo
+{
+    /// <summary>
+    /// Messenger tags for the replay recorder.
+    /// </summary>
+    public enum RecordEvent
+    {
+        RESUMERECORD
+    }
+}

@@ -1,0 +1,381 @@
+using UnityEngine;
+using Bingo;
+using Bingo.Talrorex;
+
+/// <summary>
+/// The in-game state machine: it holds the gameplay controllers and runs a run. Its first state is
+/// the in-game state (the HUD); a crash pushes the game-over state on top of it. Popping the
+/// game-over state either continues the run (IsContinue) or starts a new one.
+/// </summary>
+public class InGameStateMachineController : StateMachineController
+{
+    #region Inspector Variables
+
+    public ShipController shipController;
+    public InGameStateController inGameStateController;
+    public GameOverStateController gameOverStateController;
+    public ProjectileController projectileController;
+    public EnemyController enemyController;
+    public LevelController levelController;
+    public OrbController orbController;
+    public PowerupController powerupController;
+
+    /// <summary>
+    /// Seconds the sector intro stays up; enemies hold off meanwhile.
+    /// </summary>
+    public float sectorIntroDuration = 3f;
+
+    public int orbRowCount = 10;
+    public float orbLeadDistance = 300f;
+    public float powerupLeadDistance = 1200f;
+
+    /// <summary>
+    /// An arrow key press steers for this many seconds.
+    /// </summary>
+    public float keySteerDuration = 0.4f;
+    public float fadeTime = 0.5f;
+
+    #endregion
+
+    #region Private Members
+
+    private const string shipActorName = "Ship";
+
+    private bool isGameOver;
+    private bool isContinue;
+    private bool isGameStarted;
+    private bool showSectorInfo;
+
+    private float startPosition;
+    private float distance;
+    private float sectorStartDistance;
+    private float playStartTime;
+
+    private float steerDirection;
+    private float keyDirection;
+    private float keySteerTime;
+
+    #endregion
+
+    #region Properties
+
+    public bool IsGameOver
+    {
+        get { return isGameOver; }
+    }
+
+    /// <summary>
+    /// Setting it true continues the run: the game-over state is popped (the in-game state resumes
+    /// without a new run) and the ship rewinds its crash. The ship sets it false when the rewind
+    /// is over.
+    /// </summary>
+    public bool IsContinue
+    {
+        get { return isContinue; }
+        set
+        {
+            bool continueRun = value && !isContinue;
+            isContinue = value;
+
+            if (continueRun)
+            {
+                isGameOver = false;
+                if (machine.currentState == gameOverStateController.state)
+                {
+                    Pop();
+                }
+                shipController.OnGameContinue();
+            }
+        }
+    }
+
+    /// <summary>
+    /// True while the sector intro is on screen.
+    /// </summary>
+    public bool onShowSectorInfo
+    {
+        get { return showSectorInfo; }
+    }
+
+    #endregion
+
+    #region Override Functions
+
+    void Awake()
+    {
+        Messenger.AddListener<GameEventTags>(GameEventTags.GAMEOVER, OnGameOver);
+        Messenger.AddListener<GameEventTags>(GameEventTags.ONGAMESTARTED, OnGameStarted);
+        Messenger.AddListener<GameEventTags>(GameEventTags.SHOWGAMEOVERPANEL, OnShowGameOverPanel);
+        Messenger.AddListener<RecordEvent>(RecordEvent.RESUMERECORD, OnResumeRecord);
+    }
+
+    protected override IState CreateInitialState()
+    {
+        return inGameStateController.state;
+    }
+
+    /// <summary>
+    /// Each frame of a run: distance, score and sector progress on the HUD, and steering.
+    /// </summary>
+    protected override void OnMachineUpdate()
+    {
+        if (isGameOver || !isGameStarted)
+        {
+            return;
+        }
+
+        Transform ship = shipController.shipWorld;
+        float travelled = ship.position.z - startPosition;
+        if (travelled > distance)
+        {
+            distance = travelled;
+        }
+
+        inGameStateController.DisplayRunProgress(shipController.shipLocal, distance, distance - sectorStartDistance, levelController.model.sectorLength);
+
+        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
+        if (recorder != null)
+        {
+            recorder.distance = distance;
+        }
+
+        UpdateSteering();
+    }
+
+    #endregion
+
+    #region Public Functions
+
+    /// <summary>
+    /// Starts a run: statistics and HUD reset, daily missions registered, every gameplay
+    /// controller initialized, orbs and a power-up placed ahead, then control, enemies, music and
+    /// the replay recording start.
+    /// </summary>
+    public void StartRun()
+    {
+        CancelInvoke("EndSectorIntro");
+        isGameOver = false;
+        isContinue = false;
+        isGameStarted = false;
+        showSectorInfo = false;
+        distance = 0f;
+        sectorStartDistance = 0f;
+        steerDirection = 0f;
+        keySteerTime = 0f;
+
+        GameManager.Reset();
+        inGameStateController.InitializeRun();
+
+        shipController.Initialize();
+        projectileController.Initialize();
+        orbController.Initialize();
+        powerupController.Initialize();
+        enemyController.Initialize();
+        levelController.Initialize(shipController.shipWorld);
+
+        startPosition = shipController.shipWorld.position.z;
+        PlaceItemsAhead();
+
+        OnGameStarted(true, false);
+        shipController.EnableControl();
+        enemyController.SpawnEnemy(true);
+        inGameStateController.PlayBGM();
+        StartRecording();
+
+        // A restart arrives behind a white fade and the crash's letterbox; both clear.
+        GameStateMachineController game = root as GameStateMachineController;
+        if (game != null)
+        {
+            game.HideMovieLine(fadeTime);
+            game.Fade(0f, Color.white, fadeTime, null);
+        }
+    }
+
+    /// <summary>
+    /// Called by the level when a new sector begins: the HUD shows the sector and the progress bar
+    /// restarts; enemies leave and hold off until the intro is over.
+    /// </summary>
+    public void DisplaySectorIntro()
+    {
+        showSectorInfo = true;
+        sectorStartDistance = distance;
+
+        inGameStateController.ShowSectorIntro(levelController.GetCurrentLevel());
+        enemyController.SpawnEnemy(false);
+
+        CancelInvoke("EndSectorIntro");
+        Invoke("EndSectorIntro", sectorIntroDuration);
+    }
+
+    public void DisplayStatusInfo(PowerupType type)
+    {
+        inGameStateController.DisplayStatusInfo(type);
+    }
+
+    #endregion
+
+    #region Private Functions
+
+    void EndSectorIntro()
+    {
+        showSectorInfo = false;
+
+        if (!isGameOver)
+        {
+            enemyController.SpawnEnemy(true);
+            PlaceItemsAhead();
+        }
+    }
+
+    void PlaceItemsAhead()
+    {
+        Vector3 shipPosition = shipController.shipWorld.position;
+        orbController.PlaceOrb(shipPosition + Vector3.forward * orbLeadDistance, orbRowCount);
+        powerupController.PlacePowerup(shipPosition + Vector3.forward * powerupLeadDistance);
+    }
+
+    void StartRecording()
+    {
+        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
+        if (recorder != null)
+        {
+            recorder.AddActor(shipActorName, shipController.shipWorld);
+            recorder.distance = 0f;
+            recorder.StartRecording();
+        }
+    }
+
+    /// <summary>
+    /// A touch on the left half of the screen steers left, on the right half right; an arrow key
+    /// press steers for keySteerDuration seconds. The ship is told only when the direction
+    /// changes, since each Turn restarts its turn speed ramp. Status 2 is left, 1 right, 0 none.
+    /// </summary>
+    void UpdateSteering()
+    {
+        float direction = 0f;
+        bool touching = false;
+        for (int i = 0; i < Input.touchCount; i++)
+        {
+            Touch touch = Input.GetTouch(i);
+            if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved)
+            {
+                direction = touch.position.x < Screen.width / 2 ? -1f : 1f;
+                touching = true;
+            }
+        }
+
+        if (Input.GetKeyDown(KeyCode.LeftArrow))
+        {
+            keyDirection = -1f;
+            keySteerTime = keySteerDuration;
+        }
+        else if (Input.GetKeyDown(KeyCode.RightArrow))
+        {
+            keyDirection = 1f;
+            keySteerTime = keySteerDuration;
+        }
+
+        if (keySteerTime > 0f)
+        {
+            keySteerTime -= Time.deltaTime;
+            if (!touching)
+            {
+                direction = keyDirection;
+            }
+        }
+
+        SetSteering(direction);
+    }
+
+    void SetSteering(float direction)
+    {
+        if (direction != steerDirection)
+        {
+            steerDirection = direction;
+            shipController.Turn(direction, direction < 0f ? 2 : (direction > 0f ? 1 : 0));
+        }
+    }
+
+    /// <summary>
+    /// The ship crashed: steering, enemies, recording and music stop, the run's score and records
+    /// are saved, and the game-over state is pushed (its continue panel comes with SHOWCONTINUE).
+    /// </summary>
+    void OnGameOver(params object[] args)
+    {
+        if (isGameOver)
+        {
+            return;
+        }
+        isGameOver = true;
+        isGameStarted = false;
+
+        CancelInvoke("EndSectorIntro");
+        showSectorInfo = false;
+        keySteerTime = 0f;
+        SetSteering(0f);
+        enemyController.SpawnEnemy(false);
+
+        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
+        if (recorder != null)
+        {
+            recorder.PauseRecording();
+        }
+        inGameStateController.StopBGM();
+
+        PlayerData playerData = MonoSingleton<DataController>.Instance.playerData;
+        playerData.shipDestroyed++;
+        playerData.totalTimePlayed += Mathf.RoundToInt(Time.time - playStartTime);
+        inGameStateController.SaveFinalScore(distance);
+
+        gameOverStateController.SetSectorTravelled(levelController.GetCurrentLevel());
+        machine.PushState(gameOverStateController.state);
+    }
+
+    /// <summary>
+    /// args[0]: whether the run is (again) under way. The HUD panel follows it, and distance and
+    /// steering count only while it is true. The play time restarts with it.
+    /// </summary>
+    void OnGameStarted(params object[] args)
+    {
+        bool started = (bool)args[0];
+        if (started && !isGameStarted)
+        {
+            playStartTime = Time.time;
+        }
+        isGameStarted = started;
+
+        inGameStateController.ShowIngamePanel(started);
+    }
+
+    /// <summary>
+    /// The run has ended for good: the recording stops, the records are saved and the best score is
+    /// posted to the leaderboard, which then reloads (ONUPDATESCOREGLOBAL).
+    /// </summary>
+    void OnShowGameOverPanel(params object[] args)
+    {
+        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
+        if (recorder != null)
+        {
+            recorder.StopRecording();
+        }
+
+        PlayerData playerData = MonoSingleton<DataController>.Instance.playerData;
+        DataHandler.Save(playerData);
+
+        BuddyHelper.PostScore(Mathf.RoundToInt(playerData.highestScore), (www) =>
+        {
+            Messenger.Send<GameEventTags>(GameEventTags.ONUPDATESCOREGLOBAL);
+        });
+    }
+
+    void OnResumeRecord(params object[] args)
+    {
+        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
+        if (recorder != null)
+        {
+            recorder.ResumeRecording();
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,57 @@
+using System.Collections;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// Tells whether the leaderboard server can be reached. Ping probes BuddyHelper's server address:
+/// any answer from the server, even a refusal, means the network is up; no answer means offline.
+/// </summary>
+public static class InternetChecker
+{
+    private static string url;
+
+    public static bool HasConnectivity { get; private set; }
+
+    public static void Init()
+    {
+        HasConnectivity = false;
+        url = GetServerUrl();
+    }
+
+    public static IEnumerator Ping()
+    {
+        // A probe takes a second, so a polling loop asks at most once per second.
+        yield return new WaitForSeconds(1f);
+
+        if (string.IsNullOrEmpty(url))
+        {
+            url = GetServerUrl();
+        }
+
+        if (string.IsNullOrEmpty(url))
+        {
+            HasConnectivity = false;
+            yield break;
+        }
+
+        WWW www = new WWW(url);
+        yield return www;
+
+        // An HTTP status line means the server answered, whatever it answered.
+        HasConnectivity = string.IsNullOrEmpty(www.error) || www.responseHeaders.ContainsKey("STATUS");
+    }
+
+    private static string GetServerUrl()
+    {
+        BuddyHelper buddy = MonoSingleton<BuddyHelper>.Instance;
+        if (buddy == null)
+        {
+            return null;
+        }
+
+        // serverUrl is BuddyHelper's private serialized setting; it is read the way the engine's
+        // serializer reads it.
+        FieldInfo field = typeof(BuddyHelper).GetField("serverUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        return field != null ? field.GetValue(buddy) as string : null;
+    }
+}

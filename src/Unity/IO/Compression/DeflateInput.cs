@@ -1,0 +1,26 @@
+namespace Unity.IO.Compression
+{
+    using System;
+
+    /// <summary>
+    /// The bytes still to be compressed: Count bytes of Buffer from StartIndex on.
+    /// </summary>
+    internal class DeflateInput
+    {
+        internal byte[] Buffer { get; set; }
+
+        internal int Count { get; set; }
+
+        internal int StartIndex { get; set; }
+
+        internal void ConsumeBytes(int n)
+        {
+            if (n < 0 || n > Count)
+            {
+                throw new ArgumentOutOfRangeException("n");
+            }
+            StartIndex += n;
+            Count -= n;
+        }
+    }
+}
