@@ -10,13 +10,13 @@ public class DailyTempData : BasicData
 
     public DailyTempData()
     {
-        name = "DailyTempData" + TimeManager.CurrentDayNumber;
+        name = "DailyTempData" + TimeManager.Today;
     }
 
     public void SaveData()
     {
         // Stored under the current day, even if the record was loaded the day before.
-        name = "DailyTempData" + TimeManager.CurrentDayNumber;
+        name = "DailyTempData" + TimeManager.Today;
         DataHandler.Save(this);
     }
 }

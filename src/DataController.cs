@@ -13,7 +13,7 @@ public class DataController : MonoSingleton<DataController>
     private PlayerData _playerData;
     private LevelData _levelData;
     private DailyTempData _dailyTempData;
-    private int dailyTempDay;
+    private long dailyTempDay;
 
     public PlayerData playerData
     {
@@ -45,7 +45,7 @@ public class DataController : MonoSingleton<DataController>
         {
             // The day's record is loaded again once the day has changed, so yesterday's best run
             // does not carry over.
-            int day = TimeManager.CurrentDayNumber;
+            long day = TimeManager.Today;
             if (_dailyTempData == null || dailyTempDay != day)
             {
                 DailyTempData data = new DailyTempData();

@@ -75,7 +75,6 @@ public class GameOverStateController : StateController<GameOverStateModel, GameO
 	public void OnShowGameOvePanel(params object[] args)
 	{
 		view.ShowGameOverPanel (true);
-		// Missions are checked each time a panel is shown, so one run may be checked twice.
 		UpdateMissions ();
 	}
 
@@ -83,7 +82,6 @@ public class GameOverStateController : StateController<GameOverStateModel, GameO
 	{			
 		// args[0] must be a bool, otherwise the cast throws.
 		view.ShowContinuePanel ((bool)args[0]);
-		UpdateMissions ();
 
 	}
 	public void OnContinueGame(params object[] args)

@@ -69,14 +69,6 @@ public class GameOverStateView : StateView
         gameOverPanel.SetActive(false);
     }
 
-    public override void StartTransitionExit()
-    {
-        base.StartTransitionExit();
-
-        continuePanel.SetActive(false);
-        gameOverPanel.SetActive(false);
-    }
-
     #endregion
 
     #region Public Functions

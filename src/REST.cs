@@ -7,8 +7,7 @@ public static class BuddyExtensions
     public static WWW Put(this REST rest, string subUrl, string jsonData, Dictionary<string, string> headers = null)
     {
         var requests = GenerateRequest(subUrl, "PUT", jsonData);
-        // The envelope is posted to subUrl itself, not to a batch path.
-        return rest.Post(subUrl, requests, headers);
+        return rest.Post("/batch", requests, headers);
     }
 
     static string GenerateRequest(string subUrl, string method, string jsonData)

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The game clock in Unix seconds: the server's once BuddyHelper has it, local UTC before. Days
-/// are counted from the Unix epoch and drive the daily world rotation.
+/// are counted from the Unix epoch and drive the daily world rotation; the world indicator shows
+/// the day of the week.
 /// </summary>
 public static class TimeManager
 {
@@ -16,9 +17,15 @@ public static class TimeManager
     public static long serverStartupTime;
     public static bool hasServerTime;
 
+    // Day of the week, Monday 1 to Sunday 7 (the epoch was a Thursday).
     public static int CurrentDayNumber
     {
-        get { return (int)(Now / SECONDSPERDAY); }
+        get { return (int)((Today + 3) % 7) + 1; }
+    }
+
+    public static long Today
+    {
+        get { return Now / SECONDSPERDAY; }
     }
 
     /// <summary>
@@ -30,7 +37,7 @@ public static class TimeManager
     {
         get
         {
-            int today = CurrentDayNumber;
+            int today = (int)Today;
             string seed = PlayerPrefs.GetString(WORLDSEED, string.Empty);
             int seedDay = PlayerPrefs.GetInt(WORLDSEEDDAY, -1);
 

@@ -1,0 +1,183 @@
+// The start does the Unity host's part: it builds the scene Unity would load (the scene file and the
+// prefabs, in code, art left out), runs the player loop of the stand-in engine, and takes typed commands
+// (frames, click, key, touch, screen, quit) from a script file or stdin.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Hosting;
+using UnityEngine.UI;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        string buddyUrl = null;
+        string sceneName = "game";
+        int seed = 0;
+        string scriptPath = null;
+
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--buddy":
+                    buddyUrl = args[++i];
+                    break;
+                case "--scene":
+                    sceneName = args[++i];
+                    break;
+                case "--seed":
+                    seed = int.Parse(args[++i]);
+                    break;
+                default:
+                    scriptPath = args[i];
+                    break;
+            }
+        }
+
+        UnityEngine.Random.InitState(seed);
+
+        Runtime.BeginLoad();
+        if (sceneName == "prototype")
+        {
+            Scene.BuildPrototype();
+        }
+        else
+        {
+            Scene.BuildGame(buddyUrl);
+        }
+        Runtime.EndLoad();
+
+        TextReader input = scriptPath != null ? new StreamReader(scriptPath) : Console.In;
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            bool more;
+            try
+            {
+                more = Run(line.Trim());
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
+            {
+                // A mistyped command (missing or bad argument, unknown key name) is reported and skipped.
+                Console.WriteLine("bad command: " + line.Trim());
+                more = true;
+            }
+            if (!more)
+            {
+                break;
+            }
+        }
+
+        Runtime.Quit();
+        Console.Out.Flush();
+        return 0;
+    }
+
+    /// <summary>Runs one typed command; false on quit.</summary>
+    static bool Run(string line)
+    {
+        if (line.Length == 0 || line.StartsWith("#"))
+        {
+            return true;
+        }
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        switch (words[0])
+        {
+            case "frames":
+                Runtime.Frames(int.Parse(words[1]));
+                break;
+            case "click":
+                Click(line.Substring(line.IndexOf(' ') + 1).Trim());
+                break;
+            case "key":
+                Runtime.PressKey(Enum.Parse<KeyCode>(words[1]));
+                Runtime.Step();
+                break;
+            case "touch":
+                Touch(words[1], int.Parse(words[2]));
+                break;
+            case "screen":
+                Screen();
+                break;
+            case "quit":
+                return false;
+            default:
+                Console.WriteLine("unknown command: " + line);
+                break;
+        }
+        return true;
+    }
+
+    /// <summary>Clicks the active, enabled Button (or subclass) on an active GameObject named name.</summary>
+    static void Click(string name)
+    {
+        foreach (GameObject go in Runtime.SceneObjects())
+        {
+            if (go.name != name || !go.activeInHierarchy)
+            {
+                continue;
+            }
+            Button button = go.GetComponent<Button>();
+            if (button != null && button.enabled)
+            {
+                Console.WriteLine("clicked " + name);
+                button.OnPointerClick(new PointerEventData(null));
+                return;
+            }
+        }
+        Console.WriteLine("no active button " + name);
+    }
+
+    /// <summary>Holds one stationary touch on the left or right half for n frames (Began on the first).</summary>
+    static void Touch(string side, int frames)
+    {
+        float x = side == "left" ? 480f : 1440f;
+        for (int i = 0; i < frames; i++)
+        {
+            Touch touch = new Touch();
+            touch.fingerId = 0;
+            touch.position = new Vector2(x, 540f);
+            touch.phase = i == 0 ? TouchPhase.Began : TouchPhase.Stationary;
+            Runtime.SetTouches(touch);
+            Runtime.Step();
+        }
+    }
+
+    /// <summary>Prints every enabled Text on an object active in the hierarchy as "path: text", then "--".</summary>
+    static void Screen()
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (GameObject go in Runtime.SceneObjects())
+        {
+            if (!go.activeInHierarchy)
+            {
+                continue;
+            }
+            foreach (Text text in go.GetComponents<Text>())
+            {
+                if (text.enabled)
+                {
+                    // A text with line breaks stays on one line, its breaks written as \n.
+                    string value = (text.text ?? "").Replace("\r", "").Replace("\n", "\\n");
+                    sb.Append(PathOf(go.transform)).Append(": ").Append(value).Append('\n');
+                }
+            }
+        }
+        sb.Append("--");
+        Console.WriteLine(sb.ToString());
+    }
+
+    static string PathOf(Transform t)
+    {
+        string path = t.name;
+        for (Transform p = t.parent; p != null; p = p.parent)
+        {
+            path = p.name + "/" + path;
+        }
+        return path;
+    }
+}
