@@ -213,6 +213,8 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
             {
                 var result = data["result"] as Dictionary<string, object>;
                 appAccessToken = result["accessToken"].ToString();
+                // Until a social login the device's own user (from the registration) posts the scores.
+                userId = userId ?? result["id"].ToString();
                 time = result["accessTokenExpires"].ToString();
 
                 long serverTime = 0;
@@ -369,8 +371,6 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
 
         // The score is written under data_<userId>, which the leaderboard query lists by its data_
         // prefix.
-        headers["Authorization"] = "Buddy " + userAccessToken;
-
         var args = new Dictionary<string, string>();
 
         var data = "{ value: { score: " + score + " }}";
@@ -378,7 +378,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
 
         args.Add("value", "{ score: " + score + " }");
 
-        var www = rest.Post("/batch", requests, headers);
+        var www = Post("/batch", requests);
         yield return www;
 
         if (OwnScore != null)

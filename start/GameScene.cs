@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// The game's scene: managers, prefabs, the preload camera, and the root state machine with the
@@ -10,6 +9,13 @@ static partial class Scene
 {
     public static void BuildGame(string buddyUrl)
     {
+        // The scene's lighting settings: a skybox whose tint the level changes per sector, and fog.
+        Material skybox = BlankMaterial("Skybox");
+        skybox.SetColor("_Tint", new Color(0.5f, 0.5f, 0.5f, 1f));
+        RenderSettings.skybox = skybox;
+        RenderSettings.fog = true;
+        RenderSettings.fogColor = new Color(0.15f, 0.55f, 1f, 1f);
+
         BuildManagers(buddyUrl);
         BuildPrefabs();
         BuildPreloadCamera();
@@ -46,8 +52,8 @@ static partial class Scene
         BuddyHelper buddy = Add<BuddyHelper>(managers, "BuddyHelper");
         // The leaderboard stand-in's address (no run calls the original fixed address).
         Set(buddy, "serverUrl", string.IsNullOrEmpty(buddyUrl) ? OfflineBuddyUrl : buddyUrl.TrimEnd('/'));
-        TrySet(buddy, "appId", "SonicSurgeHost");
-        TrySet(buddy, "appKey", "host-app-key");
+        Set(buddy, "appId", "SonicSurgeHost");
+        Set(buddy, "appKey", "host-app-key");
 
         Add<ReplayRecorder>(managers, "ReplayRecorder");
         TerrainManager terrain = Add<TerrainManager>(managers, "TerrainManager");

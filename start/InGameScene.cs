@@ -79,7 +79,7 @@ static partial class Scene
     {
         GameObject go = Child(parent, "Ship", new Vector3(0f, 8f, 0f), Player);
         Rigidbody body = go.AddComponent<Rigidbody>();
-        TrySet(body, "useGravity", false);
+        body.useGravity = false;
         BoxCollider col = go.AddComponent<BoxCollider>();
         // Small enough that the projectiles fired from local (±1, 1.3, 2) start outside it.
         col.size = new Vector3(4f, 2f, 3f);
@@ -106,8 +106,7 @@ static partial class Scene
         cam.gameObject.AddComponent<BlurCustom>();
         cam.gameObject.AddComponent<CameraBobber>().scale = 0.5f;
         // The camera's children are the on-screen effects ShipView hides on a crash.
-        SpeedlineEffect speedlines = Add<SpeedlineEffect>(cam.transform, "Speedlines", Player);
-        speedlines.gameObject.AddComponent<ParticleSystem>();
+        Add<SpeedlineEffect>(cam.transform, "Speedlines", Player).gameObject.AddComponent<ParticleSystem>();
         Particles(handle.transform, "Warp Boost");
 
         Add<Light>(go.transform, "Spotlight", Player);
@@ -149,18 +148,20 @@ static partial class Scene
         Child(def.transform, "FrontPivot", new Vector3(0f, 0f, 6f), ship.gameObject.layer);
     }
 
-    /// <summary>A replay ghost: child 0 body with Tail Glow/Flare and Shine, an Explosion and a Trail.</summary>
+    /// <summary>
+    /// A replay ghost: child 0 body with Tail Glow/Flare and Shine, an Explosion and a Trail; its trigger
+    /// box (kinematic body) notices the warp gate.
+    /// </summary>
     static ReplayShipController Ghost(Transform parent, string name, Color color)
     {
         GameObject go = Box(parent, name, Default, new Vector3(0f, 0f, -2000f), new Vector3(4f, 2f, 3f), true);
         Rigidbody body = go.AddComponent<Rigidbody>();
-        TrySet(body, "useGravity", false);
-        TrySet(body, "isKinematic", true);
+        body.useGravity = false;
+        body.isKinematic = true;
         GameObject model = Child(go.transform, "GhostBody");
         GameObject glow = Child(model.transform, "Tail Glow");
         Add<ParticleSystemRenderer>(glow.transform, "Flare");
         Add<ParticleSystemRenderer>(glow.transform, "Shine");
-        Pivots(go.transform);
         Particles(go.transform, "Explosion");
         TrailRenderer trail = Add<TrailRenderer>(go.transform, "Trail");
         trail.material = BlankMaterial("GhostTrail");
@@ -213,7 +214,8 @@ static partial class Scene
         Label(panel, "TextStatusInfo");
         Label(panel, "TextStatus");
 
-        RectTransform magnet = PowerupIcon(panel, "Magnet", new Vector2(-700f, 400f));
+        // The magnet icon's position is where the row of active power-up icons starts.
+        PowerupIcon(panel, "Magnet", new Vector2(-700f, 400f));
         PowerupIcon(panel, "Boost", new Vector2(-570f, 400f));
         PowerupIcon(panel, "Invinsible", new Vector2(-440f, 400f));
         Image jump = Img(panel, "ButtonJump", new Vector2(120, 120));
@@ -249,7 +251,7 @@ static partial class Scene
     }
 
     /// <summary>A power-up icon: child 0 the icon, child 1 the timer line with a SoftMaskScript, and a timer text.</summary>
-    static RectTransform PowerupIcon(Transform parent, string name, Vector2 position)
+    static void PowerupIcon(Transform parent, string name, Vector2 position)
     {
         Image icon = Img(parent, name, new Vector2(120, 120));
         RectTransform rect = icon.rectTransform;
@@ -258,7 +260,6 @@ static partial class Scene
         Image line = Img(rect, name + "Line", new Vector2(96, 96));
         line.gameObject.AddComponent<SoftMaskScript>();
         Label(rect, name + "Timer", "0.00 ");
-        return rect;
     }
 
     static void Notifier(Transform parent, string name, string textName, string text)

@@ -33,7 +33,7 @@ static partial class Scene
     {
         GameObject go = Box(null, "EnemyShip", Enemy, Vector3.zero, new Vector3(6f, 2f, 8f), false);
         Rigidbody body = go.AddComponent<Rigidbody>();
-        TrySet(body, "useGravity", false);
+        body.useGravity = false;
 
         GameObject mesh = Child(go.transform, "EnemyMesh", Enemy);
         GameObject glow = Child(mesh.transform, "Tail Glow", Enemy);
@@ -66,7 +66,6 @@ static partial class Scene
     static GameObject PowerupPrefab()
     {
         GameObject go = Box(null, "Powerup", PowerupLayer, new Vector3(0f, -1000f, 0f), new Vector3(6f, 6f, 6f), true);
-        go.AddComponent<AudioSource>();
         int last = (int)PowerupType.Jump;
         for (int i = 0; i <= last; i++)
         {
@@ -82,8 +81,8 @@ static partial class Scene
         GameObject go = Box(null, name, ProjectileLayer, Vector3.zero, new Vector3(0.5f, 0.5f, 0.5f), true);
         go.AddComponent<ParticleSystem>();
         Rigidbody body = go.AddComponent<Rigidbody>();
-        TrySet(body, "useGravity", false);
-        TrySet(body, "isKinematic", true);
+        body.useGravity = false;
+        body.isKinematic = true;
         Projectile projectile = go.AddComponent<Projectile>();
         projectile.type = type;
         projectile.damage = missile ? 60f : 40f;

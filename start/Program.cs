@@ -2,7 +2,6 @@
 // prefabs, in code, art left out), runs the player loop of the stand-in engine, and takes typed commands
 // (frames, click, key, touch, screen, quit) from a script file or stdin.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -33,9 +32,19 @@ static class Program
                     seed = int.Parse(args[++i]);
                     break;
                 default:
+                    if (args[i].StartsWith("--"))
+                    {
+                        Console.Error.WriteLine("unknown option " + args[i] + " (options: --buddy URL, --scene prototype, --seed N, [script])");
+                        return 2;
+                    }
                     scriptPath = args[i];
                     break;
             }
+        }
+        if (sceneName != "game" && sceneName != "prototype")
+        {
+            Console.Error.WriteLine("unknown scene " + sceneName + " (the game's scene, or --scene prototype)");
+            return 2;
         }
 
         UnityEngine.Random.InitState(seed);
@@ -135,6 +144,11 @@ static class Program
     /// <summary>Holds one stationary touch on the left or right half for n frames (Began on the first).</summary>
     static void Touch(string side, int frames)
     {
+        if (side != "left" && side != "right")
+        {
+            throw new ArgumentException("touch side: " + side);
+        }
+        // Screen is 1920 wide: the middle of the left or the right half.
         float x = side == "left" ? 480f : 1440f;
         for (int i = 0; i < frames; i++)
         {
@@ -147,7 +161,8 @@ static class Program
         }
     }
 
-    /// <summary>Prints every enabled Text on an object active in the hierarchy as "path: text", then "--".</summary>
+    /// <summary>Prints every visible Text (enabled, active, not faded out by its colour, a cross-fade or a parent
+    /// CanvasGroup) as "path: text", then "--".</summary>
     static void Screen()
     {
         StringBuilder sb = new StringBuilder();
@@ -159,7 +174,7 @@ static class Program
             }
             foreach (Text text in go.GetComponents<Text>())
             {
-                if (text.enabled)
+                if (text.enabled && Visible(text))
                 {
                     // A text with line breaks stays on one line, its breaks written as \n.
                     string value = (text.text ?? "").Replace("\r", "").Replace("\n", "\\n");
@@ -169,6 +184,20 @@ static class Program
         }
         sb.Append("--");
         Console.WriteLine(sb.ToString());
+    }
+
+    static bool Visible(Text text)
+    {
+        float alpha = text.color.a * text.canvasAlpha;
+        for (Transform t = text.transform; t != null; t = t.parent)
+        {
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (group != null)
+            {
+                alpha *= group.alpha;
+            }
+        }
+        return alpha > 0.01f;
     }
 
     static string PathOf(Transform t)

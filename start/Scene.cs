@@ -9,11 +9,13 @@ using UnityEngine.UI;
 /// </summary>
 static partial class Scene
 {
-    // Layers the code hard-codes (MISSING.md, "Layers hard-coded in src").
+    // Layers the code hard-codes (MISSING.md, "Layers hard-coded in src"), plus Unity's Default and UI
+    // layers and one free layer (8) for the shots.
     public const int Default = 0;
+    public const int UI = 5;
+    public const int ProjectileLayer = 8;
     public const int Floor = 9;
     public const int Obstacle = 10;
-    public const int ProjectileLayer = 8;
     public const int Player = 12;
     public const int OrbLayer = 13;
     public const int BoostLayer = 14;
@@ -24,7 +26,6 @@ static partial class Scene
     public const int ExitTrigger = 22;
     public const int PatternTrigger = 23;
     public const int Warp = 29;
-    public const int UI = 5;
 
     /// <summary>A new empty GameObject under parent (or at the root), at local position 0.</summary>
     public static GameObject Child(Transform parent, string name, int layer = Default)
@@ -54,18 +55,13 @@ static partial class Scene
         return Child(parent, name, layer).AddComponent<T>();
     }
 
-    public static T Add<T>(GameObject go) where T : Component
-    {
-        return go.AddComponent<T>();
-    }
-
     /// <summary>
     /// Sets a field (or a property) by name, private ones included, walking up the base types:
     /// the inspector's part for [SerializeField] and private fields.
     /// </summary>
     public static void Set(object target, string field, object value)
     {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
             FieldInfo f = t.GetField(field, flags);
@@ -82,20 +78,6 @@ static partial class Scene
             }
         }
         throw new MissingFieldException(target.GetType().Name, field);
-    }
-
-    /// <summary>Sets a field only when the type has it (for fields the game's classes may or may not declare).</summary>
-    public static bool TrySet(object target, string field, object value)
-    {
-        try
-        {
-            Set(target, field, value);
-            return true;
-        }
-        catch (MissingFieldException)
-        {
-            return false;
-        }
     }
 
     /// <summary>A box collider object: floor, obstacles, pads and triggers.</summary>

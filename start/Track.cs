@@ -4,7 +4,7 @@ using UnityEngine;
 /// A short fixed track along +z (no track generator is part of the game's code): floor boxes on
 /// layer 9 with their top at y = 0, obstacles (10) beside the ship's line for near misses, a boost pad
 /// (14), a ramp (16), a pattern trigger (23), an exit point with its gates and exit trigger (22), an
-/// entry point, a warp gate (29), decorations, and a wall across the line at the end.
+/// entry point, a warp gate (29), decorations, and walls across the track near its end.
 /// The ship starts at (0, 8, 0) and flies at x = 0 unless steered.
 /// </summary>
 static partial class Scene
@@ -14,23 +14,25 @@ static partial class Scene
         Transform track = Child(inGame, "Track").transform;
 
         // 2000 wide (orbs are placed up to 400 to either side, and steering is fast), 1 thick, 1000
-        // long each, from z = -500 to 12500.
-        for (int i = 0; i < 13; i++)
+        // long each, from z = -500 to 15500.
+        for (int i = 0; i < 16; i++)
         {
             Box(track, "Floor" + i, Floor, new Vector3(0f, -0.5f, i * 1000f), new Vector3(2000f, 1f, 1000f), false);
         }
 
         Transform sector = Child(track, "Sector1").transform;
 
-        Box(sector, "PatternTrigger", PatternTrigger, new Vector3(0f, 25f, 400f), new Vector3(2000f, 50f, 2f), true);
+        // Triggers and walls are 40 deep: a boosted or warping ship moves up to about 30 units per
+        // fixed step, and contacts are only seen where the boxes overlap at a step.
+
+        Box(sector, "PatternTrigger", PatternTrigger, new Vector3(0f, 25f, 400f), new Vector3(2000f, 50f, 40f), true);
 
         // Near misses: the faces are 15 units from the ship's line (the near-miss rays reach 20).
         Box(sector, "Obstacle0", Obstacle, new Vector3(25f, 10f, 700f), new Vector3(20f, 20f, 20f), false);
         Box(sector, "Obstacle1", Obstacle, new Vector3(-25f, 10f, 1400f), new Vector3(20f, 20f, 20f), false);
 
         // Tall enough to reach the hovering ship (its box spans y 7..9).
-        GameObject boost = Box(sector, "BoostPad", BoostLayer, new Vector3(0f, 6f, 1000f), new Vector3(40f, 12f, 20f), true);
-        boost.AddComponent<AudioSource>();
+        GameObject boost = Box(sector, "BoostPad", BoostLayer, new Vector3(0f, 6f, 1000f), new Vector3(40f, 12f, 40f), true);
         boost.AddComponent<Boost>();
 
         Box(sector, "Ramp", Ramp, new Vector3(0f, 1f, 1800f), new Vector3(40f, 2f, 40f), true);
@@ -44,21 +46,22 @@ static partial class Scene
 
         // The exit point: its own trigger closes the gates (children 0 and 1) behind the ship; the
         // exit trigger (layer 22) just after it ends the sector.
-        GameObject exit = Box(sector, "ExitPoint", ExitPointLayer, new Vector3(0f, 25f, 3000f), new Vector3(2000f, 50f, 2f), true);
+        GameObject exit = Box(sector, "ExitPoint", ExitPointLayer, new Vector3(0f, 25f, 3000f), new Vector3(2000f, 50f, 40f), true);
         Box(exit.transform, "GateLeft", ExitPointLayer, new Vector3(-200f, 0f, 0f), new Vector3(20f, 50f, 20f), false);
         Box(exit.transform, "GateRight", ExitPointLayer, new Vector3(200f, 0f, 0f), new Vector3(20f, 50f, 20f), false);
-        Box(exit.transform, "ExitTrigger", ExitTrigger, new Vector3(0f, 0f, 50f), new Vector3(2000f, 50f, 2f), true);
+        Box(exit.transform, "ExitTrigger", ExitTrigger, new Vector3(0f, 0f, 50f), new Vector3(2000f, 50f, 40f), true);
         exit.AddComponent<ExitPoint>();
 
-        Box(track, "PatternTrigger2", PatternTrigger, new Vector3(0f, 25f, 3400f), new Vector3(2000f, 50f, 2f), true);
+        Box(track, "PatternTrigger2", PatternTrigger, new Vector3(0f, 25f, 3400f), new Vector3(2000f, 50f, 40f), true);
 
         // The warp gate: WarpGate registers itself with WarpPoint and closes when the ship passes.
         GameObject warpHolder = Child(track, "WarpPoint", new Vector3(0f, 0f, 3800f));
-        GameObject gate = Box(warpHolder.transform, "WarpGate", Warp, new Vector3(0f, 20f, 0f), new Vector3(200f, 40f, 4f), true);
+        GameObject gate = Box(warpHolder.transform, "WarpGate", Warp, new Vector3(0f, 20f, 0f), new Vector3(200f, 40f, 40f), true);
         gate.AddComponent<WarpGate>();
 
-        // A wall across the ship's line near the end of the floor: an unsteered run ends here (the
-        // warp and the invincibility power-ups on the line let the ship through anything earlier).
-        Box(track, "Wall", Obstacle, new Vector3(0f, 20f, 11000f), new Vector3(2000f, 40f, 20f), false);
+        // Walls across the whole track: an unsteered run ends at the first, or at the second when an
+        // invincibility power-up (placed on the ship's line after each sector intro) lets it through.
+        Box(track, "Wall", Obstacle, new Vector3(0f, 20f, 11000f), new Vector3(2000f, 40f, 40f), false);
+        Box(track, "EndWall", Obstacle, new Vector3(0f, 20f, 14000f), new Vector3(2000f, 40f, 40f), false);
     }
 }

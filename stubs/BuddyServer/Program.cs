@@ -2,6 +2,8 @@
 // Memory only, listens on 127.0.0.1 only. Routes and shapes follow what BuddyHelper, BuddyExtensions and REST send
 // and parse: {"status": n, "result": ...} envelopes, "/Date(ms)/" expiries, metadata {key, value} records, listing by
 // key prefix sorted by value with the paging token "limit;skip", and batch envelopes {requests: '[...]'}.
+// It starts with a few demo players on the board (some linked to a Facebook id, as the game's social login leaves
+// them); each registered device gets a guest user of its own to post scores under until it logs in socially.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -47,6 +49,7 @@ static class BuddyServer
         var listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
+        SeedPlayers();
         Console.WriteLine("BuddyServer listening on http://127.0.0.1:" + port + "/");
 
         while (true)
@@ -213,13 +216,48 @@ static class BuddyServer
         return new JObject { ["accessToken"] = token, ["accessTokenExpires"] = "/Date(" + expires + ")/" };
     }
 
-    // Any app id/key is accepted (the game's are serialized settings that a scene may leave empty).
+    // Any app id/key is accepted (the game's are serialized settings that a scene may leave empty). The device gets a
+    // guest user ("id" in the result) whose app-scope records it may write with its app token.
     static Reply RegisterDevice(JObject parameters)
     {
         string token;
         JObject result = NewToken(out token);
         appTokens.Add(token);
+        User guest = NewUser("guest_" + nextUserNumber);
+        result["id"] = guest.id;
         return new Reply(201, result);
+    }
+
+    static User NewUser(string userName, string firstName = null, string lastName = null)
+    {
+        var user = new User { id = "u" + nextUserNumber++, userName = userName, firstName = firstName, lastName = lastName };
+        users[user.id] = user;
+        return user;
+    }
+
+    // Demo players: user name or first/last name, best score (data_<id> with {score}), Facebook id ("" for none).
+    static void SeedPlayers()
+    {
+        string[,] players =
+        {
+            { "ann.baker", "Ann", "Baker", "612400000", "1001" }, { "nova_rider", "", "", "143250000", "" },
+            { "ken.ito", "Ken", "Ito", "58900000", "1003" }, { "dee", "Dee", "", "7315420", "" },
+            { "mira.solis", "Mira", "Solis", "742800", "1005" }, { "zephyr", "", "", "250115", "" },
+            { "leo.park", "Leo", "Park", "98760", "" }, { "quasar", "", "", "41005", "" },
+            { "ida.wren", "Ida", "Wren", "12345", "" }, { "hoverhawk", "", "", "5210", "" },
+            { "sam.okafor", "Sam", "Okafor", "980", "" }, { "driftling", "", "", "640", "" },
+        };
+        metadata["app"] = new SortedDictionary<string, JToken>(StringComparer.Ordinal);
+        for (int i = 0; i < players.GetLength(0); i++)
+        {
+            User user = NewUser(players[i, 0], players[i, 1], players[i, 2]);
+            metadata["app"]["data_" + user.id] = new JObject { ["score"] = long.Parse(players[i, 3]) };
+            if (players[i, 4].Length > 0)
+            {
+                identities["Facebook/" + players[i, 4]] = user.id;
+                metadata["app"]["fbid_" + players[i, 4]] = user.id;
+            }
+        }
     }
 
     // Logs in by an outside identity, creating the user on first sight. firstName/lastName/userName are optional
@@ -236,9 +274,8 @@ static class BuddyServer
         bool created = !identities.TryGetValue(identityKey, out userId);
         if (created)
         {
-            userId = "u" + nextUserNumber++;
+            userId = NewUser((string)parameters["userName"] ?? provider.ToLowerInvariant() + "_" + identity).id;
             identities[identityKey] = userId;
-            users[userId] = new User { id = userId, userName = (string)parameters["userName"] ?? provider.ToLowerInvariant() + "_" + identity };
         }
         User user = users[userId];
         if (parameters["firstName"] != null)
