@@ -112,6 +112,7 @@ public class MissionManager : MonoSingleton<MissionManager> {
 	
 	public void ResetMissions()
 	{
+		dailyMission.Clear();
 		for(int i = 0; i < allMissions.Count; i++)
 		{
 			DataMission data = allMissions[i];

@@ -62,6 +62,7 @@ static partial class Scene
         // The row template the view clones into the two lists.
         view.missionListRow = MissionRow(missionList, "MissionRow", 0);
         view.missionListRow.gameObject.SetActive(false);
+        Button buttonMissions = Btn(missions, "ButtonMissions", "ALL MISSIONS");
 
         view.rewardElement = DailyReward(canvas);
         view.textDailyRewardClaimed = Label(view.rewardElement.transform, "TextDailyRewardClaimed");
@@ -87,7 +88,15 @@ static partial class Scene
         view.leaderboardGlobalError.SetActive(false);
         view.leaderboardGlobalCount = LeaderboardRows;
 
-        canvas.gameObject.AddComponent<MainMenuUIController>();
+        MainMenuUIController controller = canvas.gameObject.AddComponent<MainMenuUIController>();
+        // The inspector's persistent listeners: each day of the calendar claims its reward, the
+        // missions button opens the full list.
+        for (int i = 0; i < view.rewardElement.dailyReward.Length; i++)
+        {
+            int day = i;
+            view.rewardElement.dailyReward[i].GetComponent<Button>().onClick.AddListener(delegate { controller.ClaimReward(day); });
+        }
+        buttonMissions.onClick.AddListener(delegate { view.SetMissionsExpandState(true); });
         GlobalLeaderboardUIHelper leaderboardHelper = canvas.gameObject.AddComponent<GlobalLeaderboardUIHelper>();
         // One badge per rank class S, A, B, C, D, E, F (GetRankIndex gives 0..6).
         Sprite[] badges = new Sprite[7];
@@ -169,7 +178,7 @@ static partial class Scene
         return element;
     }
 
-    /// <summary>Seven day slots, each with a CanvasGroup, an "Image" and a "TextReward", and the timer text.</summary>
+    /// <summary>Seven day slots, each a button with a CanvasGroup, an "Image" and a "TextReward", and the timer text.</summary>
     static RewardElement DailyReward(Transform parent)
     {
         RectTransform rect = Ui(parent, "DailyReward", new Vector2(1200, 300));
@@ -182,6 +191,7 @@ static partial class Scene
             Group(day);
             Img(day, "Image", new Vector2(100, 100));
             Label(day, "TextReward");
+            day.gameObject.AddComponent<Button>();
             element.dailyReward[i] = day.gameObject;
             element.sprDailyReward[i] = BlankSprite("Reward" + (i + 1));
         }
