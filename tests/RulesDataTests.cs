@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Bingo.Talrorex;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class T3Inner
+{
+    public int depth;
+}
+
+public class T3Sample : BasicData
+{
+    public int number;
+    public float ratio;
+    public bool flag;
+    public MissionType kind;
+    public string text;
+    public int[] list;
+    public List<string> words;
+    public T3Inner inner = new T3Inner();
+    [SerializeField] private int secret;
+    [NonSerialized] public int skipped;
+    public GameObject owner;
+
+    public int Secret { get { return secret; } set { secret = value; } }
+}
+
+public class T3Row : BasicData
+{
+    public MissionType type;
+    public float target;
+}
+
+public class T3RowModel : BasicModel<T3Row>
+{
+    public MissionType type;
+    public float target;
+
+    public override string csvFileName { get { return "MissionData"; } }
+}
+
+public class T3RowUIModel : BasicUIModel<T3Row>
+{
+    public float target;
+
+    public override bool csvIncluded { get { return true; } }
+
+    public override string csvFileName { get { return "MissionData"; } }
+}
+
+// Rules of saved data (DataHandler, BasicModel, BasicUIModel), MissionManager and DailyRewardManager.
+public class RulesDataTests
+{
+    static RulesDataTests()
+    {
+        UseTempPrefs();
+    }
+
+    // Saves go to a fresh temp file rather than the working directory.
+    internal static void UseTempPrefs()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "t3-rules-prefs.json");
+        File.Delete(path);
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", path);
+    }
+
+    [Fact]
+    public void DataHandlerRoundTripsSavedFieldsOnly()
+    {
+        T3Sample saved = new T3Sample { name = "t3.sample", number = -7, ratio = 2.5f, flag = true, kind = MissionType.Jump, text = "hi",
+            list = new[] { 1, 2 }, words = new List<string> { "a", "b" }, skipped = 9, owner = new GameObject("t3.owner") };
+        saved.inner.depth = 4;
+        saved.Secret = 11;
+        DataHandler.Save(saved);
+
+        T3Sample loaded = new T3Sample();
+        Assert.True(DataHandler.Load(loaded, "t3.sample"));
+        Assert.Equal("t3.sample", loaded.name);
+        Assert.Equal(-7, loaded.number);
+        Assert.Equal(2.5f, loaded.ratio);
+        Assert.True(loaded.flag);
+        Assert.Equal(MissionType.Jump, loaded.kind);
+        Assert.Equal("hi", loaded.text);
+        Assert.Equal(new[] { 1, 2 }, loaded.list);
+        Assert.Equal(new List<string> { "a", "b" }, loaded.words);
+        Assert.Equal(4, loaded.inner.depth);
+        Assert.Equal(11, loaded.Secret);
+        Assert.Equal(0, loaded.skipped);
+        Assert.Null(loaded.owner);
+
+        // Nothing stored: false and unchanged; stored fields only overwrite their own.
+        T3Sample other = new T3Sample { text = "keep" };
+        Assert.False(DataHandler.Load(other, "t3.nothing"));
+        PlayerPrefs.SetString("t3.partial", "{\"number\":5}");
+        Assert.True(DataHandler.Load(other, "t3.partial"));
+        Assert.Equal(5, other.number);
+        Assert.Equal("keep", other.text);
+        Object.DestroyImmediate(saved.owner);
+    }
+
+    [Fact]
+    public void ModelsLoadCsvRowThenSavedDataByObjectName()
+    {
+        PlayerPrefs.DeleteKey("13");
+        T3RowModel fromCsv = new GameObject("13").AddComponent<T3RowModel>();
+        Assert.Equal(MissionType.Multiplier, fromCsv.type);
+        Assert.Equal(5f, fromCsv.target);
+
+        DataHandler.Save(new T3Row { name = "14", type = MissionType.Jump, target = 99f });
+        T3RowModel fromSave = new GameObject("14").AddComponent<T3RowModel>();
+        Assert.Equal(MissionType.Jump, fromSave.type);
+        Assert.Equal(99f, fromSave.target);
+
+        T3RowUIModel uiModel = new GameObject("14").AddComponent<T3RowUIModel>();
+        Assert.Equal(10f, uiModel.target);      // UI models ignore saved data
+        PlayerPrefs.DeleteKey("14");
+        Object.DestroyImmediate(fromCsv.gameObject);
+        Object.DestroyImmediate(fromSave.gameObject);
+        Object.DestroyImmediate(uiModel.gameObject);
+    }
+
+    static void ClearMissions()
+    {
+        for (int i = 0; i < 18; i++)
+        {
+            PlayerPrefs.DeleteKey("Mission" + i);
+        }
+    }
+
+    static void StoreMission(int id, int finished, int current)
+    {
+        DataHandler.Save(new MissionData { name = "Mission" + id, isFinished = finished, isCurrent = current });
+    }
+
+    static MissionData SavedMission(int id)
+    {
+        MissionData data = new MissionData();
+        Assert.True(DataHandler.Load(data, "Mission" + id));
+        return data;
+    }
+
+    [Fact]
+    public void DailyMissionsRestoreCurrentOnesElsePickFirstOpenOfThreeTypes()
+    {
+        ClearMissions();
+        StoreMission(4, 0, 1);
+        StoreMission(16, 0, 1);
+        MissionManager restored = new GameObject("t3.missions").AddComponent<MissionManager>();
+        Assert.Equal(new[] { 4, 16 }, restored.GetDailyMissions().ConvertAll(m => m.id));
+
+        ClearMissions();
+        foreach (int id in new[] { 0, 3, 6, 9, 12, 15 })
+        {
+            StoreMission(id, 1, 0);         // the first mission of every type is finished
+        }
+        MissionManager fresh = new GameObject("t3.missions").AddComponent<MissionManager>();
+        List<DataMission> daily = fresh.GetDailyMissions();
+        Assert.Equal(3, daily.Count);
+        Assert.Equal(3, new HashSet<MissionType>(daily.ConvertAll(m => m.type)).Count);
+        int current = 0;
+        for (int id = 0; id < 18; id++)
+        {
+            current += SavedMission(id).isCurrent;
+        }
+        Assert.Equal(3, current);
+        foreach (DataMission mission in daily)
+        {
+            Assert.Equal(1, mission.id % 3);
+            Assert.Equal(1, SavedMission(mission.id).isCurrent);
+        }
+        Object.DestroyImmediate(restored.gameObject);
+        Object.DestroyImmediate(fresh.gameObject);
+    }
+
+    [Fact]
+    public void MissionProgressCompletesAtTargetAndThenStops()
+    {
+        ClearMissions();
+        MissionManager manager = new GameObject("t3.missions").AddComponent<MissionManager>();
+        DataMission first = manager.GetDailyMission(0), second = manager.GetDailyMission(1);
+
+        manager.UpdateMission(first, first.target - 1);
+        Assert.Equal(0, SavedMission(first.id).isFinished);
+        manager.UpdateMission(first, 1);
+        Assert.Equal(1, SavedMission(first.id).isFinished);
+        Assert.Equal(first.target, SavedMission(first.id).progress);
+        manager.UpdateMission(first, 5);
+        Assert.Equal(first.target, first.data.progress);
+
+        manager.CheckMissionCompletion(second.type, 1);
+        Assert.Equal(1f, SavedMission(second.id).progress);
+        Assert.Equal(0f, manager.GetDailyMission(2).data.progress);
+        Object.DestroyImmediate(manager.gameObject);
+    }
+
+    static DailyRewardManager Daily(int streak, TimeSpan sinceLastClaim)
+    {
+        for (int i = 0; i < DailyRewardManager.MAXDAYS; i++)
+        {
+            PlayerPrefs.DeleteKey("DailyReward" + i);
+        }
+        PlayerPrefs.SetInt("DailyRewardStreak", streak);
+        PlayerPrefs.SetString("DailyRewardTimestamp", (DateTime.Now - sinceLastClaim).ToString());
+        return new GameObject("t3.daily").AddComponent<DailyRewardManager>();
+    }
+
+    static int SavedClaim(int day)
+    {
+        DailyRewardData data = new DailyRewardData();
+        Assert.True(DataHandler.Load(data, "DailyReward" + day));
+        return data.isClaimed;
+    }
+
+    [Fact]
+    public void DailyStreakContinuesResetsAfterTwoDaysAndWrapsAfterDaySeven()
+    {
+        DailyRewardManager manager = Daily(3, TimeSpan.FromDays(2) - TimeSpan.FromMinutes(5));
+        manager.OnClaimDailyReward();
+        Assert.Equal(4, PlayerPrefs.GetInt("DailyRewardStreak"));
+        Assert.True(DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("DailyRewardTimestamp")) < TimeSpan.FromMinutes(1));
+        Object.DestroyImmediate(manager.gameObject);
+
+        manager = Daily(5, TimeSpan.FromDays(2));
+        manager.GetDailyRewardData(2).isClaimed = 1;
+        manager.OnClaimDailyReward();
+        Assert.Equal(1, PlayerPrefs.GetInt("DailyRewardStreak"));
+        Assert.Equal(0, SavedClaim(2));
+        Object.DestroyImmediate(manager.gameObject);
+
+        manager = Daily(7, TimeSpan.FromDays(1));
+        manager.GetDailyRewardData(6).isClaimed = 1;
+        manager.OnClaimDailyReward();
+        Assert.Equal(1, PlayerPrefs.GetInt("DailyRewardStreak"));
+        Assert.Equal(0, SavedClaim(6));
+        Object.DestroyImmediate(manager.gameObject);
+    }
+
+    [Fact]
+    public void ClaimedDaysSixFiveAndSevenGrantBoosterMagnetAndMissile()
+    {
+        QuestManager quests = MonoSingleton<QuestManager>.Instance;
+        quests.destructionQuestFinished = 1;
+        DailyRewardManager manager = Daily(6, TimeSpan.FromDays(1));
+        manager.VerifyDailyReward();            // day 6 not claimed: nothing
+        Assert.False(manager.useBooster);
+
+        manager.GetDailyRewardData(5).isClaimed = 1;
+        manager.VerifyDailyReward();
+        Assert.True(manager.useBooster && !manager.useMagnet && !manager.useMissile);
+
+        manager.dailyRewardStreak = 5;
+        manager.GetDailyRewardData(4).isClaimed = 1;
+        manager.VerifyDailyReward();
+        Assert.True(!manager.useBooster && manager.useMagnet && !manager.useMissile);
+
+        manager.dailyRewardStreak = 7;
+        manager.GetDailyRewardData(6).isClaimed = 1;
+        manager.VerifyDailyReward();
+        Assert.True(!manager.useBooster && !manager.useMagnet && manager.useMissile);
+
+        quests.destructionQuestFinished = 0;    // the finished destruction path also grants the missile
+        manager.dailyRewardStreak = 5;
+        manager.VerifyDailyReward();
+        Assert.True(manager.useMagnet && manager.useMissile);
+        quests.destructionQuestFinished = 1;
+        Object.DestroyImmediate(manager.gameObject);
+    }
+}

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using Bingo;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+// Rules of Bingo.StateMachine (push/pop/change, nested machines) and StateMachineGroupManager.
+public class RulesStateTests
+{
+    static int count;
+    readonly List<string> log = new List<string>();
+
+    // State and machine names are process-wide, so each gets a unique suffix; the log uses the tag.
+    // Log entries: tag+ enter, tag- exit, tag~ suspend, tag^ resume, tagu update.
+    State S(string tag)
+    {
+        State s = new State("t3." + tag + "." + (++count));
+        s.onEnter = () => log.Add(tag + (s.isActive ? "+" : "+(inactive)"));
+        s.onExit = forced => log.Add(tag + (s.isActive ? "-" : "-(inactive)"));
+        s.onSuspend = () => log.Add(tag + "~");
+        s.onResume = () => log.Add(tag + "^");
+        s.onUpdate = () => log.Add(tag + "u");
+        return s;
+    }
+
+    // Machines log enter, exit, suspend and update (not resume).
+    StateMachine M(string tag, IState initial)
+    {
+        StateMachine m = new StateMachine("t3." + tag + "." + (++count), initial);
+        m.onEnter = () => log.Add(tag + "+");
+        m.onExit = forced => log.Add(tag + "-");
+        m.onSuspend = () => log.Add(tag + "~");
+        m.onUpdate = () => log.Add(tag + "u");
+        return m;
+    }
+
+    void Expect(params string[] entries)
+    {
+        Assert.Equal(entries, log);
+        log.Clear();
+    }
+
+    [Fact]
+    public void RootMachineDefersStartKeepsOneStateAndChangesTheLast()
+    {
+        State a = S("a"), b = S("b"), c = S("c");
+        StateMachine root = M("R", a);
+        Expect();                       // the initial state waits for the first Update
+        root.Update();
+        Expect("a+", "Ru", "au");
+        root.Update();
+        Expect("Ru", "au");             // entered once only
+
+        root.PushState(b);
+        Expect("a~", "b+");
+        root.PushState(b);              // already on the stack
+        Expect();
+        Assert.Equal(2, root.stateStack.Count);
+
+        root.PopState();
+        Expect("b-", "a^");
+        Assert.False(b.isActive);
+        root.PopState();                // a root keeps its last state
+        Expect();
+        Assert.Same(a, root.currentState);
+
+        root.ChangeState(c);            // but ChangeState replaces it
+        Expect("a-", "c+");
+        Assert.Equal(new IState[] { c }, root.stateStack);
+    }
+
+    [Fact]
+    public void NestedMachineTakesFocusAndIsRemovedWhenEmptied()
+    {
+        State r0 = S("r0"), n0 = S("n0"), x = S("x");
+        StateMachine root = M("R", r0);
+        root.Update();
+        StateMachine nested = M("N", n0);
+        log.Clear();
+
+        root.PushState(nested);
+        Expect("r0~", "n0+", "N+");
+        Assert.Same(nested, root.currentStateMachine);
+        root.Update();
+        Expect("Ru", "Nu", "n0u");
+
+        root.PushState(x);              // lands in the focused nested machine
+        Expect("n0~", "x+");
+        Assert.Equal(new IState[] { n0, x }, nested.stateStack);
+        Assert.Same(x, root.currentState);
+
+        root.PopState();
+        Expect("x-", "n0^");
+        root.PopState();                // empties the nested machine, which is popped too
+        Expect("n0-", "N-", "r0^");
+        Assert.Equal(new IState[] { r0 }, root.stateStack);
+        Assert.Same(root, root.currentStateMachine);
+        Assert.False(nested.isActive);
+
+        root.PushState(nested);         // an empty machine is not pushed
+        Expect();
+        Assert.Single(root.stateStack);
+    }
+
+    [Fact]
+    public void ChangeStateInNestedMachineStaysThereAndIgnoreCurrentPinsToTheRoot()
+    {
+        State r0 = S("r0"), n0 = S("n0"), t = S("t"), x = S("x"), y = S("y");
+        StateMachine root = M("R", r0);
+        root.Update();
+        StateMachine nested = M("N", n0);
+        root.PushState(nested);
+        log.Clear();
+
+        root.ChangeState(t);            // replaces the nested machine's only state, keeps the machine
+        Expect("n0-", "t+");
+        Assert.Equal(new IState[] { t }, nested.stateStack);
+        Assert.Equal(new IState[] { r0, nested }, root.stateStack);
+
+        root.PushState(x, ignoreCurrent: true);
+        Expect("t~", "x+", "N~");
+        Assert.Equal(new IState[] { r0, nested, x }, root.stateStack);
+        root.PopState(ignoreCurrent: true);
+        Expect("x-", "t^");
+        Assert.Same(nested, root.currentStateMachine);
+
+        root.PushState(y);
+        log.Clear();
+        root.PopState(ignoreCurrent: true); // closes the machine: children top-first, then itself
+        Expect("y-", "t-", "N-", "r0^");
+        Assert.Empty(nested.stateStack);
+    }
+
+    [Fact]
+    public void PushWithPreserveKeepsTheMachineStackElseResetsIt()
+    {
+        State r0 = S("r0"), p0 = S("p0"), p1 = S("p1"), q0 = S("q0"), q1 = S("q1");
+        StateMachine kept = M("K", p0), reset = M("Z", q0);
+        kept.PushState(p1);
+        reset.PushState(q1);
+        Expect();                       // inactive machines only flag their states
+
+        StateMachine root1 = M("R1", r0);
+        root1.Update();
+        root1.PushState(kept, preserve: true);
+        Assert.Same(p1, root1.currentState);
+        Assert.Contains("p1+", log);
+
+        StateMachine root2 = M("R2", S("r2"));
+        root2.Update();
+        log.Clear();
+        root2.PushState(reset);
+        Assert.Same(q0, root2.currentState);
+        Assert.Equal(new IState[] { q0 }, reset.stateStack);
+        Assert.False(q1.isActive);
+        Assert.DoesNotContain("q1-", log);  // reset without exit callbacks
+    }
+
+    [Fact]
+    public void GroupManagerFindsGroupsByName()
+    {
+        StateMachineGroupInfo menu = new StateMachineGroupInfo { name = "t3.menu" };
+        StateMachineGroupInfo game = new StateMachineGroupInfo { name = "t3.game" };
+        Runtime.BeginLoad();
+        StateMachineGroupManager manager = new GameObject("t3.groups").AddComponent<StateMachineGroupManager>();
+        manager.members = new[] { menu, game };
+        StateMachineGroupManager empty = new GameObject("t3.nogroups").AddComponent<StateMachineGroupManager>();
+        empty.members = new StateMachineGroupInfo[0];
+        Runtime.EndLoad();
+
+        Assert.Same(game, manager.FindGroup("t3.game"));
+        Assert.Same(menu, manager.FindGroup("t3.menu"));
+        Assert.Null(manager.FindGroup("t3.other"));
+        Assert.Null(empty.FindGroup("t3.menu"));
+        Object.DestroyImmediate(manager.gameObject);
+        Object.DestroyImmediate(empty.gameObject);
+    }
+}
