@@ -18,7 +18,6 @@ public class GameOverStateView : StateView
     public float continueDuration = 5f;
     public float panelFadeTime = 0.3f;
     public float sectorCountTime = 0.5f;
-    public float orbContinueCost = 500f;
 
     #endregion
 
@@ -29,8 +28,6 @@ public class GameOverStateView : StateView
     private const string stringCountdown = "TextContinueTimer";
     private const string stringCountdownFill = "ImageContinueTimer";
     private const string stringSector = "TextSectorTravelled";
-    private const string stringButtonFree = "ButtonFree";
-    private const string stringButtonOrbs = "ButtonOrbs";
 
     private GameObject continuePanel;
     private GameObject gameOverPanel;
@@ -74,7 +71,8 @@ public class GameOverStateView : StateView
     #region Public Functions
 
     /// <summary>
-    /// Called when the game-over state is entered: both panels hidden, every button usable.
+    /// Called when the game-over state is entered: both panels hidden. Every button is usable again
+    /// only at a run's first game over; a button used before a continue stays disabled.
     /// </summary>
     public void ResetGameOverPanel()
     {
@@ -86,12 +84,15 @@ public class GameOverStateView : StateView
         continuePanel.SetActive(false);
         gameOverPanel.SetActive(false);
         SetCountdown(continueDuration);
-        SetInteractable(true);
+        if (continuesUsed == 0)
+        {
+            SetInteractable(true);
+        }
     }
 
     /// <summary>
     /// Called when the game-over state is exited. Unless the run is being continued, it is over,
-    /// and the next run gets its free continue again.
+    /// and the next run gets every continue again.
     /// </summary>
     public void OnExit()
     {
@@ -110,8 +111,7 @@ public class GameOverStateView : StateView
     }
 
     /// <summary>
-    /// Shows the continue panel and starts its countdown; when it runs out the run ends. The free
-    /// continue is offered once per run, and the orb continue only with enough orbs.
+    /// Shows the continue panel and starts its countdown; when it runs out the run ends.
     /// </summary>
     public void ShowContinuePanel(bool show)
     {
@@ -120,9 +120,6 @@ public class GameOverStateView : StateView
 
         if (show)
         {
-            SetButtonInteractable(stringButtonFree, continuesUsed == 0);
-            SetButtonInteractable(stringButtonOrbs, MonoSingleton<DataController>.Instance.playerData.orbCollected >= orbContinueCost);
-
             isCountingDown = true;
             StartCoroutine("ContinueCountdown");
         }
@@ -271,15 +268,6 @@ public class GameOverStateView : StateView
         displayedSector = sectorTravelled;
         SetSectorText(sectorTravelled);
         isAnimating = false;
-    }
-
-    void SetButtonInteractable(string name, bool interactable)
-    {
-        Button btn = buttons[name];
-        if (btn != null)
-        {
-            btn.interactable = interactable;
-        }
     }
 
     #endregion

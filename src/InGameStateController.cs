@@ -28,6 +28,16 @@ public class InGameStateController : StateController<InGameStateModel, InGameSta
         get { return view.targetJump; }
     }
 
+    public float targetDistance
+    {
+        get { return view.targetDistance; }
+    }
+
+    public float targetSector
+    {
+        get { return view.targetSector; }
+    }
+
     public override void Awake()
     {
         base.Awake();
@@ -115,6 +125,31 @@ public class InGameStateController : StateController<InGameStateModel, InGameSta
         view.SetFinalScore(shipDistance);
         DataHandler.Save(dataController.playerData);
         DataHandler.Save(dataController.levelData);
+    }
+
+    public void ShowShipGhostUI(bool showLastRun, bool showBestRun, Vector3 lastRunPos, Vector3 bestRunPos)
+    {
+        view.ShowShipGhostUI(showLastRun, showBestRun, lastRunPos, bestRunPos);
+    }
+
+    public void DisplayLastRun(Vector3 position, float value)
+    {
+        view.DisplayLastRun(position, value);
+    }
+
+    public void AnimateLastRunText(bool onShowAnimation)
+    {
+        view.AnimateLastRunText(onShowAnimation);
+    }
+
+    public void DisplayHighScore(Vector3 position, float value)
+    {
+        view.DisplayHighScore(position, value);
+    }
+
+    public void AnimateHighScoreText(bool onShowAnimation)
+    {
+        view.AnimateHighScoreText(onShowAnimation);
     }
 
     public void DisplayStatusInfo(PowerupType type)

@@ -28,6 +28,7 @@ public class InGameStateMachineController : StateMachineController
     public int orbRowCount = 10;
     public float orbLeadDistance = 300f;
     public float powerupLeadDistance = 1200f;
+    public float powerupSpread = 400f;
 
     /// <summary>
     /// An arrow key press steers for this many seconds.
@@ -40,6 +41,10 @@ public class InGameStateMachineController : StateMachineController
     #region Private Members
 
     private const string shipActorName = "Ship";
+    private const string lastRunGhostName = "GhostLastRun";
+    private const string bestRunGhostName = "GhostBestRun";
+    private const string lastRunFilmKey = "LastRunFilm";
+    private const string bestRunFilmKey = "BestRunFilm";
 
     private bool isGameOver;
     private bool isContinue;
@@ -54,6 +59,13 @@ public class InGameStateMachineController : StateMachineController
     private float steerDirection;
     private float keyDirection;
     private float keySteerTime;
+
+    private ReplayShipController lastRunGhost;
+    private ReplayShipController bestRunGhost;
+    private Film lastRunFilm;
+    private Film bestRunFilm;
+    private Vector3 lastRunEnd;
+    private Vector3 bestRunEnd;
 
     #endregion
 
@@ -128,6 +140,12 @@ public class InGameStateMachineController : StateMachineController
         float travelled = ship.position.z - startPosition;
         if (travelled > distance)
         {
+            // The distance mission is reported on the frame the run passes its target.
+            float target = inGameStateController.targetDistance;
+            if (distance < target && travelled >= target)
+            {
+                Messenger.Send<GameEventTags>(GameEventTags.ONCOMPLETEDMISSION, MissionType.Distance, target);
+            }
             distance = travelled;
         }
 
@@ -137,6 +155,7 @@ public class InGameStateMachineController : StateMachineController
         if (recorder != null)
         {
             recorder.distance = distance;
+            PlayGhosts(recorder);
         }
 
         UpdateSteering();
@@ -148,8 +167,8 @@ public class InGameStateMachineController : StateMachineController
 
     /// <summary>
     /// Starts a run: statistics and HUD reset, daily missions registered, every gameplay
-    /// controller initialized, orbs and a power-up placed ahead, then control, enemies, music and
-    /// the replay recording start.
+    /// controller initialized, orbs and a power-up placed ahead, then control, enemies, music,
+    /// the replay recording and the ghosts of the last and best runs start.
     /// </summary>
     public void StartRun()
     {
@@ -200,7 +219,12 @@ public class InGameStateMachineController : StateMachineController
         showSectorInfo = true;
         sectorStartDistance = distance;
 
-        inGameStateController.ShowSectorIntro(levelController.GetCurrentLevel());
+        int sector = levelController.GetCurrentLevel();
+        inGameStateController.ShowSectorIntro(sector);
+        if (sector == inGameStateController.targetSector)
+        {
+            Messenger.Send<GameEventTags>(GameEventTags.ONCOMPLETEDMISSION, MissionType.Sector, (float)sector);
+        }
         enemyController.SpawnEnemy(false);
 
         CancelInvoke("EndSectorIntro");
@@ -231,7 +255,11 @@ public class InGameStateMachineController : StateMachineController
     {
         Vector3 shipPosition = shipController.shipWorld.position;
         orbController.PlaceOrb(shipPosition + Vector3.forward * orbLeadDistance, orbRowCount);
-        powerupController.PlacePowerup(shipPosition + Vector3.forward * powerupLeadDistance);
+        // Like the orb rows (OrbView), the power-up lands up to powerupSpread to either side of
+        // the ship's line, so it is steered to rather than met.
+        Vector3 powerupPosition = shipPosition + Vector3.forward * powerupLeadDistance;
+        powerupPosition.x += Random.Range(-powerupSpread, powerupSpread);
+        powerupController.PlacePowerup(powerupPosition);
     }
 
     void StartRecording()
@@ -242,7 +270,113 @@ public class InGameStateMachineController : StateMachineController
             recorder.AddActor(shipActorName, shipController.shipWorld);
             recorder.distance = 0f;
             recorder.StartRecording();
+            StartGhosts(recorder);
         }
+    }
+
+    /// <summary>
+    /// The last and the best run, kept in PlayerPrefs, fly again as ghosts at the run's distance.
+    /// </summary>
+    void StartGhosts(ReplayRecorder recorder)
+    {
+        if (lastRunGhost == null)
+        {
+            lastRunGhost = transform.Find(lastRunGhostName).GetComponent<ReplayShipController>();
+            bestRunGhost = transform.Find(bestRunGhostName).GetComponent<ReplayShipController>();
+        }
+        lastRunFilm = LoadFilm(recorder, lastRunFilmKey);
+        bestRunFilm = LoadFilm(recorder, bestRunFilmKey);
+        StartGhost(lastRunGhost, lastRunFilm);
+        StartGhost(bestRunGhost, bestRunFilm);
+
+        // A best run is kept whenever a last run is.
+        if (lastRunFilm != null)
+        {
+            lastRunEnd = FilmEnd(recorder, lastRunFilm);
+            bestRunEnd = FilmEnd(recorder, bestRunFilm);
+            inGameStateController.AnimateLastRunText(true);
+            inGameStateController.AnimateHighScoreText(true);
+        }
+    }
+
+    Vector3 FilmEnd(ReplayRecorder recorder, Film film)
+    {
+        Film.TransformInfo info;
+        recorder.GetTransformInfoAt(film, shipActorName, film.Duration, out info);
+        return info.position;
+    }
+
+    Film LoadFilm(ReplayRecorder recorder, string key)
+    {
+        string json = PlayerPrefs.GetString(key, "");
+        return json.Length > 0 ? recorder.ImportFilmFromJSON(json) : null;
+    }
+
+    void StartGhost(ReplayShipController ghost, Film film)
+    {
+        ghost.Reset();
+        ghost.SetHidden(false);
+        ghost.shipChildTransform.gameObject.SetActive(film != null);
+    }
+
+    /// <summary>
+    /// The ghosts fly with the run, their markers follow them, and the last-run and high-score lines
+    /// stand where those runs ended.
+    /// </summary>
+    void PlayGhosts(ReplayRecorder recorder)
+    {
+        if (lastRunFilm == null)
+        {
+            return;
+        }
+
+        PlayGhost(recorder, lastRunGhost, lastRunFilm);
+        PlayGhost(recorder, bestRunGhost, bestRunFilm);
+        inGameStateController.ShowShipGhostUI(true, true, lastRunGhost.shipTransform.position, bestRunGhost.shipTransform.position);
+        inGameStateController.DisplayLastRun(lastRunEnd, lastRunFilm.Duration);
+        inGameStateController.DisplayHighScore(bestRunEnd, bestRunFilm.Duration);
+    }
+
+    /// <summary>
+    /// The ghost takes the pose its run had at this distance; where that run ended, it explodes.
+    /// </summary>
+    void PlayGhost(ReplayRecorder recorder, ReplayShipController ghost, Film film)
+    {
+        if (!ghost.shipChildTransform.gameObject.activeSelf)
+        {
+            return;
+        }
+
+        Film.TransformInfo info;
+        if (distance < film.Duration && recorder.GetTransformInfoAt(film, shipActorName, distance, out info))
+        {
+            ghost.shipTransform.position = info.position;
+            ghost.shipTransform.rotation = info.rotation;
+            ghost.ResetTrail(false);
+        }
+        else
+        {
+            ghost.PlayExplosion();
+        }
+    }
+
+    /// <summary>
+    /// The run's film becomes the last run, and the best run when it went farther.
+    /// </summary>
+    void KeepFilm(ReplayRecorder recorder, Film film)
+    {
+        if (film.FrameCount == 0)
+        {
+            return;
+        }
+
+        string json = recorder.ExportFilmAsJSON(film);
+        PlayerPrefs.SetString(lastRunFilmKey, json);
+        if (bestRunFilm == null || film.Duration > bestRunFilm.Duration)
+        {
+            PlayerPrefs.SetString(bestRunFilmKey, json);
+        }
+        PlayerPrefs.Save();
     }
 
     /// <summary>
@@ -348,15 +482,15 @@ public class InGameStateMachineController : StateMachineController
     }
 
     /// <summary>
-    /// The run has ended for good: the recording stops, the records are saved and the best score is
-    /// posted to the leaderboard, which then reloads (ONUPDATESCOREGLOBAL).
+    /// The run has ended for good: the recording stops and its film is kept, the records are saved
+    /// and the best score is posted to the leaderboard, which then reloads (ONUPDATESCOREGLOBAL).
     /// </summary>
     void OnShowGameOverPanel(params object[] args)
     {
         ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
         if (recorder != null)
         {
-            recorder.StopRecording();
+            KeepFilm(recorder, recorder.StopRecording());
         }
 
         PlayerData playerData = MonoSingleton<DataController>.Instance.playerData;

@@ -26,7 +26,9 @@ static partial class Scene
         LevelController level = levelGo.AddComponent<LevelController>();
 
         GameObject orbGo = Child(inGame.transform, "Orbs");
-        orbGo.AddComponent<OrbModel>().maxOrbCount = 40;
+        // One row's worth: every row (and an enemy's scatter) reuses the same orbs, which keep
+        // following a magnet that was picked up after they first woke.
+        orbGo.AddComponent<OrbModel>().maxOrbCount = 10;
         orbGo.AddComponent<OrbView>();
         OrbController orbs = orbGo.AddComponent<OrbController>();
 
@@ -41,7 +43,8 @@ static partial class Scene
         EnemyController enemies = enemyGo.AddComponent<EnemyController>();
 
         GameObject projectileGo = Child(inGame.transform, "Projectiles");
-        projectileGo.AddComponent<ProjectileModel>().maxProjectile = 10;
+        // A pool entry is fired again 40 shots (2 s of fire) later: long enough to reach an enemy.
+        projectileGo.AddComponent<ProjectileModel>().maxProjectile = 40;
         projectileGo.AddComponent<Bingo.View>();
         ProjectileController projectiles = projectileGo.AddComponent<ProjectileController>();
 
@@ -121,7 +124,9 @@ static partial class Scene
         Pivots(go.transform);
 
         ShipModel shipModel = go.AddComponent<ShipModel>();
-        shipModel.shipSpeed = 500f;
+        // 300 a second: slower than most gun shots (250..500 a second, Projectile), faster than the
+        // enemies (250), so shots reach an enemy ahead and the ship overtakes it.
+        shipModel.shipSpeed = 300f;
         shipModel.shipTurnSpeed = 450f;
         shipModel.shipHoverFroce = 60f;
         shipModel.shipHoverHeight = 10f;
@@ -232,7 +237,8 @@ static partial class Scene
         OrbTracker(panel, "RightOrbTracker");
 
         RectTransform enemyScores = Ui(panel, "EnemyScores", new Vector2(1920, 1080));
-        Label(enemyScores, "enemyScoreText", "500");
+        // The kill score pop-up fades in from clear.
+        Label(enemyScores, "enemyScoreText", "500").color = new Color(1f, 1f, 1f, 0f);
 
         state.gameObject.AddComponent<InGameStateModel>();
         state.gameObject.AddComponent<InGameStateView>();

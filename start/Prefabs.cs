@@ -31,7 +31,8 @@ static partial class Scene
     /// <summary>Enemy + Rigidbody + BoxCollider; Explosion, Hit, MissilieHit; child 0 mesh with Tail Glow/Flare and Shine.</summary>
     static GameObject EnemyPrefab()
     {
-        GameObject go = Box(null, "EnemyShip", Enemy, Vector3.zero, new Vector3(6f, 2f, 8f), false);
+        // As tall as the ship's hover swing, so shots fired from the ship's height reach it.
+        GameObject go = Box(null, "EnemyShip", Enemy, Vector3.zero, new Vector3(8f, 6f, 10f), false);
         Rigidbody body = go.AddComponent<Rigidbody>();
         body.useGravity = false;
 
@@ -46,13 +47,19 @@ static partial class Scene
 
         Enemy enemy = go.AddComponent<Enemy>();
         enemy.shipColor = new Color(1f, 0.2f, 0.2f, 1f);
+        // Slower than the ship (300) and the gun's shots: an enemy that swoops in ahead is shot at
+        // and, later, overtaken.
+        enemy.speed = 250f;
         return go;
     }
 
-    /// <summary>Orb + BoxCollider (trigger) + AudioSource; child 0 is the visual.</summary>
+    /// <summary>
+    /// Orb + BoxCollider (trigger) + AudioSource; child 0 is the visual. The box is 16 deep: contacts
+    /// are only seen where boxes overlap at a fixed step, and a boosted ship moves 18 units a step.
+    /// </summary>
     static GameObject OrbPrefab()
     {
-        GameObject go = Box(null, "Orb", OrbLayer, new Vector3(0f, -1000f, 0f), new Vector3(4f, 4f, 4f), true);
+        GameObject go = Box(null, "Orb", OrbLayer, new Vector3(0f, -1000f, 0f), new Vector3(8f, 8f, 16f), true);
         go.AddComponent<AudioSource>();
         Child(go.transform, "OrbVisual", OrbLayer);
         go.AddComponent<Orb>();

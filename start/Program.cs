@@ -162,7 +162,7 @@ static class Program
     }
 
     /// <summary>Prints every visible Text (enabled, active, not faded out by its colour, a cross-fade or a parent
-    /// CanvasGroup) as "path: text", then "--".</summary>
+    /// CanvasGroup, not scaled to nothing) as "path: text", then "--".</summary>
     static void Screen()
     {
         StringBuilder sb = new StringBuilder();
@@ -195,6 +195,10 @@ static class Program
             if (group != null)
             {
                 alpha *= group.alpha;
+            }
+            if (t.localScale.x == 0f || t.localScale.y == 0f)
+            {
+                return false;
             }
         }
         return alpha > 0.01f;

@@ -39,9 +39,13 @@ static partial class Scene
         cam.gameObject.tag = "MainCamera";
 
         Ship ship = hover.AddComponent<Ship>();
-        // A jumpForce of zero would give no hover lift (the lift scales with jumpForce / 4): 4 gives
-        // the inspector's hoverForce as is, which holds the craft about 3 units over the floor.
-        ship.jumpForce = 4f;
+        // The hover lift scales with jumpForce / 4 (zero gives none), and a jump pushes up with
+        // jumpForce against gravity: 40 lifts the craft over the obstacles and holds it about 3 units
+        // over the floor otherwise.
+        ship.jumpForce = 40f;
+        // Sideways force per unit of steering: enough to clear the first obstacle with a touch held
+        // from the start.
+        ship.turnSpeed = 20f;
         ship.p_system = trail;
         ship.p_explosion = explosion;
         ship.t_score = score;

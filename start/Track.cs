@@ -5,7 +5,7 @@ using UnityEngine;
 /// layer 9 with their top at y = 0, obstacles (10) beside the ship's line for near misses, a boost pad
 /// (14), a ramp (16), a pattern trigger (23), an exit point with its gates and exit trigger (22), an
 /// entry point, a warp gate (29), decorations, and walls across the track near its end.
-/// The ship starts at (0, 8, 0) and flies at x = 0 unless steered.
+/// The ship starts at (0, 8, 0) and flies at x = 0 unless steered, 300 units a second (900 boosted).
 /// </summary>
 static partial class Scene
 {
@@ -37,9 +37,16 @@ static partial class Scene
 
         Box(sector, "Ramp", Ramp, new Vector3(0f, 1f, 1800f), new Vector3(40f, 2f, 40f), true);
 
+        // Entry points: one stands turned on its side and rotates upright, one rises and sinks, once
+        // the ship is 1100..1400 units away; each is put back once the ship is 1100 past it.
         GameObject entry = Child(sector, "EntryPoint", new Vector3(-150f, 20f, 2200f));
+        entry.transform.localRotation = Quaternion.Euler(0f, 0f, 90f);
         entry.AddComponent<EntryPoint>().animation = EntryAnimation.RotateToZero;
         Child(entry.transform, "EntryPointArt");
+        GameObject mover = Child(sector, "EntryPointMove", new Vector3(150f, 20f, 2600f));
+        EntryPoint moving = mover.AddComponent<EntryPoint>();
+        moving.animation = EntryAnimation.MoveTo;
+        moving.movePos = new Vector3(150f, 60f, 2600f);
 
         GameObject ring = Child(sector, "RotatingRing", new Vector3(150f, 40f, 2200f));
         ring.AddComponent<RotateSelf>().rotateAxis = new Vector3(0f, 0f, 10f);
@@ -59,8 +66,8 @@ static partial class Scene
         GameObject gate = Box(warpHolder.transform, "WarpGate", Warp, new Vector3(0f, 20f, 0f), new Vector3(200f, 40f, 40f), true);
         gate.AddComponent<WarpGate>();
 
-        // Walls across the whole track: an unsteered run ends at the first, or at the second when an
-        // invincibility power-up (placed on the ship's line after each sector intro) lets it through.
+        // Walls across the whole track: a run ends at the first, or at the second when an
+        // invincibility power-up lets it through.
         Box(track, "Wall", Obstacle, new Vector3(0f, 20f, 11000f), new Vector3(2000f, 40f, 40f), false);
         Box(track, "EndWall", Obstacle, new Vector3(0f, 20f, 14000f), new Vector3(2000f, 40f, 40f), false);
     }

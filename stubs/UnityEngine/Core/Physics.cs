@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics (host engine, not rebuilt): velocity integration, axis-aligned box overlaps, ray/sphere queries.
+// Stand-in for Unity's physics (host engine, not rebuilt): forces applied in the physics step, velocity integration, axis-aligned box overlaps (a moving body is pushed out of static colliders), ray/sphere queries.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Hosting;
@@ -171,6 +171,7 @@ namespace UnityEngine
                     Collider a = list[i], b = list[j];
                     long key = a.instanceId < b.instanceId ? ((long)a.instanceId << 32) | (uint)b.instanceId : ((long)b.instanceId << 32) | (uint)a.instanceId;
                     now.Add(key);
+                    if (!a.isTrigger && !b.isTrigger && (ra == null || rb == null)) Separate(ra ?? rb, mins[i], maxs[i], mins[j], maxs[j], ra == null);
                     if (touching.Contains(key)) continue;
                     if (a.isTrigger || b.isTrigger)
                     {
@@ -185,6 +186,29 @@ namespace UnityEngine
                 }
             touching = now;
             foreach (Action m in messages) m();
+        }
+
+        // Collision response, for a moving body against a static collider only: the body is moved
+        // out along the axis of least overlap (to touching, so the contact stays) and loses its
+        // velocity into the collider on that axis.
+        private static void Separate(Rigidbody body, Vector3 amin, Vector3 amax, Vector3 bmin, Vector3 bmax, bool bodyIsB)
+        {
+            if (body.isKinematic) return;
+            Vector3 smin = bodyIsB ? bmin : amin, smax = bodyIsB ? bmax : amax;
+            Vector3 omin = bodyIsB ? amin : bmin, omax = bodyIsB ? amax : bmax;
+            int axis = 0;
+            float best = float.PositiveInfinity, push = 0f;
+            for (int k = 0; k < 3; k++)
+            {
+                float up = omax[k] - smin[k], down = smax[k] - omin[k];
+                float d = up < down ? up : -down;
+                if (Math.Abs(d) < best) { best = Math.Abs(d); push = d; axis = k; }
+            }
+            Vector3 move = Vector3.zero;
+            move[axis] = push;
+            body.transform.position = body.transform.position + move;
+            Vector3 v = body.velocity;
+            if (v[axis] * push < 0f) { v[axis] = 0f; body.velocity = v; }
         }
 
         private static bool Overlap(Vector3 amin, Vector3 amax, Vector3 bmin, Vector3 bmax) =>
@@ -246,18 +270,16 @@ namespace UnityEngine
         public void MovePosition(Vector3 p) => transform.position = p;
         public void MoveRotation(Quaternion q) => transform.rotation = q;
 
-        // Applied to the velocity at once (Unity applies it in the next physics step, with the same result).
+        // As in Unity, forces accumulate and are applied in the next physics step, on top of whatever
+        // velocity was set in between (a FixedUpdate that reads the velocity, adds forces and writes
+        // the velocity back keeps them). The change is worked out here with the fixed step.
+        private Vector3 pendingVelocity;
+        private Vector3 pendingAngular;
+
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (m_IsKinematic) return;
-            float dt = Time.fixedDeltaTime;
-            switch (mode)
-            {
-                case ForceMode.Force: m_Velocity += force * (dt / m_Mass); break;
-                case ForceMode.Acceleration: m_Velocity += force * dt; break;
-                case ForceMode.Impulse: m_Velocity += force / m_Mass; break;
-                case ForceMode.VelocityChange: m_Velocity += force; break;
-            }
+            pendingVelocity += Change(force, mode);
         }
 
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
@@ -267,9 +289,20 @@ namespace UnityEngine
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
             if (m_IsKinematic) return;
+            pendingAngular += Change(torque, mode);
+        }
+
+        // Force: F/mass*dt, Acceleration: a*dt, Impulse: F/mass, VelocityChange: v.
+        private Vector3 Change(Vector3 v, ForceMode mode)
+        {
             float dt = Time.fixedDeltaTime;
-            m_AngularVelocity += mode == ForceMode.Force ? torque * (dt / m_Mass) : mode == ForceMode.Acceleration ? torque * dt
-                : mode == ForceMode.Impulse ? torque / m_Mass : torque;
+            switch (mode)
+            {
+                case ForceMode.Force: return v * (dt / m_Mass);
+                case ForceMode.Acceleration: return v * dt;
+                case ForceMode.Impulse: return v / m_Mass;
+                default: return v;
+            }
         }
 
         public void Sleep() { }
@@ -277,7 +310,11 @@ namespace UnityEngine
 
         internal void Integrate(float dt)
         {
+            Vector3 added = pendingVelocity, spin = pendingAngular;
+            pendingVelocity = pendingAngular = Vector3.zero;
             if (m_IsKinematic) return;
+            m_Velocity += added;
+            m_AngularVelocity += spin;
             if (m_UseGravity) m_Velocity += Physics.gravity * dt;
             if (m_Drag > 0f) m_Velocity *= Math.Max(0f, 1f - m_Drag * dt);
             if (m_AngularDrag > 0f) m_AngularVelocity *= Math.Max(0f, 1f - m_AngularDrag * dt);

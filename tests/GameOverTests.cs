@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The end of a run, driven through the built start: crash, continue, end run, restart, main menu,
+// quests and replay ghosts.
+public class GameOverTests
+{
+    const string Play = "frames 30; click ButtonPlay; frames 300; ";
+    const string Crash = "key Q; frames 400; ";
+
+    /// <summary>The text of the first screen line whose path ends with /name (null if none).</summary>
+    static string Text(string screen, string name)
+    {
+        Match m = Regex.Match(screen, "/" + Regex.Escape(name) + ": (.*)");
+        return m.Success ? m.Groups[1].Value.Trim() : null;
+    }
+
+    /// <summary>Every `screen` block of an output: the "path: text" lines just before each "--".</summary>
+    static string[] Screens(string output)
+    {
+        var screens = new System.Collections.Generic.List<string>();
+        string block = "";
+        foreach (string line in output.Split('\n'))
+        {
+            if (line == "--")
+            {
+                screens.Add(block);
+            }
+            block = Regex.IsMatch(line, "^[^:]*/[^:]*: ") ? block + line + "\n" : "";
+        }
+        return screens.ToArray();
+    }
+
+    static int Number(string text)
+    {
+        return int.Parse(Regex.Replace(text, "[^0-9]", ""));
+    }
+
+    static JObject Record(string prefs, string key)
+    {
+        return JObject.Parse((string)JObject.Parse(File.ReadAllText(prefs))[key]);
+    }
+
+    [Fact]
+    public void CrashShowsTheContinuePanelAfterTheCrashSequenceAndSavesTheRun()
+    {
+        string prefs = GameRun.NewPrefs();
+        string output = GameRun.Start(prefs, Play + "screen; key Q; frames 60; screen; frames 340; screen; click ButtonEndRun; frames 60; quit");
+        string[] screens = Screens(output);
+        int distance = Number(Text(screens[0], "TextDistance"));
+        int sector = Number(Text(screens[0], "TextSector"));
+
+        Assert.Null(Text(screens[1], "TextContinueTimer"));
+        Assert.Equal("CONTINUE?", Text(screens[2], "TextContinue"));
+        Assert.InRange(Number(Text(screens[2], "TextContinueTimer")), 1, 5);
+
+        string menu = GameRun.LastScreen(GameRun.Start(prefs, "frames 30; screen; quit"));
+        Assert.InRange(Number(Text(menu, "TextBestDistance")), distance, distance + 50);
+        Assert.True(Number(Text(menu, "TextHighScore")) >= distance);
+        Assert.Equal(sector, Number(Text(menu, "TextStatSector")));
+        Assert.Equal("1", Text(menu, "TextStatShipDestroyed"));
+        Assert.Contains("TextPercentage: 100 %", menu);
+        Assert.InRange(Record(prefs, "PlayerData").Value<float>("lastRunScore"), distance, distance + 50);
+    }
+
+    [Fact]
+    public void EachContinueButtonWorksOnceAndTheFailedAdEndsTheRun()
+    {
+        string prefs = GameRun.NewPrefs();
+        File.WriteAllText(prefs, "{\"PlayerData\":\"{\\\"orbCollected\\\":600.0,\\\"name\\\":\\\"PlayerData\\\"}\"}");
+        string output = GameRun.Start(prefs, Play + Crash + "screen; click ButtonFree; frames 80; screen; frames 100; screen; "
+            + Crash + "click ButtonFree; click ButtonOrbs; frames 120; screen; "
+            + Crash + "click ButtonOrbs; click ButtonAds; frames 60; screen; quit");
+        string[] screens = Screens(output);
+
+        Assert.NotNull(Text(screens[0], "ButtonFree/Text"));
+        Assert.Equal("INVINCIBLE!", Text(screens[1], "TextStatus"));
+        Assert.True(Number(Text(screens[2], "TextDistance")) > Number(Text(screens[1], "TextDistance")));
+        Assert.Null(Text(screens[2], "TextContinueTimer"));
+        Assert.Single(Regex.Matches(output, "Button Clicked: ButtonFree"));
+        Assert.Single(Regex.Matches(output, "Button Clicked: ButtonOrbs"));
+        Assert.Null(Text(screens[3], "TextContinue"));
+        Assert.Equal(100f, Record(prefs, "PlayerData").Value<float>("orbCollected"));
+
+        Assert.Contains("Button Clicked: ButtonAds", output);
+        Assert.Equal("GAME OVER", Text(screens[4], "TextGameOver"));
+        Assert.Null(Text(screens[4], "TextContinue"));
+    }
+
+    [Fact]
+    public void CountdownRunningOutShowsTheGameOverPanelAndCreditsMissionsOnce()
+    {
+        string prefs = GameRun.NewPrefs();
+        string output = GameRun.Start(prefs, "frames 30; click ButtonPlay; frames 240; screen; frames 60; key Q; frames 500; screen; frames 200; screen; quit");
+        string[] screens = Screens(output);
+
+        Assert.EndsWith("- COMPLETED!", Text(screens[0], "TextMissionCompleted"));
+        Assert.NotNull(Text(screens[1], "TextContinueTimer"));
+        Assert.Null(Text(screens[2], "TextContinueTimer"));
+        Assert.Equal(Text(screens[0], "TextSector"), Text(screens[2], "TextSectorTravelled"));
+        Assert.Contains("ButtonRestart/Text: RESTART", screens[2]);
+
+        string[] finished = Regex.Matches(output, "Finished Mission (\\d+)").Select(m => m.Groups[1].Value).ToArray();
+        Assert.True(finished.Length >= 2);
+        Assert.Equal(finished.Distinct(), finished);
+        Assert.Equal(1, Record(prefs, "Mission" + finished[0]).Value<int>("isFinished"));
+    }
+
+    [Fact]
+    public void RestartStartsANewRunFromTheStartLine()
+    {
+        string output = GameRun.Start(GameRun.NewPrefs(), Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 40; screen; frames 120; screen; quit");
+        string[] screens = Screens(output);
+
+        Assert.Contains("Restart", output);
+        Assert.Null(Text(screens[0], "TextSectorTravelled"));
+        Assert.InRange(Number(Text(screens[0], "TextDistance")), 1, 400);
+        Assert.Equal("1x", Text(screens[0], "TextMultiplier"));
+        Assert.Equal("SECTOR 1", Text(screens[0], "TextSector"));
+        Assert.True(Number(Text(screens[1], "TextDistance")) > Number(Text(screens[0], "TextDistance")));
+    }
+
+    [Fact]
+    public void MainMenuShowsTheRunsResultsAndPlaysAgain()
+    {
+        string output = GameRun.Start(GameRun.NewPrefs(), Play + "screen; " + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; click ButtonPlay; frames 60; screen; quit");
+        string[] screens = Screens(output);
+        int distance = Number(Text(screens[0], "TextDistance"));
+
+        Assert.Equal("PLAY", Text(screens[1], "ButtonPlay/Text"));
+        Assert.Null(Text(screens[1], "TextSectorTravelled"));
+        Assert.InRange(Number(Text(screens[1], "TextBestDistance")), distance, distance + 50);
+        Assert.Equal("1", Text(screens[1], "TextStatShipDestroyed"));
+        Assert.Contains("TextPercentage: 100 %", screens[1]);
+        Assert.Contains("Buddy: GetScores", output.Substring(output.IndexOf("clicked ButtonMain")));
+        Assert.Equal("SECTOR 1", Text(screens[2], "TextSector"));
+    }
+
+    [Fact]
+    public void QuestsMetInTheRunAreCompletedWhenItStops()
+    {
+        string prefs = GameRun.NewPrefs();
+        string output = GameRun.Start(prefs, Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 300; "
+            + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; click ButtonRewardMastery; frames 30; screen; quit");
+        string[] screens = Screens(output);
+
+        Assert.Contains("Completed Quest 0", output);
+        Assert.Contains("Completed Quest 1", output);
+        Assert.Equal("2/7", Text(screens[0], "QuestMastery/TextQuestCount"));
+        Assert.Equal("LONG HAUL", Text(screens[0], "QuestMastery/TextTitle"));
+        Assert.Equal("CLAIM", Text(screens[0], "ButtonRewardMastery/Text"));
+        Assert.Equal(0, Record(prefs, "Quest1").Value<int>("isFinished"));
+        Assert.True(Number(Text(screens[1], "Profile/TextOrbs")) > Number(Text(screens[0], "Profile/TextOrbs")));
+    }
+
+    [Fact]
+    public void TheLastAndBestRunsAreKeptAndMarkedOnTheNextRun()
+    {
+        string prefs = GameRun.NewPrefs();
+        string end = Crash + "click ButtonEndRun; frames 60; click ButtonRestart; ";
+        string output = GameRun.Start(prefs, Play + end + "frames 150; " + end + "frames 60; screen; quit");
+        JObject saved = JObject.Parse(File.ReadAllText(prefs));
+        string screen = GameRun.LastScreen(output);
+
+        float lastEnd = FilmEnd((string)saved["LastRunFilm"]);
+        float bestEnd = FilmEnd((string)saved["BestRunFilm"]);
+        Assert.InRange(lastEnd, 300f, bestEnd - 1000f);
+        Assert.InRange(bestEnd, Record(prefs, "PlayerData").Value<float>("shipBestDistance") - 50f, float.MaxValue);
+        Assert.Equal(Math.Round(lastEnd), Number(Text(screen, "TextLastRun")));
+        Assert.Equal(Math.Round(bestEnd), Number(Text(screen, "TextHighScore")));
+    }
+
+    /// <summary>The distance of a film's last frame (frames are [distance, {id: {x, y, z, ...}}], then the names).</summary>
+    static float FilmEnd(string json)
+    {
+        JArray film = JArray.Parse(json);
+        Assert.Equal("Ship", (string)film.Last[0]);
+        return film.Take(film.Count - 1).Max(f => (float)f[0]);
+    }
+}

@@ -1,0 +1,177 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// A run from the main menu on the short fixed track (start/Track.cs), played through the start
+// program: the ship starts at z = 0 and flies 300 units a second, near misses at z = 700 and 1400,
+// a boost pad at 1000, a ramp at 1800, the exit point at 3000 and the warp gate at 3800.
+public class RunTests
+{
+    const string Play = "frames 30; click ButtonPlay; ";
+
+    static string Run(string script, params string[] args)
+    {
+        return GameRun.Start(GameRun.NewPrefs(), script, args);
+    }
+
+    /// <summary>The output up to each `screen` block's end, block by block (the log lines before a
+    /// block come with it; only the block's lines name a path).</summary>
+    static string[] Screens(string output)
+    {
+        return output.Split("\n--");
+    }
+
+    /// <summary>The text of the HUD label NAME in a screen block, null when it is not shown.</summary>
+    static string Text(string screen, string name)
+    {
+        Match m = Regex.Match(screen, "/" + Regex.Escape(name) + ": (.*)");
+        return m.Success ? m.Groups[1].Value.Trim() : null;
+    }
+
+    static int Number(string screen, string name)
+    {
+        return int.Parse(Text(screen, name), NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+    }
+
+    [Fact]
+    public void RunStartsFromTheMenuAndCountsDistanceScoreAndMissions()
+    {
+        string output = Run("frames 30; screen; click ButtonPlay; frames 20; screen; frames 40; screen; frames 300; screen");
+        string[] s = Screens(output);
+
+        Assert.Null(Text(s[0], "TextSector"));
+        // The HUD is fading in.
+        Assert.Equal("SECTOR 1", Text(s[1], "TextSector"));
+        Assert.True(Number(s[2], "TextDistance") > Number(s[1], "TextDistance"));
+        Assert.True(Number(s[2], "TextScore") > Number(s[1], "TextScore"));
+        Assert.True(Number(s[1], "TextDistance") > 0);
+        // Each daily mission set holds a distance, sector, multiplier or jump mission, which this
+        // stretch completes: its target was registered for the run.
+        Assert.Matches(" - COMPLETED!$", Text(s[3], "TextMissionCompleted"));
+        Assert.Contains("Finished Mission", output);
+    }
+
+    [Fact]
+    public void NearMissBoostPadRampAndSteering()
+    {
+        string output = Run(Play + "frames 144; screen; frames 62; screen; frames 60");
+        string[] s = Screens(output);
+        Assert.Equal("NEAR MISS!", Text(s[0], "TextStatus"));
+        Assert.Equal("5000", Text(s[0], "TextStatusInfo"));
+        Assert.Equal("1x", Text(s[0], "TextMultiplier"));
+        Assert.Equal("BOOST!", Text(s[1], "TextStatus"));
+        Assert.Equal("10000", Text(s[1], "TextStatusInfo"));
+        Assert.Equal("2x", Text(s[1], "TextMultiplier"));
+        // The ramp after the pad launches one jump.
+        Assert.Single(Regex.Matches(output, "^jumping$", RegexOptions.Multiline));
+
+        // Held left from the start, the ship flies wide of the pad and the ramp.
+        output = Run(Play + "touch left 30; frames 180; screen; frames 90");
+        string steered = GameRun.LastScreen(output);
+        Assert.True(Number(steered, "TextDistance") > 1000);
+        Assert.Null(Text(steered, "TextStatus"));
+        Assert.Equal("1x", Text(steered, "TextMultiplier"));
+        Assert.DoesNotContain("jumping", output);
+    }
+
+    // Seeds: the runs below depend on where the random rows, power-ups and enemies land; any
+    // change to what draws random numbers before them needs the seeds or the steering picked anew.
+
+    [Fact]
+    public void OrbRowsAndMagnet()
+    {
+        // Seed 0: an orb row at x = -46 (z 400..600) and a magnet at x = -26, z = 1200.
+        string output = Run(Play + "frames 10; touch left 6; frames 115; screen; touch right 4; frames 116; touch right 3; screen; "
+            + "key L; frames 381; screen");
+        string[] s = Screens(output);
+        Assert.Equal("3 ORBS", Text(s[0], "TextOrbCount"));
+        Assert.Equal("MAGNET!", Text(s[1], "TextStatus"));
+        // Key L's sector intro lays a new row at random x; the magnet brings it to the ship,
+        // and the tenth orb raises the multiplier.
+        Assert.Equal("11 ORBS", Text(s[2], "TextOrbCount"));
+        Assert.Equal("2x", Text(s[2], "TextMultiplier"));
+        Assert.InRange(double.Parse(Text(s[2], "MagnetTimer"), CultureInfo.InvariantCulture), 0.1, 7.9);
+    }
+
+    [Fact]
+    public void InvincibilityCarriesTheShipThroughAnObstacle()
+    {
+        // Seed 18: an invincibility power-up at x = 16, z = 1200; right after it the ship is
+        // steered through the obstacle at x = -25, z = 1400.
+        const string script = Play + "frames 145; touch right 2; frames 66; screen; touch left 6; frames 20; screen; frames 60; screen";
+        string output = Run(script, "--seed", "18");
+        string[] s = Screens(output);
+        Assert.Equal("INVINCIBLE!", Text(s[0], "TextStatus"));
+        Assert.Equal("10000", Text(s[0], "TextStatusInfo"));
+        Assert.True(double.Parse(Text(s[1], "InvinsibleTimer"), CultureInfo.InvariantCulture)
+            > double.Parse(Text(s[2], "InvinsibleTimer"), CultureInfo.InvariantCulture));
+        Assert.True(Number(s[2], "TextDistance") > 2000);
+        Assert.DoesNotContain("<b>GameOver</b>", output);
+
+        // Seed 0 puts a magnet elsewhere: the same flight ends at the obstacle.
+        Assert.Contains("<b>GameOver</b>", Run(script));
+    }
+
+    [Fact]
+    public void EnemiesAreOvertakenAndShotDown()
+    {
+        // Seed 22: the boosted ship passes the first enemy before the exit point; an enemy that
+        // swoops in after the warp lands ahead of the ship's line and is locked, shot and killed.
+        string output = Run(Play + "frames 365; screen; frames 860; screen; frames 30; screen", "--seed", "22");
+        string[] s = Screens(output);
+        Assert.Equal("OVERTAKE!", Text(s[0], "TextStatus"));
+        Assert.Null(Text(s[1], "enemyScoreText"));
+        Assert.Contains("Enemy killed at", s[2]);
+        Assert.Equal("500", Text(s[2], "enemyScoreText"));
+        // Its scattered orbs fly to the ship.
+        Assert.Equal("10 ORBS", Text(s[2], "TextOrbCount"));
+    }
+
+    [Fact]
+    public void ExitPointChangesTheSectorAndKeyLJumpsToSeven()
+    {
+        string prefs = GameRun.NewPrefs();
+        string output = GameRun.Start(prefs, Play + "frames 300; screen; frames 60; screen; key L; frames 5; screen; key Q; frames 30; quit");
+        string[] s = Screens(output);
+        Assert.Equal("SECTOR 1", Text(s[0], "TextSector"));
+        Assert.Equal("SECTOR 2", Text(s[1], "TextSector"));
+        Assert.Equal("SECTOR 7", Text(s[2], "TextSector"));
+        // The crash saves the records: sector 7 is the farthest reached.
+        Assert.Contains("farthestSector\\\":7.0", File.ReadAllText(prefs));
+    }
+
+    [Fact]
+    public void WarpGateSurgesTheShipToSectorThree()
+    {
+        string output = Run(Play + "frames 420; screen; frames 240; screen");
+        string[] s = Screens(output);
+        Assert.Contains("Starting Warp", output);
+        Assert.Equal("SECTOR 2", Text(s[0], "TextSector"));
+        Assert.Equal("SECTOR 3", Text(s[1], "TextSector"));
+        // TerrainManager's warp distance is 5000.
+        Assert.True(Number(s[1], "TextDistance") >= 5000);
+    }
+
+    [Fact]
+    public void PrototypeHovercraftSteersBoostsJumpsAndCrashes()
+    {
+        // Unsteered it meets the first obstacle (z = 80) and stops there.
+        string output = Run("frames 120; screen; frames 60; screen", "--scene", "prototype");
+        string[] s = Screens(output);
+        Assert.Contains("Hit it", output);
+        Assert.Equal(Text(s[0], "TextScore"), Text(s[1], "TextScore"));
+        Assert.InRange(int.Parse(Text(s[1], "TextScore")), 70, 80);
+
+        // A held left touch takes it past the obstacle; Space boosts it into the thousands.
+        output = Run("touch left 90; key Space; frames 120; screen", "--scene", "prototype");
+        Assert.DoesNotContain("Hit it", output);
+        Assert.Matches("^[0-9],[0-9]{3}$", Text(GameRun.LastScreen(output), "TextScore"));
+
+        // Tab lifts it over the obstacle.
+        output = Run("frames 20; key Tab; frames 130; screen", "--scene", "prototype");
+        Assert.DoesNotContain("Hit it", output);
+        Assert.True(int.Parse(Text(GameRun.LastScreen(output), "TextScore"), NumberStyles.AllowThousands) > 200);
+    }
+}
