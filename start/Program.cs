@@ -1,6 +1,6 @@
 // The start does the Unity host's part: it builds the scene Unity would load (the scene file and the
 // prefabs, in code, art left out), runs the player loop of the stand-in engine, and takes typed commands
-// (frames, click, key, touch, screen, quit) from a script file or stdin.
+// (frames, click, key, touch, screen, pose, quit) from a script file or stdin.
 using System;
 using System.IO;
 using System.Text;
@@ -109,6 +109,9 @@ static class Program
             case "touch":
                 Touch(words[1], int.Parse(words[2]));
                 break;
+            case "pose":
+                Pose(words[1]);
+                break;
             case "screen":
                 Screen();
                 break;
@@ -139,6 +142,18 @@ static class Program
             }
         }
         Console.WriteLine("no active button " + name);
+    }
+
+    /// <summary>Prints where the active objects named name stand: local position and local euler angles.</summary>
+    static void Pose(string name)
+    {
+        foreach (GameObject go in Runtime.SceneObjects())
+        {
+            if (go.name == name && go.activeInHierarchy)
+            {
+                Console.WriteLine(PathOf(go.transform) + " pose " + go.transform.localPosition.ToString("F2") + " " + go.transform.localEulerAngles);
+            }
+        }
     }
 
     /// <summary>Holds one stationary touch on the left or right half for n frames (Began on the first).</summary>

@@ -154,6 +154,39 @@ public class RunTests
         Assert.True(Number(s[1], "TextDistance") >= 5000);
     }
 
+    /// <summary>The pose lines of NAME in the output, in order.</summary>
+    static string[] Poses(string output, string name)
+    {
+        MatchCollection m = Regex.Matches(output, "/" + Regex.Escape(name) + " pose (.*)");
+        string[] poses = new string[m.Count];
+        for (int i = 0; i < m.Count; i++)
+        {
+            poses[i] = m[i].Groups[1].Value.Trim();
+        }
+        return poses;
+    }
+
+    [Fact]
+    public void TrackPiecesAnimateNearTheShipAndResetPastIt()
+    {
+        // The entry points animate once the ship is 1100..1400 units short of them (z 2200 and
+        // 2600), and are put back once it is 1100 past them.
+        string output = Run(Play + "frames 20; pose EntryPoint; pose EntryPointMove; pose RotatingRing; pose Camera; "
+            + "frames 20; pose RotatingRing; pose Camera; frames 280; pose EntryPoint; pose EntryPointMove; frames 640; pose EntryPoint");
+        string[] entry = Poses(output, "EntryPoint");
+        string[] mover = Poses(output, "EntryPointMove");
+        string[] ring = Poses(output, "RotatingRing");
+        string[] cam = Poses(output, "Camera");
+
+        Assert.EndsWith("(0.0, 0.0, 90.0)", entry[0]);
+        Assert.EndsWith("(0.0, 0.0, 0.0)", entry[1]);
+        Assert.EndsWith("(0.0, 0.0, 90.0)", entry[2]);
+        Assert.StartsWith("(150.00, 20.00,", mover[0]);
+        Assert.DoesNotMatch("^\\(150.00, 20.00,", mover[1]);
+        Assert.NotEqual(ring[0], ring[1]);
+        Assert.NotEqual(cam[0], cam[1]);
+    }
+
     [Fact]
     public void PrototypeHovercraftSteersBoostsJumpsAndCrashes()
     {
