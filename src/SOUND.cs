@@ -4,5 +4,4 @@
 public static class SOUND
 {
     public const string SFX_BATTLE = "SFX_Battle";
-    public const string SFX_MAIN = "SFX_Main";
 }

@@ -13,17 +13,13 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease
-    {
-        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InBack, OutBack, InOutBack
-    }
+    public enum Ease { Linear, InSine, OutQuad, OutQuint, InBack, OutBack }
 
     public enum LoopType { Restart, Yoyo, Incremental }
 
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast, FastBeyond360, LocalAxisAdd }
 
-    public enum UpdateType { Normal, Late, Fixed }
+    public enum UpdateType { Normal, Fixed }
 
     public abstract class Tween
     {
@@ -378,11 +374,6 @@ namespace DG.Tweening
             TweenManager.Update(UpdateType.Normal, Time.deltaTime, Time.unscaledDeltaTime);
         }
 
-        void LateUpdate()
-        {
-            TweenManager.Update(UpdateType.Late, Time.deltaTime, Time.unscaledDeltaTime);
-        }
-
         void FixedUpdate()
         {
             TweenManager.Update(UpdateType.Fixed, Time.fixedDeltaTime * Time.timeScale, Time.fixedDeltaTime);
@@ -534,15 +525,15 @@ namespace DG.Tweening
         }
 
         // Rotation to euler angles: Fast takes the short way per axis, FastBeyond360 interpolates the angles as given,
-        // the AxisAdd modes add the rotation to the one the target had when the tween started.
+        // LocalAxisAdd adds the rotation to the one the target had when the tween started.
         internal static Tweener Rotation(object target, Func<Quaternion> get, Action<Quaternion> set, Vector3 end,
             float duration, RotateMode mode)
         {
-            if (mode == RotateMode.LocalAxisAdd || mode == RotateMode.WorldAxisAdd)
+            if (mode == RotateMode.LocalAxisAdd)
             {
                 Quaternion q0 = new Quaternion(0f, 0f, 0f, 1f);
                 return Make(target, () => { q0 = get(); return new Vector3(0f, 0f, 0f); },
-                    v => set(mode == RotateMode.LocalAxisAdd ? Multiply(q0, Quaternion.Euler(v)) : Multiply(Quaternion.Euler(v), q0)),
+                    v => set(Multiply(q0, Quaternion.Euler(v))),
                     end, duration, Lerp);
             }
             Func<Vector3, Vector3, Vector3> adjust = null;
@@ -609,46 +600,18 @@ namespace DG.Tweening
             {
                 case Ease.Linear: return t;
                 case Ease.InSine: return 1f - (float)Math.Cos(t * Math.PI / 2);
-                case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
-                case Ease.InOutSine: return -0.5f * ((float)Math.Cos(Math.PI * t) - 1f);
-                case Ease.InQuad: return In(t, 2);
-                case Ease.InOutQuad: return InOut(t, 2);
-                case Ease.InCubic: return In(t, 3);
-                case Ease.OutCubic: return Out(t, 3);
-                case Ease.InOutCubic: return InOut(t, 3);
-                case Ease.InQuart: return In(t, 4);
-                case Ease.OutQuart: return Out(t, 4);
-                case Ease.InOutQuart: return InOut(t, 4);
-                case Ease.InQuint: return In(t, 5);
                 case Ease.OutQuint: return Out(t, 5);
-                case Ease.InOutQuint: return InOut(t, 5);
                 case Ease.InBack: return t * t * ((BackOvershoot + 1f) * t - BackOvershoot);
                 case Ease.OutBack:
                     t -= 1f;
                     return t * t * ((BackOvershoot + 1f) * t + BackOvershoot) + 1f;
-                case Ease.InOutBack:
-                    const float s = BackOvershoot * 1.525f;
-                    t *= 2f;
-                    if (t < 1f) return 0.5f * (t * t * ((s + 1f) * t - s));
-                    t -= 2f;
-                    return 0.5f * (t * t * ((s + 1f) * t + s) + 2f);
-                default: return Out(t, 2); // OutQuad, Unset
+                default: return Out(t, 2); // OutQuad
             }
-        }
-
-        static float In(float t, int p)
-        {
-            return (float)Math.Pow(t, p);
         }
 
         static float Out(float t, int p)
         {
             return 1f - (float)Math.Pow(1f - t, p);
-        }
-
-        static float InOut(float t, int p)
-        {
-            return t < 0.5f ? 0.5f * (float)Math.Pow(2f * t, p) : 1f - 0.5f * (float)Math.Pow(2f - 2f * t, p);
         }
     }
 }

@@ -126,15 +126,6 @@ namespace MiniJSON
                 case double d:
                     WriteFloating(sb, d.ToString("R", CultureInfo.InvariantCulture));
                     break;
-                case decimal m:
-                    WriteFloating(sb, m.ToString(CultureInfo.InvariantCulture));
-                    break;
-                case char c:
-                    WriteString(sb, c.ToString());
-                    break;
-                case Enum en:
-                    WriteString(sb, en.ToString());
-                    break;
                 case sbyte _: case byte _: case short _: case ushort _: case int _: case uint _: case long _: case ulong _:
                     sb.Append(((IFormattable)value).ToString(null, CultureInfo.InvariantCulture));
                     break;

@@ -11,10 +11,6 @@ namespace Bingo.Talrorex
         private M _model;
         private V _view;
 
-        protected BasicController()
-        {
-        }
-
         /// <summary>
         /// Looked up again on access while missing, so a subclass that skips Awake still gets it.
         /// </summary>

@@ -10,10 +10,6 @@ namespace Bingo.Talrorex
     /// </summary>
     public abstract class BasicModel : Model
     {
-        protected BasicModel()
-        {
-        }
-
         public BasicData data { get; protected set; }
 
         public virtual bool dataIncluded { get { return false; } }

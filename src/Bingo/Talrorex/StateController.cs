@@ -11,10 +11,6 @@ namespace Bingo.Talrorex
     {
         private State _state;
 
-        public StateController() : base()
-        {
-        }
-
         /// <summary>
         /// Created on first access, so a machine built before this controller wakes can still
         /// start with it.

@@ -7,10 +7,6 @@ namespace Bingo.Talrorex
     /// </summary>
     public abstract class StateModel : BasicUIModel
     {
-        protected StateModel()
-        {
-        }
-
         /// <summary>
         /// State names are registered globally (a second State with the same name throws), so
         /// each state controller needs its own name. The default is the GameObject name.

@@ -11,10 +11,6 @@ namespace Bingo.Talrorex
     {
         private CanvasGroup stateCanvasGroup;
 
-        protected StateView()
-        {
-        }
-
         /// <summary>
         /// Fills the [Inject] properties (through View.Awake). Subclasses that declare their own
         /// Awake must call base.Awake().

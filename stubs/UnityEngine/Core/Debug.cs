@@ -6,19 +6,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogWarning(object message) => Write("WARNING: ", message);
-        public static void LogWarning(object message, Object context) => Write("WARNING: ", message);
         public static void LogError(object message) => Write("ERROR: ", message);
-        public static void LogError(object message, Object context) => Write("ERROR: ", message);
         public static void LogException(Exception exception) => Write("ERROR: ", exception);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write("ERROR: ", string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write("WARNING: ", string.Format(format, args));
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 
         // An exception prints as one line (type, message, first frame); the full trace goes to stderr.
         private static void Write(string prefix, object message)

@@ -12,8 +12,6 @@ namespace UnityEngine
         internal bool isAssetRoot;      // set by Runtime.RegisterPrefab
         private int m_Layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false) { }
 
         // Unity's form: new GameObject("Panel", typeof(RectTransform), typeof(Image)).
@@ -42,7 +40,6 @@ namespace UnityEngine
         }
 
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
 
         public bool activeSelf => m_ActiveSelf;
 
@@ -110,8 +107,6 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         // Depth first, the object itself first; inactive objects only when includeInactive.
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -141,14 +136,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> list = new List<T>();
-            for (Transform t = transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy) list.AddRange(t.m_GameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
         // Active scene objects only. A name with '/' is a path ("/Root/Child" from a root object).
         public static GameObject Find(string name)
         {
@@ -169,13 +156,6 @@ namespace UnityEngine
                 Transform found = go.transform.FindActive(path.Substring(slash + 1));
                 if (found != null) return found.gameObject;
             }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Runtime.LiveObjects())
-                if (go.activeInHierarchy && go.tag == tag) return go;
             return null;
         }
     }

@@ -17,8 +17,6 @@ namespace UnityEngine
             set { m_Name = value ?? ""; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && destroyed);
@@ -43,38 +41,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original) => Cloner.Clone(original);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            Object clone = Cloner.Clone(original);
-            Cloner.RootOf(clone)?.transform.SetParent(parent, false);
-            return clone;
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object clone = Cloner.Clone(original);
-            GameObject root = Cloner.RootOf(clone);
-            if (root != null)
-            {
-                root.transform.position = position;
-                root.transform.rotation = rotation;
-            }
-            return clone;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation);
-
         public static void DestroyImmediate(Object obj) => Runtime.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Runtime.DestroyNow(obj);
-
-        // Destroy happens at the end of the current frame (as in Unity), or after t seconds of scaled time.
-        public static void Destroy(Object obj) => Runtime.DestroyLater(obj, 0f);
-        public static void Destroy(Object obj, float t) => Runtime.DestroyLater(obj, t);
-
-        public static void DontDestroyOnLoad(Object target) { }
 
         // Sees components on active scene objects only (not prefabs, not destroyed).
         public static T FindObjectOfType<T>() where T : Object
@@ -82,21 +49,6 @@ namespace UnityEngine
             foreach (Component c in Runtime.AllComponents())
                 if (c is T t && c.gameObject.activeInHierarchy) return t;
             return null;
-        }
-
-        public static Object FindObjectOfType(System.Type type)
-        {
-            foreach (Component c in Runtime.AllComponents())
-                if (type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy) return c;
-            return null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> list = new List<T>();
-            foreach (Component c in Runtime.AllComponents())
-                if (c is T t && c.gameObject.activeInHierarchy) list.Add(t);
-            return list.ToArray();
         }
     }
 }

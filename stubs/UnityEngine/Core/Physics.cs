@@ -5,12 +5,11 @@ using UnityEngine.Hosting;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
@@ -29,9 +28,6 @@ namespace UnityEngine
     public class ContactPoint
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
     }
 
     // What one side of a contact is told about the other side.
@@ -42,7 +38,6 @@ namespace UnityEngine
         public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
         public GameObject gameObject => transform?.gameObject;
         public ContactPoint[] contacts { get; internal set; }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 
     public static class Physics
@@ -77,14 +72,6 @@ namespace UnityEngine
             return n;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
-        {
-            Collider[] buffer = new Collider[1024];
-            int n = OverlapSphereNonAlloc(position, radius, buffer, layerMask);
-            Array.Resize(ref buffer, n);
-            return buffer;
-        }
-
         private static IEnumerable<Collider> Queryable(int layerMask)
         {
             foreach (Collider c in Runtime.Live<Collider>())
@@ -104,24 +91,21 @@ namespace UnityEngine
             {
                 c.GetBox(out Vector3 min, out Vector3 max);
                 Vector3 grow = new Vector3(radius, radius, radius);
-                if (!Slab(origin, dir, min - grow, max + grow, out float t, out int axis)) continue;
+                if (!Slab(origin, dir, min - grow, max + grow, out float t)) continue;
                 if (t > maxDistance || t >= best) continue;
                 best = t;
                 hit = true;
-                Vector3 normal = Vector3.zero;
-                normal[axis] = dir[axis] > 0f ? -1f : 1f;
                 Vector3 center = origin + dir * t;
                 Vector3 point = radius > 0f ? Vector3.Min(Vector3.Max(center, min), max) : center;
-                hitInfo = new RaycastHit { point = point, normal = normal, distance = t, collider = c };
+                hitInfo = new RaycastHit { point = point, distance = t, collider = c };
             }
             return hit;
         }
 
         // Entry distance of the ray into the box (false when missing it or starting inside).
-        private static bool Slab(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float tEnter, out int enterAxis)
+        private static bool Slab(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float tEnter)
         {
             tEnter = float.NegativeInfinity;
-            enterAxis = 0;
             float tExit = float.PositiveInfinity;
             for (int i = 0; i < 3; i++)
             {
@@ -132,7 +116,7 @@ namespace UnityEngine
                 }
                 float t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
                 if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
-                if (t1 > tEnter) { tEnter = t1; enterAxis = i; }
+                if (t1 > tEnter) tEnter = t1;
                 if (t2 < tExit) tExit = t2;
             }
             return tEnter <= tExit && tEnter >= 0f;
@@ -220,12 +204,10 @@ namespace UnityEngine
             self.GetBox(out Vector3 min, out Vector3 max);
             Vector3 center = (min + max) * 0.5f;
             Vector3 point = Vector3.Min(Vector3.Max(center, otherMin), otherMax);
-            Vector3 rel = (self.attachedRigidbody?.velocity ?? Vector3.zero) - (other.attachedRigidbody?.velocity ?? Vector3.zero);
             return new Collision
             {
                 collider = other,
-                relativeVelocity = rel,
-                contacts = new[] { new ContactPoint { point = point, normal = (center - point).normalized, thisCollider = self, otherCollider = other } },
+                contacts = new[] { new ContactPoint { point = point } },
             };
         }
 
@@ -253,28 +235,19 @@ namespace UnityEngine
         [SerializeField] private bool m_IsKinematic;
         [SerializeField] private bool m_UseGravity = true;
         [SerializeField] private float m_Mass = 1f;
-        [SerializeField] private float m_Drag;
-        [SerializeField] private float m_AngularDrag = 0.05f;
 
         public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
         public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
-        public float mass { get { return m_Mass; } set { m_Mass = value <= 0f ? 1e-7f : value; } }
-        public float drag { get { return m_Drag; } set { m_Drag = value; } }
-        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion q) => transform.rotation = q;
 
         // As in Unity, forces accumulate and are applied in the next physics step, on top of whatever
         // velocity was set in between (a FixedUpdate that reads the velocity, adds forces and writes
         // the velocity back keeps them). The change is worked out here with the fixed step.
         private Vector3 pendingVelocity;
-        private Vector3 pendingAngular;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -282,17 +255,9 @@ namespace UnityEngine
             pendingVelocity += Change(force, mode);
         }
 
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * force, mode);
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (m_IsKinematic) return;
-            pendingAngular += Change(torque, mode);
-        }
-
-        // Force: F/mass*dt, Acceleration: a*dt, Impulse: F/mass, VelocityChange: v.
+        // Force: F/mass*dt, Acceleration: a*dt, Impulse: F/mass.
         private Vector3 Change(Vector3 v, ForceMode mode)
         {
             float dt = Time.fixedDeltaTime;
@@ -305,19 +270,13 @@ namespace UnityEngine
             }
         }
 
-        public void Sleep() { }
-        public void WakeUp() { }
-
         internal void Integrate(float dt)
         {
-            Vector3 added = pendingVelocity, spin = pendingAngular;
-            pendingVelocity = pendingAngular = Vector3.zero;
+            Vector3 added = pendingVelocity;
+            pendingVelocity = Vector3.zero;
             if (m_IsKinematic) return;
             m_Velocity += added;
-            m_AngularVelocity += spin;
             if (m_UseGravity) m_Velocity += Physics.gravity * dt;
-            if (m_Drag > 0f) m_Velocity *= Math.Max(0f, 1f - m_Drag * dt);
-            if (m_AngularDrag > 0f) m_AngularVelocity *= Math.Max(0f, 1f - m_AngularDrag * dt);
             transform.position = transform.position + m_Velocity * dt;
             float w = m_AngularVelocity.magnitude;
             if (w > 1e-6f)
@@ -353,50 +312,23 @@ namespace UnityEngine
         {
             min = max = transform.position;
         }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            GetBox(out Vector3 min, out Vector3 max);
-            return Vector3.Min(Vector3.Max(position, min), max);
-        }
     }
 
-    // Axis-aligned: center and size scaled by the object's lossyScale; rotation is ignored.
+    // Axis-aligned: size scaled by the object's lossyScale, centred on its position; rotation is ignored.
     public class BoxCollider : Collider
     {
-        [SerializeField] private Vector3 m_Center = Vector3.zero;
         [SerializeField] private Vector3 m_Size = Vector3.one;
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
         internal override void GetBox(out Vector3 min, out Vector3 max)
         {
             Vector3 scale = transform.lossyScale;
-            Vector3 c = transform.position + Vector3.Scale(m_Center, scale);
+            Vector3 c = transform.position;
             Vector3 s = Vector3.Scale(m_Size, scale);
             Vector3 half = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) * 0.5f;
             min = c - half;
             max = c + half;
-        }
-    }
-
-    // Treated as the box around the sphere.
-    public class SphereCollider : Collider
-    {
-        [SerializeField] private Vector3 m_Center = Vector3.zero;
-        [SerializeField] private float m_Radius = 0.5f;
-
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public float radius { get { return m_Radius; } set { m_Radius = value; } }
-
-        internal override void GetBox(out Vector3 min, out Vector3 max)
-        {
-            Vector3 scale = transform.lossyScale;
-            Vector3 c = transform.position + Vector3.Scale(m_Center, scale);
-            float r = m_Radius * Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
-            min = c - new Vector3(r, r, r);
-            max = c + new Vector3(r, r, r);
         }
     }
 }

@@ -40,22 +40,16 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) => Values[key] = (long)value;
-        public static void SetFloat(string key, float value) => Values[key] = (double)value;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
 
         // A key stored with another type gives the default, as in Unity.
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out object v) && v is long l ? (int)l : defaultValue;
 
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Values.TryGetValue(key, out object v) && v is double d ? (float)d : defaultValue;
-
         public static string GetString(string key, string defaultValue = "") =>
             Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

@@ -40,23 +40,12 @@ namespace UnityEngine
             if (go != null && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
             return null;
         }
-
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            Object obj = Load(path);
-            if (obj == null || systemTypeInstance.IsInstanceOfType(obj)) return obj;
-            GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
-            if (go != null && systemTypeInstance == typeof(GameObject)) return go;
-            return go != null && typeof(Component).IsAssignableFrom(systemTypeInstance) ? go.GetComponent(systemTypeInstance) : null;
-        }
     }
 
     public class TextAsset : Object
     {
         private readonly byte[] data;
 
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes; }
 
         public string text
@@ -68,8 +57,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, skip, data.Length - skip);
             }
         }
-
-        public byte[] bytes => data;
 
         public override string ToString() => text;
     }

@@ -16,7 +16,6 @@ namespace UnityEngine.Hosting
         private static readonly List<Component> rigidbodies = new List<Component>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-        private static readonly List<KeyValuePair<Object, double>> pendingDestroy = new List<KeyValuePair<Object, double>>();
         private static readonly List<GameObject> loadList = new List<GameObject>();
         private static readonly HashSet<GameObject> loadSet = new HashSet<GameObject>();
         private static readonly Dictionary<(Type, string, Type, int), MethodInfo> methodCache = new Dictionary<(Type, string, Type, int), MethodInfo>();
@@ -34,7 +33,6 @@ namespace UnityEngine.Hosting
             public MonoBehaviour owner;
             public string name;
             public double due;
-            public float repeat;
         }
 
         public static int frameCount { get; private set; }
@@ -130,7 +128,6 @@ namespace UnityEngine.Hosting
             foreach (MonoBehaviour mb in Ticking()) if (Ticks(mb)) Send(mb, "LateUpdate");
             endOfFrameDone = frameCount;
             ResumeWhere(c => c.wait == Coroutine.Wait.EndOfFrame && c.readyFrame <= frameCount);
-            RunPendingDestroys();
             keysDown.Clear();
             touches = new Touch[0];
             Compact();
@@ -201,8 +198,7 @@ namespace UnityEngine.Hosting
             }
             if (requirements)
                 foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                    foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                        if (req != null && go.GetComponent(req) == null) AddComponent(go, req, true);
+                    if (rc.m_Type0 != null && go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0, true);
 
             GameObject previous = constructingOwner;
             constructingOwner = go;
@@ -471,16 +467,13 @@ namespace UnityEngine.Hosting
 
         // ---------------- Invoke ----------------
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float delay, float repeat)
+        internal static void AddInvoke(MonoBehaviour mb, string name, float delay)
         {
-            invokes.Add(new InvokeEntry { owner = mb, name = name, due = Time.now + delay, repeat = repeat });
+            invokes.Add(new InvokeEntry { owner = mb, name = name, due = Time.now + delay });
         }
 
         internal static void CancelInvoke(MonoBehaviour mb, string name) =>
             invokes.RemoveAll(i => ReferenceEquals(i.owner, mb) && (name == null || i.name == name));
-
-        internal static bool IsInvoking(MonoBehaviour mb, string name) =>
-            invokes.Any(i => ReferenceEquals(i.owner, mb) && i.name == name);
 
         private static void RunInvokes()
         {
@@ -489,8 +482,7 @@ namespace UnityEngine.Hosting
                 if (!invokes.Contains(i)) continue;
                 if (i.owner.destroyed) { invokes.Remove(i); continue; }
                 if (Time.now + 1e-6 < i.due) continue;
-                if (i.repeat > 0f) i.due += i.repeat;
-                else invokes.Remove(i);
+                invokes.Remove(i);
                 MethodInfo m = FindMethod(i.owner.GetType(), i.name, 0);
                 if (m == null)
                 {
@@ -509,21 +501,6 @@ namespace UnityEngine.Hosting
         }
 
         // ---------------- destruction ----------------
-
-        internal static void DestroyLater(Object obj, float delay)
-        {
-            if (!ReferenceEquals(obj, null)) pendingDestroy.Add(new KeyValuePair<Object, double>(obj, Time.now + delay));
-        }
-
-        private static void RunPendingDestroys()
-        {
-            foreach (var p in pendingDestroy.ToArray())
-                if (Time.now + 1e-6 >= p.Value)
-                {
-                    pendingDestroy.Remove(p);
-                    DestroyNow(p.Key);
-                }
-        }
 
         internal static void DestroyNow(Object obj)
         {
@@ -568,7 +545,6 @@ namespace UnityEngine.Hosting
             if (!mb.destroyed && mb.m_GameObject != null && CanMessage(mb.m_GameObject))
             {
                 if (mb.m_GameObject.activeInHierarchy) Sleep(mb);
-                if (mb.awoken) Send(mb, "OnDestroy");
             }
             StopCoroutines(mb, r => true);
             CancelInvoke(mb, null);

@@ -12,14 +12,10 @@ namespace UnityEngine
         // Inside FixedUpdate (and WaitForFixedUpdate resumes) deltaTime is the fixed step and time the fixed time, as in Unity.
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float time => (float)(inFixedStep ? fixedNow : now);
-        public static float fixedTime => (float)fixedNow;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float unscaledDeltaTime => unscaledFrameDelta;
         public static float unscaledTime => (float)unscaledNow;
         public static float realtimeSinceStartup => (float)realNow;
-        public static float timeSinceLevelLoad => (float)now;
-        public static float smoothDeltaTime => deltaTime;
-        public static int frameCount => Hosting.Runtime.frameCount;
 
         public static float timeScale
         {

@@ -11,22 +11,17 @@ namespace UnityEngine
         // No proxy: the only server the game talks to runs on 127.0.0.1.
         private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(5) };
 
-        public string url { get; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
         public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
-        public float progress => isDone ? 1f : 0f;
         public string text => Encoding.UTF8.GetString(bytes);
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
         // GET when postData is null, POST otherwise; content headers (Content-Type...) go on the body.
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             try
             {
                 using (HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url))
@@ -64,8 +59,5 @@ namespace UnityEngine
         }
 
         public void Dispose() { }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 }

@@ -4,15 +4,12 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return new AudioClip
             {
-                name = name, samples = lengthSamples, channels = channels, frequency = frequency,
+                name = name,
                 length = frequency > 0 ? (float)lengthSamples / frequency : 0f
             };
         }
@@ -24,7 +21,6 @@ namespace UnityEngine
         [SerializeField] private bool m_Loop;
         [SerializeField] private float m_Volume = 1f;
         [SerializeField] private float m_Pitch = 1f;
-        [SerializeField] private bool m_Mute;
 
         private bool playing;
         private float playStart; // realtimeSinceStartup at Play (audio ignores timeScale)
@@ -33,22 +29,11 @@ namespace UnityEngine
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
-        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
 
         private float Elapsed => (Time.realtimeSinceStartup - playStart) * System.Math.Abs(m_Pitch);
 
         /// <summary>Playing from Play until Stop, or until the clip's end when not looping.</summary>
         public bool isPlaying => playing && m_Clip != null && (m_Loop || Elapsed < m_Clip.length);
-
-        /// <summary>Playback position in seconds.</summary>
-        public float time
-        {
-            get
-            {
-                if (!isPlaying) return 0f;
-                return m_Clip.length > 0f ? Elapsed % m_Clip.length : 0f;
-            }
-        }
 
         /// <summary>Starts the clip from the beginning (nothing plays without a clip).</summary>
         public void Play()
@@ -65,11 +50,9 @@ namespace UnityEngine
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
-        [SerializeField] private bool m_IgnoreParentGroups;
 
         public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
-        public bool ignoreParentGroups { get { return m_IgnoreParentGroups; } set { m_IgnoreParentGroups = value; } }
     }
 }

@@ -14,18 +14,10 @@ namespace UnityEngine
         private float heldTime;        // time while stopped or paused
         private float playStartTime;   // Time.time at which playback time was 0
 
-        /// <summary>Length of one cycle in seconds (the host's setting; Unity's main.duration).</summary>
-        public float duration { get { return m_Duration; } set { m_Duration = value; } }
-
-        /// <summary>Whether the system restarts after each cycle (Unity's main.loop).</summary>
-        public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-
         private float Elapsed => Time.time - playStartTime;
 
         /// <summary>Playing until stopped; a non-looping system also ends when its duration has passed.</summary>
         public bool isPlaying => playing && (m_Loop || Elapsed < m_Duration);
-        public bool isPaused => paused;
-        public bool isStopped => !isPlaying && !paused;
 
         /// <summary>Playback position in seconds, advancing with scaled time while playing.</summary>
         public float time
@@ -36,11 +28,6 @@ namespace UnityEngine
                 float t = Elapsed;
                 if (m_Loop) return m_Duration > 0f ? t % m_Duration : 0f;
                 return t < m_Duration ? t : m_Duration;
-            }
-            set
-            {
-                heldTime = value;
-                if (playing) playStartTime = Time.time - value;
             }
         }
 
@@ -67,19 +54,6 @@ namespace UnityEngine
             playStartTime = Time.time - start;
         }
 
-        public void Pause() => Pause(true);
-
-        public void Pause(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                if (!ps.playing) continue;
-                ps.heldTime = ps.time;
-                ps.playing = false;
-                ps.paused = true;
-            }
-        }
-
         public void Stop() => Stop(true);
 
         public void Stop(bool withChildren)
@@ -98,8 +72,6 @@ namespace UnityEngine
         public void Clear(bool withChildren) { }
 
         /// <summary>Restarts and simulates to time t, then pauses there (as Unity does).</summary>
-        public void Simulate(float t) => Simulate(t, true);
-
         public void Simulate(float t, bool withChildren)
         {
             foreach (ParticleSystem ps in Systems(withChildren))

@@ -7,10 +7,8 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private float m_Intensity = 1f;
 
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public float intensity { get { return m_Intensity; } set { m_Intensity = value; } }
     }
 
     public class Material : Object
@@ -27,8 +25,6 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
-        public bool HasProperty(string propertyName) => colors.ContainsKey(propertyName);
-
         /// <summary>A colour never set reads as (0, 0, 0, 0).</summary>
         public Color GetColor(string propertyName) => colors.TryGetValue(propertyName, out Color c) ? c : default(Color);
 
@@ -39,9 +35,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
-        public bool isEmpty => colors.Count == 0;
         public void SetColor(string propertyName, Color value) { colors[propertyName] = value; }
-        public Color GetColor(string propertyName) => colors.TryGetValue(propertyName, out Color c) ? c : default(Color);
         public void Clear() { colors.Clear(); }
 
         internal void CopyTo(MaterialPropertyBlock dest)
@@ -60,12 +54,6 @@ namespace UnityEngine
         private MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-
-        public Material sharedMaterial
-        {
-            get { return m_Material; }
-            set { m_Material = value; materialInstanced = false; }
-        }
 
         /// <summary>The first get makes a per-renderer copy of the shared material, as Unity does.</summary>
         public Material material
@@ -90,8 +78,6 @@ namespace UnityEngine
             if (properties == null) propertyBlock.Clear();
             else properties.CopyTo(propertyBlock);
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { propertyBlock.CopyTo(dest); }
     }
 
     public class ParticleSystemRenderer : Renderer { }
@@ -106,8 +92,7 @@ namespace UnityEngine
 
     public class ShaderVariantCollection : Object
     {
-        public bool isWarmedUp { get; private set; }
-        public void WarmUp() { isWarmedUp = true; }
+        public void WarmUp() { }
     }
 
     public static class RenderSettings

@@ -8,8 +8,8 @@ namespace UnityEngine
         protected int m_Width;
         protected int m_Height;
 
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public int width => m_Width;
+        public int height => m_Height;
     }
 
     public class Texture2D : Texture
@@ -22,26 +22,6 @@ namespace UnityEngine
             m_Height = height;
             pixels = new Color[width * height];
         }
-
-        public override int width { get { return m_Width; } set { throw new InvalidOperationException("Texture2D width is read-only"); } }
-        public override int height { get { return m_Height; } set { throw new InvalidOperationException("Texture2D height is read-only"); } }
-
-        public bool isReadable => true;
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, m_Width - 1);
-            y = Mathf.Clamp(y, 0, m_Height - 1);
-            return pixels[y * m_Width + x];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-            pixels[y * m_Width + x] = color;
-        }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         /// <summary>Row by row from the bottom-left corner of the block, as in Unity.</summary>
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -61,13 +41,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int row = 0; row < blockHeight; row++)
-                for (int col = 0; col < blockWidth; col++)
-                    SetPixel(x + col, y + row, colors[row * blockWidth + col]);
-        }
-
         public void Apply() { }
     }
 
@@ -75,17 +48,15 @@ namespace UnityEngine
     {
         private Texture2D m_Texture;
         private Rect m_Rect;
-        private Vector2 m_Pivot;
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
         /// <summary>The sprite's area on its texture (the same as rect: no packing).</summary>
         public Rect textureRect => m_Rect;
-        public Vector2 pivot => m_Pivot;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = pivot, name = texture != null ? texture.name : "" };
+            return new Sprite { m_Texture = texture, m_Rect = rect, name = texture != null ? texture.name : "" };
         }
     }
 

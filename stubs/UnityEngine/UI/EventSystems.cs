@@ -9,33 +9,12 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        /// <summary>The scene's event system, if the host set one.</summary>
-        public static EventSystem current { get; set; }
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
-
-        public EventSystem eventSystem { get; }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
+        public PointerEventData(EventSystem eventSystem) { }
     }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public Vector2 position { get; set; }
-        public InputButton button { get; set; } = InputButton.Left;
-        public int clickCount { get; set; } = 1;
-    }
-
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 
     public class EventTrigger : MonoBehaviour { }
 }

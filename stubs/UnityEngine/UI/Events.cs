@@ -7,21 +7,14 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    /// <summary>Base of every UnityEvent (the engine does not copy these fields when cloning).</summary>
+    // The engine does not copy UnityEvent fields when cloning.
     [Serializable]
-    public abstract class UnityEventBase
-    {
-        public abstract void RemoveAllListeners();
-    }
-
-    [Serializable]
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         private readonly List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { if (call != null) calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.RemoveAll(c => c.Equals(call)); }
-        public override void RemoveAllListeners() { calls.Clear(); }
+        public void RemoveAllListeners() { calls.Clear(); }
 
         /// <summary>Calls the listeners registered when Invoke starts, in the order they were added.</summary>
         public void Invoke()
@@ -31,13 +24,12 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { if (call != null) calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.RemoveAll(c => c.Equals(call)); }
-        public override void RemoveAllListeners() { calls.Clear(); }
+        public void RemoveAllListeners() { calls.Clear(); }
 
         /// <summary>Calls the listeners registered when Invoke starts, in the order they were added.</summary>
         public void Invoke(T0 arg0)
