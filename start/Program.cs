@@ -177,7 +177,7 @@ static class Program
     }
 
     /// <summary>Prints every visible Text (enabled, active, not faded out by its colour, a cross-fade or a parent
-    /// CanvasGroup, not scaled to nothing) as "path: text", then "--".</summary>
+    /// CanvasGroup, not scaled to nothing, not moved off the screen) as "path: text", then "--".</summary>
     static void Screen()
     {
         StringBuilder sb = new StringBuilder();
@@ -203,6 +203,11 @@ static class Program
 
     static bool Visible(Text text)
     {
+        Vector2 anchored = text.rectTransform != null ? text.rectTransform.anchoredPosition : Vector2.zero;
+        if (Mathf.Abs(anchored.x) >= UnityEngine.Screen.width || Mathf.Abs(anchored.y) >= UnityEngine.Screen.height)
+        {
+            return false;
+        }
         float alpha = text.color.a * text.canvasAlpha;
         for (Transform t = text.transform; t != null; t = t.parent)
         {

@@ -95,7 +95,7 @@ public class GameOverTests
     public void CountdownRunningOutShowsTheGameOverPanelAndCreditsMissionsOnce()
     {
         string prefs = GameRun.NewPrefs();
-        string output = GameRun.Start(prefs, "frames 30; click ButtonPlay; frames 240; screen; frames 60; key Q; frames 500; screen; frames 200; screen; quit");
+        string output = GameRun.Start(prefs, "frames 30; click ButtonPlay; frames 210; screen; frames 90; key Q; frames 500; screen; frames 200; screen; quit");
         string[] screens = Screens(output);
 
         Assert.EndsWith("- COMPLETED!", Text(screens[0], "TextMissionCompleted"));

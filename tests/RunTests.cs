@@ -38,7 +38,7 @@ public class RunTests
     [Fact]
     public void RunStartsFromTheMenuAndCountsDistanceScoreAndMissions()
     {
-        string output = Run("frames 30; screen; click ButtonPlay; frames 20; screen; frames 40; screen; frames 300; screen");
+        string output = Run("frames 30; screen; click ButtonPlay; frames 20; screen; frames 40; screen; frames 60; screen");
         string[] s = Screens(output);
 
         Assert.Null(Text(s[0], "TextSector"));
