@@ -6,11 +6,6 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class T3Inner
-{
-    public int depth;
-}
-
 public class T3Sample : BasicData
 {
     public int number;
@@ -18,9 +13,6 @@ public class T3Sample : BasicData
     public bool flag;
     public MissionType kind;
     public string text;
-    public int[] list;
-    public List<string> words;
-    public T3Inner inner = new T3Inner();
     [SerializeField] private int secret;
     [NonSerialized] public int skipped;
     public GameObject owner;
@@ -71,8 +63,7 @@ public class RulesDataTests
     public void DataHandlerRoundTripsSavedFieldsOnly()
     {
         T3Sample saved = new T3Sample { name = "t3.sample", number = -7, ratio = 2.5f, flag = true, kind = MissionType.Jump, text = "hi",
-            list = new[] { 1, 2 }, words = new List<string> { "a", "b" }, skipped = 9, owner = new GameObject("t3.owner") };
-        saved.inner.depth = 4;
+            skipped = 9, owner = new GameObject("t3.owner") };
         saved.Secret = 11;
         DataHandler.Save(saved);
 
@@ -84,9 +75,6 @@ public class RulesDataTests
         Assert.True(loaded.flag);
         Assert.Equal(MissionType.Jump, loaded.kind);
         Assert.Equal("hi", loaded.text);
-        Assert.Equal(new[] { 1, 2 }, loaded.list);
-        Assert.Equal(new List<string> { "a", "b" }, loaded.words);
-        Assert.Equal(4, loaded.inner.depth);
         Assert.Equal(11, loaded.Secret);
         Assert.Equal(0, loaded.skipped);
         Assert.Null(loaded.owner);

@@ -48,7 +48,7 @@ namespace Bingo.Talrorex
                     {
                         continue;
                     }
-                    field.SetValue(info, DataHandler.ConvertValue(row[c], field.FieldType, field.GetValue(info)));
+                    field.SetValue(info, DataHandler.ConvertValue(row[c], field.FieldType));
                 }
                 return info;
             }

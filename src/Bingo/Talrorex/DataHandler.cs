@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
@@ -10,26 +9,22 @@ namespace Bingo.Talrorex
 {
     /// <summary>
     /// Saves data records in PlayerPrefs, one JSON object per record under the record's name. The
-    /// fields saved are those JsonUtility would save: public instance fields and [SerializeField]
-    /// private ones, minus [NonSerialized] and readonly. Numbers, strings, bools and enums (as
-    /// numbers) are written as they are, arrays and lists as JSON arrays, other classes and structs
-    /// as nested objects; UnityEngine.Object references are not saved.
+    /// fields saved are the record's plain values (numbers, strings, bools, enums as numbers) that
+    /// JsonUtility would save: public instance fields and [SerializeField] private ones, minus
+    /// [NonSerialized] and readonly.
     /// </summary>
     public static class DataHandler
     {
         public static void Save<T>(T data) where T : BasicData
         {
-            if (data == null)
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            foreach (FieldInfo field in SavedFields(data.GetType()))
             {
-                return;
-            }
-            if (string.IsNullOrEmpty(data.name))
-            {
-                Debug.LogError("DataHandler: cannot save a " + typeof(T).Name + " without a name");
-                return;
+                object value = field.GetValue(data);
+                values[field.Name] = value is Enum ? Convert.ToInt64(value, CultureInfo.InvariantCulture) : value;
             }
 
-            PlayerPrefs.SetString(data.name, Json.Serialize(ToJson(data)));
+            PlayerPrefs.SetString(data.name, Json.Serialize(values));
             PlayerPrefs.Save();
         }
 
@@ -39,42 +34,34 @@ namespace Bingo.Talrorex
         /// </summary>
         public static bool Load<T>(T data, string key) where T : class
         {
-            if (data == null || string.IsNullOrEmpty(key))
-            {
-                return false;
-            }
-
-            string json = PlayerPrefs.GetString(key, string.Empty);
-            if (string.IsNullOrEmpty(json))
-            {
-                return false;
-            }
-
-            Dictionary<string, object> values = Json.Deserialize(json) as Dictionary<string, object>;
+            Dictionary<string, object> values = Json.Deserialize(PlayerPrefs.GetString(key, string.Empty)) as Dictionary<string, object>;
             if (values == null)
             {
                 return false;
             }
 
-            Fill(data, values);
+            foreach (FieldInfo field in SavedFields(data.GetType()))
+            {
+                object stored;
+                if (values.TryGetValue(field.Name, out stored))
+                {
+                    field.SetValue(data, ConvertValue(stored, field.FieldType));
+                }
+            }
             return true;
         }
-
-        #region JSON values
 
         private static List<FieldInfo> SavedFields(Type type)
         {
             List<FieldInfo> fields = new List<FieldInfo>();
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type current = type; current != null && current != typeof(object) && current != typeof(ValueType); current = current.BaseType)
+            for (Type current = type; current != null && current != typeof(object); current = current.BaseType)
             {
                 foreach (FieldInfo field in current.GetFields(flags))
                 {
-                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
-                    {
-                        continue;
-                    }
-                    if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
+                    bool plain = field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string);
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
+                    if (plain && serialized && !field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         fields.Add(field);
                     }
@@ -83,168 +70,21 @@ namespace Bingo.Talrorex
             return fields;
         }
 
-        private static Dictionary<string, object> ToJson(object target)
-        {
-            Dictionary<string, object> values = new Dictionary<string, object>();
-            foreach (FieldInfo field in SavedFields(target.GetType()))
-            {
-                if (typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || typeof(Delegate).IsAssignableFrom(field.FieldType))
-                {
-                    continue;
-                }
-                if (!values.ContainsKey(field.Name))
-                {
-                    values.Add(field.Name, ToJsonValue(field.GetValue(target)));
-                }
-            }
-            return values;
-        }
-
-        private static object ToJsonValue(object value)
-        {
-            if (value == null || value is string || value is bool)
-            {
-                return value;
-            }
-            if (value is Enum)
-            {
-                return Convert.ToInt64(value, CultureInfo.InvariantCulture);
-            }
-            if (value is float || value is double || value is decimal)
-            {
-                return Convert.ToDouble(value, CultureInfo.InvariantCulture);
-            }
-            if (value.GetType().IsPrimitive)
-            {
-                return Convert.ToInt64(value, CultureInfo.InvariantCulture);
-            }
-            if (value is IDictionary)
-            {
-                Dictionary<string, object> entries = new Dictionary<string, object>();
-                foreach (DictionaryEntry entry in (IDictionary)value)
-                {
-                    entries[Convert.ToString(entry.Key, CultureInfo.InvariantCulture)] = ToJsonValue(entry.Value);
-                }
-                return entries;
-            }
-            if (value is IEnumerable)
-            {
-                List<object> items = new List<object>();
-                foreach (object item in (IEnumerable)value)
-                {
-                    items.Add(ToJsonValue(item));
-                }
-                return items;
-            }
-            return ToJson(value);
-        }
-
-        private static void Fill(object target, Dictionary<string, object> values)
-        {
-            foreach (FieldInfo field in SavedFields(target.GetType()))
-            {
-                object stored;
-                if (!values.TryGetValue(field.Name, out stored))
-                {
-                    continue;
-                }
-
-                try
-                {
-                    field.SetValue(target, ConvertValue(stored, field.FieldType, field.GetValue(target)));
-                }
-                catch (Exception e)
-                {
-                    if (!(e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException))
-                    {
-                        throw;
-                    }
-                    // A stored value that no longer fits the field's type leaves the field as it is.
-                }
-            }
-        }
-
         /// <summary>
-        /// Turns a JSON value (or a CSV cell string) into a value of the given type. existing is
-        /// the current value, reused for nested objects.
+        /// Turns a JSON value or a CSV cell string into a value of the field's type.
         /// </summary>
-        internal static object ConvertValue(object value, Type type, object existing)
+        internal static object ConvertValue(object value, Type type)
         {
-            if (value == null)
-            {
-                return type.IsValueType ? Activator.CreateInstance(type) : null;
-            }
-            if (type == typeof(string))
-            {
-                return Convert.ToString(value, CultureInfo.InvariantCulture);
-            }
+            string text = value as string;
             if (type.IsEnum)
             {
-                string name = value as string;
-                if (name != null)
-                {
-                    return Enum.Parse(type, name.Trim(), true);
-                }
-                return Enum.ToObject(type, Convert.ToInt64(value, CultureInfo.InvariantCulture));
+                return text != null ? Enum.Parse(type, text.Trim(), true) : Enum.ToObject(type, Convert.ToInt64(value, CultureInfo.InvariantCulture));
             }
-            if (type == typeof(bool))
+            if (type == typeof(bool) && text != null)
             {
-                string text = value as string;
-                if (text != null)
-                {
-                    text = text.Trim();
-                    return text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
-                }
-                return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+                return text.Trim() == "1" || string.Equals(text.Trim(), "true", StringComparison.OrdinalIgnoreCase);
             }
-            if (type.IsPrimitive || type == typeof(decimal))
-            {
-                return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
-            }
-            if (type.IsArray)
-            {
-                IList items = (IList)value;
-                Type elementType = type.GetElementType();
-                Array array = Array.CreateInstance(elementType, items.Count);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    array.SetValue(ConvertValue(items[i], elementType, null), i);
-                }
-                return array;
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                IList items = (IList)value;
-                Type elementType = type.GetGenericArguments()[0];
-                IList list = (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    list.Add(ConvertValue(items[i], elementType, null));
-                }
-                return list;
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
-            {
-                Dictionary<string, object> entries = (Dictionary<string, object>)value;
-                Type[] arguments = type.GetGenericArguments();
-                IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
-                foreach (KeyValuePair<string, object> entry in entries)
-                {
-                    dictionary[ConvertValue(entry.Key, arguments[0], null)] = ConvertValue(entry.Value, arguments[1], null);
-                }
-                return dictionary;
-            }
-
-            Dictionary<string, object> fields = value as Dictionary<string, object>;
-            if (fields == null)
-            {
-                throw new InvalidCastException("Cannot read a " + type.Name + " from " + value);
-            }
-            object nested = existing ?? Activator.CreateInstance(type);
-            Fill(nested, fields);
-            return nested;
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
-
-        #endregion
     }
 }
