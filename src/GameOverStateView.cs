@@ -176,12 +176,9 @@ public class GameOverStateView : StateView
             displayedSector = 0f;
             SetSectorText(0f);
 
+            gameOverPanelCanvas.alpha = 0f;
             panelSequence = DOTween.Sequence();
-            if (gameOverPanelCanvas != null)
-            {
-                gameOverPanelCanvas.alpha = 0f;
-                panelSequence.Append(gameOverPanelCanvas.DOFade(1f, panelFadeTime));
-            }
+            panelSequence.Append(gameOverPanelCanvas.DOFade(1f, panelFadeTime));
             panelSequence.Append(DOTween.To(() => displayedSector, x => { displayedSector = x; SetSectorText(x); }, sectorTravelled, sectorCountTime).SetEase(Ease.Linear))
                          .AppendCallback(FinishPanelAnimation);
         }
@@ -261,10 +258,7 @@ public class GameOverStateView : StateView
 
     void FinishPanelAnimation()
     {
-        if (gameOverPanelCanvas != null)
-        {
-            gameOverPanelCanvas.alpha = 1f;
-        }
+        gameOverPanelCanvas.alpha = 1f;
         displayedSector = sectorTravelled;
         SetSectorText(sectorTravelled);
         isAnimating = false;

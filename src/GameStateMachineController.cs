@@ -74,15 +74,6 @@ public class GameStateMachineController : StateMachineController
     /// </summary>
     public void Fade(float alpha, Color color, float duration, Action onComplete)
     {
-        if (fadeImage == null)
-        {
-            if (onComplete != null)
-            {
-                onComplete();
-            }
-            return;
-        }
-
         fadeImage.DOKill();
         color.a = fadeImage.color.a;
         fadeImage.color = color;
@@ -100,11 +91,6 @@ public class GameStateMachineController : StateMachineController
     /// </summary>
     public void Blink(float fadeIn, float fadeOut)
     {
-        if (fadeImage == null)
-        {
-            return;
-        }
-
         fadeImage.DOKill();
         Color color = Color.white;
         color.a = fadeImage.color.a;
@@ -153,25 +139,13 @@ public class GameStateMachineController : StateMachineController
     void OnMainMenuResume()
     {
         mainMenu.SetActive(true);
-        if (mainMenuController == null)
-        {
-            mainMenuController = FindObjectOfType<MainMenuUIController>();
-        }
-        if (mainMenuController != null)
-        {
-            mainMenuController.InitializeProfile();
-            mainMenuController.InitializeCurrentMissions();
-        }
+        mainMenuController.InitializeProfile();
+        mainMenuController.InitializeCurrentMissions();
         Fade(0f, Color.black, menuFadeTime, null);
     }
 
     void SetMovieLineHeight(RectTransform rect, float height, float duration)
     {
-        if (rect == null)
-        {
-            return;
-        }
-
         rect.DOKill();
         rect.DOSizeDelta(new Vector2(rect.sizeDelta.x, height), duration).SetUpdate(true);
     }

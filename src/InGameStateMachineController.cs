@@ -152,11 +152,8 @@ public class InGameStateMachineController : StateMachineController
         inGameStateController.DisplayRunProgress(shipController.shipLocal, distance, distance - sectorStartDistance, levelController.model.sectorLength);
 
         ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
-        if (recorder != null)
-        {
-            recorder.distance = distance;
-            PlayGhosts(recorder);
-        }
+        recorder.distance = distance;
+        PlayGhosts(recorder);
 
         UpdateSteering();
     }
@@ -203,11 +200,8 @@ public class InGameStateMachineController : StateMachineController
 
         // A restart arrives behind a white fade and the crash's letterbox; both clear.
         GameStateMachineController game = root as GameStateMachineController;
-        if (game != null)
-        {
-            game.HideMovieLine(fadeTime);
-            game.Fade(0f, Color.white, fadeTime, null);
-        }
+        game.HideMovieLine(fadeTime);
+        game.Fade(0f, Color.white, fadeTime, null);
     }
 
     /// <summary>
@@ -265,13 +259,10 @@ public class InGameStateMachineController : StateMachineController
     void StartRecording()
     {
         ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
-        if (recorder != null)
-        {
-            recorder.AddActor(shipActorName, shipController.shipWorld);
-            recorder.distance = 0f;
-            recorder.StartRecording();
-            StartGhosts(recorder);
-        }
+        recorder.AddActor(shipActorName, shipController.shipWorld);
+        recorder.distance = 0f;
+        recorder.StartRecording();
+        StartGhosts(recorder);
     }
 
     /// <summary>
@@ -449,11 +440,7 @@ public class InGameStateMachineController : StateMachineController
         SetSteering(0f);
         enemyController.SpawnEnemy(false);
 
-        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
-        if (recorder != null)
-        {
-            recorder.PauseRecording();
-        }
+        MonoSingleton<ReplayRecorder>.Instance.PauseRecording();
         inGameStateController.StopBGM();
 
         PlayerData playerData = MonoSingleton<DataController>.Instance.playerData;
@@ -488,10 +475,7 @@ public class InGameStateMachineController : StateMachineController
     void OnShowGameOverPanel(params object[] args)
     {
         ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
-        if (recorder != null)
-        {
-            KeepFilm(recorder, recorder.StopRecording());
-        }
+        KeepFilm(recorder, recorder.StopRecording());
 
         PlayerData playerData = MonoSingleton<DataController>.Instance.playerData;
         DataHandler.Save(playerData);
@@ -504,11 +488,7 @@ public class InGameStateMachineController : StateMachineController
 
     void OnResumeRecord(params object[] args)
     {
-        ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
-        if (recorder != null)
-        {
-            recorder.ResumeRecording();
-        }
+        MonoSingleton<ReplayRecorder>.Instance.ResumeRecording();
     }
 
     #endregion
