@@ -56,13 +56,6 @@ static partial class Scene
         Set(buddy, "appKey", "host-app-key");
 
         Add<ReplayRecorder>(managers, "ReplayRecorder");
-        TerrainManager terrain = Add<TerrainManager>(managers, "TerrainManager");
-        terrain.maxSector = 5;
-        terrain.dome = Add<Renderer>(terrain.transform, "Dome");
-        terrain.dome.material = BlankMaterial("Dome");
-        // The track's warp gate (z = 3800) sends the ship on to z = 5000 and sector 3.
-        terrain.warpSector = 3;
-        terrain.warpDistance = 5000f;
         Add<PoolManager>(managers, "PoolManager");
     }
 

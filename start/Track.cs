@@ -66,6 +66,15 @@ static partial class Scene
         GameObject gate = Box(warpHolder.transform, "WarpGate", Warp, new Vector3(0f, 20f, 0f), new Vector3(200f, 40f, 40f), true);
         gate.AddComponent<WarpGate>();
 
+        // The terrain holds the warp: created after the gate, so its Start finds the gate registered
+        // when it sets the target (z = 5000, sector 3) and arms it.
+        TerrainManager terrain = Add<TerrainManager>(track, "TerrainManager");
+        terrain.maxSector = 5;
+        terrain.dome = Add<Renderer>(terrain.transform, "Dome");
+        terrain.dome.material = BlankMaterial("Dome");
+        terrain.warpSector = 3;
+        terrain.warpDistance = 5000f;
+
         // Walls across the whole track: a run ends at the first, or at the second when an
         // invincibility power-up lets it through.
         Box(track, "Wall", Obstacle, new Vector3(0f, 20f, 11000f), new Vector3(2000f, 40f, 40f), false);
