@@ -57,7 +57,7 @@ public class DataController : MonoSingleton<DataController>
         }
     }
 
-    private T Load<T>(T data, string key) where T : BasicData, new()
+    private T Load<T>(T data, string key) where T : BasicData
     {
         data.name = key;
         if (!DataHandler.Load(data, key))

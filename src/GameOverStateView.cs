@@ -42,7 +42,6 @@ public class GameOverStateView : StateView
     private float displayedSector;
 
     private bool isAnimating;
-    private bool isCountingDown;
     private bool hasEndedRun;
     private bool isContinuing;
     private int continuesUsed;
@@ -76,13 +75,8 @@ public class GameOverStateView : StateView
     /// </summary>
     public void ResetGameOverPanel()
     {
-        StopContinueTimer();
-        panelSequence.Kill();
-        isAnimating = false;
+        HidePanels();
         hasEndedRun = false;
-
-        continuePanel.SetActive(false);
-        gameOverPanel.SetActive(false);
         SetCountdown(continueDuration);
         if (continuesUsed == 0)
         {
@@ -96,12 +90,7 @@ public class GameOverStateView : StateView
     /// </summary>
     public void OnExit()
     {
-        StopContinueTimer();
-        panelSequence.Kill();
-        isAnimating = false;
-
-        continuePanel.SetActive(false);
-        gameOverPanel.SetActive(false);
+        HidePanels();
 
         if (!isContinuing)
         {
@@ -120,7 +109,6 @@ public class GameOverStateView : StateView
 
         if (show)
         {
-            isCountingDown = true;
             StartCoroutine("ContinueCountdown");
         }
     }
@@ -212,11 +200,7 @@ public class GameOverStateView : StateView
 
     public void StopContinueTimer()
     {
-        if (isCountingDown)
-        {
-            isCountingDown = false;
-            StopCoroutine("ContinueCountdown");
-        }
+        StopCoroutine("ContinueCountdown");
     }
 
     #endregion
@@ -237,7 +221,6 @@ public class GameOverStateView : StateView
         }
 
         SetCountdown(0f);
-        isCountingDown = false;
         EndRun();
     }
 
@@ -245,6 +228,16 @@ public class GameOverStateView : StateView
     /// The text shows the whole seconds left, rounded up (4.2 s shows 5); the image fill runs from
     /// 1 down to 0.
     /// </summary>
+    void HidePanels()
+    {
+        StopContinueTimer();
+        panelSequence.Kill();
+        isAnimating = false;
+
+        continuePanel.SetActive(false);
+        gameOverPanel.SetActive(false);
+    }
+
     void SetCountdown(float remaining)
     {
         txtCountdown.text = string.Format("{0}", (int)Math.Ceiling(remaining));

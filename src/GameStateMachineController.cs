@@ -74,9 +74,7 @@ public class GameStateMachineController : StateMachineController
     /// </summary>
     public void Fade(float alpha, Color color, float duration, Action onComplete)
     {
-        fadeImage.DOKill();
-        color.a = fadeImage.color.a;
-        fadeImage.color = color;
+        SetFadeColor(color);
         fadeImage.DOFade(alpha, duration).SetUpdate(true).OnComplete(() =>
         {
             if (onComplete != null)
@@ -91,10 +89,7 @@ public class GameStateMachineController : StateMachineController
     /// </summary>
     public void Blink(float fadeIn, float fadeOut)
     {
-        fadeImage.DOKill();
-        Color color = Color.white;
-        color.a = fadeImage.color.a;
-        fadeImage.color = color;
+        SetFadeColor(Color.white);
 
         Sequence seq = DOTween.Sequence();
         seq.Append(fadeImage.DOFade(1f, fadeIn))
@@ -142,6 +137,16 @@ public class GameStateMachineController : StateMachineController
         mainMenuController.InitializeProfile();
         mainMenuController.InitializeCurrentMissions();
         Fade(0f, Color.black, menuFadeTime, null);
+    }
+
+    /// <summary>
+    /// Stops the running fade and takes the colour, keeping the current alpha.
+    /// </summary>
+    void SetFadeColor(Color color)
+    {
+        fadeImage.DOKill();
+        color.a = fadeImage.color.a;
+        fadeImage.color = color;
     }
 
     void SetMovieLineHeight(RectTransform rect, float height, float duration)

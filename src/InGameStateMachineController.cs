@@ -119,6 +119,9 @@ public class InGameStateMachineController : StateMachineController
         Messenger.AddListener<GameEventTags>(GameEventTags.ONGAMESTARTED, OnGameStarted);
         Messenger.AddListener<GameEventTags>(GameEventTags.SHOWGAMEOVERPANEL, OnShowGameOverPanel);
         Messenger.AddListener<RecordEvent>(RecordEvent.RESUMERECORD, OnResumeRecord);
+
+        lastRunGhost = transform.Find(lastRunGhostName).GetComponent<ReplayShipController>();
+        bestRunGhost = transform.Find(bestRunGhostName).GetComponent<ReplayShipController>();
     }
 
     protected override IState CreateInitialState()
@@ -270,11 +273,6 @@ public class InGameStateMachineController : StateMachineController
     /// </summary>
     void StartGhosts(ReplayRecorder recorder)
     {
-        if (lastRunGhost == null)
-        {
-            lastRunGhost = transform.Find(lastRunGhostName).GetComponent<ReplayShipController>();
-            bestRunGhost = transform.Find(bestRunGhostName).GetComponent<ReplayShipController>();
-        }
         lastRunFilm = LoadFilm(recorder, lastRunFilmKey);
         bestRunFilm = LoadFilm(recorder, bestRunFilmKey);
         StartGhost(lastRunGhost, lastRunFilm);

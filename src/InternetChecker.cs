@@ -23,17 +23,6 @@ public static class InternetChecker
         // A probe takes a second, so a polling loop asks at most once per second.
         yield return new WaitForSeconds(1f);
 
-        if (string.IsNullOrEmpty(url))
-        {
-            url = GetServerUrl();
-        }
-
-        if (string.IsNullOrEmpty(url))
-        {
-            HasConnectivity = false;
-            yield break;
-        }
-
         WWW www = new WWW(url);
         yield return www;
 
@@ -43,15 +32,9 @@ public static class InternetChecker
 
     private static string GetServerUrl()
     {
-        BuddyHelper buddy = MonoSingleton<BuddyHelper>.Instance;
-        if (buddy == null)
-        {
-            return null;
-        }
-
         // serverUrl is BuddyHelper's private serialized setting; it is read the way the engine's
         // serializer reads it.
         FieldInfo field = typeof(BuddyHelper).GetField("serverUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        return field != null ? field.GetValue(buddy) as string : null;
+        return (string)field.GetValue(MonoSingleton<BuddyHelper>.Instance);
     }
 }

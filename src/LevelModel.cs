@@ -40,11 +40,6 @@ public class LevelModel : Model
 
     private Color GetColor(Color[] colors, int index)
     {
-        if (colors == null || colors.Length == 0)
-        {
-            return Color.white;
-        }
-
         int wrapped = index % colors.Length;
         if (wrapped < 0)
         {

@@ -158,7 +158,7 @@ public class MainMenuUIView : MonoBehaviour
     {
         // Claiming zeroes every pending payout of the path, so its reward button has nothing left to collect.
         QuestInfoElement element = GetQuestElement(index);
-        if (element != null && element.btnReward != null)
+        if (element != null)
         {
             element.btnReward.gameObject.SetActive(false);
         }

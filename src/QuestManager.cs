@@ -174,7 +174,7 @@ public class QuestManager : MonoSingleton<QuestManager>
         {
             questID = current.id;
         }
-        else if (selected.Count > 0)
+        else
         {
             questID = selected[0].id;
         }
@@ -183,23 +183,22 @@ public class QuestManager : MonoSingleton<QuestManager>
     private QuestData ParseQuestData(string[] row)
     {
         QuestData quest = new QuestData();
-        quest.id = int.Parse(row[0].Trim());
-        quest.type = (QuestType)int.Parse(row[1].Trim());
-        quest.title = row[2].Trim();
-        quest.description = row[3].Trim();
-        quest.direction = row[4].Trim();
-        quest.position = int.Parse(row[5].Trim());
-        quest.index = int.Parse(row[6].Trim());
+        quest.id = int.Parse(row[0]);
+        quest.type = (QuestType)int.Parse(row[1]);
+        quest.title = row[2];
+        quest.description = row[3];
+        quest.direction = row[4];
+        quest.position = int.Parse(row[5]);
+        quest.index = int.Parse(row[6]);
 
-        // Saved state wins; the CSV values seed it only when nothing was stored yet.
+        // Saved state wins; the CSV values seed it only when nothing was stored yet (cells come
+        // trimmed from DataLoader).
         quest.data = new MissionData();
         if (!DataHandler.Load(quest.data, "Quest" + quest.id))
         {
-            quest.data = new MissionData();
             quest.data.name = "Quest" + quest.id;
-            quest.data.isFinished = int.Parse(row[8].Trim());
-            quest.data.isCurrent = 0;
-            quest.data.progress = float.Parse(row[7].Trim(), System.Globalization.CultureInfo.InvariantCulture);
+            quest.data.isFinished = int.Parse(row[8]);
+            quest.data.progress = float.Parse(row[7], System.Globalization.CultureInfo.InvariantCulture);
             DataHandler.Save(quest.data);
         }
 

@@ -17,10 +17,10 @@ public class SettingsController : MonoSingleton<SettingsController>
         {
             PlayerPrefs.SetInt(ENABLEBLUR, value ? 1 : 0);
 
-            SettingsController settings = MonoSingleton<SettingsController>.Instance;
-            if (settings != null && settings.onChangeBlurState != null)
+            Action<bool> handler = MonoSingleton<SettingsController>.Instance.onChangeBlurState;
+            if (handler != null)
             {
-                settings.onChangeBlurState(value);
+                handler(value);
             }
         }
     }

@@ -21,9 +21,6 @@ public class TerrainManager : MonoSingleton<TerrainManager>
 
     public void ChangeDomeColor(Color color)
     {
-        if (dome != null)
-        {
-            dome.material.color = color;
-        }
+        dome.material.color = color;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
@@ -15,38 +16,20 @@ static partial class Scene
         GameObject inGame = Child(root, "InGame");
         InGameStateMachineController machine = inGame.AddComponent<InGameStateMachineController>();
 
-        ShipController ship = BuildShip(inGame.transform);
+        machine.shipController = BuildShip(inGame.transform);
 
         GameObject levelGo = Child(inGame.transform, "Level");
         // Child 0 carries the main light the level tints per sector.
         Add<Light>(levelGo.transform, "MainLight");
         // A sector is as long as the track up to the exit point.
-        levelGo.AddComponent<LevelModel>().sectorLength = 3000f;
-        levelGo.AddComponent<LevelView>();
-        LevelController level = levelGo.AddComponent<LevelController>();
-
-        GameObject orbGo = Child(inGame.transform, "Orbs");
+        machine.levelController = Mvc<LevelModel, LevelView, LevelController>(levelGo, m => m.sectorLength = 3000f);
         // One row's worth: every row (and an enemy's scatter) reuses the same orbs, which keep
         // following a magnet that was picked up after they first woke.
-        orbGo.AddComponent<OrbModel>().maxOrbCount = 10;
-        orbGo.AddComponent<OrbView>();
-        OrbController orbs = orbGo.AddComponent<OrbController>();
-
-        GameObject powerupGo = Child(inGame.transform, "Powerups");
-        powerupGo.AddComponent<PowerupModel>().maxPowerupCount = 5;
-        powerupGo.AddComponent<PowerupView>();
-        PowerupController powerups = powerupGo.AddComponent<PowerupController>();
-
-        GameObject enemyGo = Child(inGame.transform, "Enemies");
-        enemyGo.AddComponent<EnemyModel>().maxEnemy = 6;
-        enemyGo.AddComponent<EnemyView>();
-        EnemyController enemies = enemyGo.AddComponent<EnemyController>();
-
-        GameObject projectileGo = Child(inGame.transform, "Projectiles");
+        machine.orbController = Mvc<OrbModel, OrbView, OrbController>(Child(inGame.transform, "Orbs"), m => m.maxOrbCount = 10);
+        machine.powerupController = Mvc<PowerupModel, PowerupView, PowerupController>(Child(inGame.transform, "Powerups"), m => m.maxPowerupCount = 5);
+        machine.enemyController = Mvc<EnemyModel, EnemyView, EnemyController>(Child(inGame.transform, "Enemies"), m => m.maxEnemy = 6);
         // A pool entry is fired again 40 shots (2 s of fire) later: long enough to reach an enemy.
-        projectileGo.AddComponent<ProjectileModel>().maxProjectile = 40;
-        projectileGo.AddComponent<Bingo.View>();
-        ProjectileController projectiles = projectileGo.AddComponent<ProjectileController>();
+        machine.projectileController = Mvc<ProjectileModel, Bingo.View, ProjectileController>(Child(inGame.transform, "Projectiles"), m => m.maxProjectile = 40);
 
         // The last-run and best-run ghosts (parked behind the start; the flow does not drive them).
         Ghost(inGame.transform, "GhostLastRun", new Color(0.3f, 0.8f, 1f, 1f));
@@ -58,20 +41,20 @@ static partial class Scene
         Particles(progressCam.transform, "ProgressRight");
 
         RectTransform ui = Ui(inGame.transform, "UI", new Vector2(1920, 1080));
-        InGameStateController hud = BuildHud(ui);
-        GameOverStateController gameOver = BuildGameOver(ui);
+        machine.inGameStateController = BuildHud(ui);
+        machine.gameOverStateController = BuildGameOver(ui);
 
         BuildTrack(inGame.transform);
-
-        machine.shipController = ship;
-        machine.inGameStateController = hud;
-        machine.gameOverStateController = gameOver;
-        machine.projectileController = projectiles;
-        machine.enemyController = enemies;
-        machine.levelController = level;
-        machine.orbController = orbs;
-        machine.powerupController = powerups;
         return machine;
+    }
+
+    /// <summary>Adds a model (set up by setup), its view and its controller to go, in that order; returns the controller.</summary>
+    static C Mvc<M, V, C>(GameObject go, Action<M> setup = null) where M : Component where V : Component where C : Component
+    {
+        M model = go.AddComponent<M>();
+        setup?.Invoke(model);
+        go.AddComponent<V>();
+        return go.AddComponent<C>();
     }
 
     /// <summary>
@@ -81,8 +64,7 @@ static partial class Scene
     static ShipController BuildShip(Transform parent)
     {
         GameObject go = Child(parent, "Ship", new Vector3(0f, 8f, 0f), Player);
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
+        Body(go, false);
         BoxCollider col = go.AddComponent<BoxCollider>();
         // Small enough that the projectiles fired from local (±1, 1.3, 2) start outside it.
         col.size = new Vector3(4f, 2f, 3f);
@@ -160,9 +142,7 @@ static partial class Scene
     static ReplayShipController Ghost(Transform parent, string name, Color color)
     {
         GameObject go = Box(parent, name, Default, new Vector3(0f, 0f, -2000f), new Vector3(4f, 2f, 3f), true);
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        Body(go, true);
         GameObject model = Child(go.transform, "GhostBody");
         GameObject glow = Child(model.transform, "Tail Glow");
         Add<ParticleSystemRenderer>(glow.transform, "Flare");
@@ -240,9 +220,7 @@ static partial class Scene
         // The kill score pop-up fades in from clear.
         Label(enemyScores, "enemyScoreText", "500").color = new Color(1f, 1f, 1f, 0f);
 
-        state.gameObject.AddComponent<InGameStateModel>();
-        state.gameObject.AddComponent<InGameStateView>();
-        return state.gameObject.AddComponent<InGameStateController>();
+        return Mvc<InGameStateModel, InGameStateView, InGameStateController>(state.gameObject);
     }
 
     /// <summary>An end-line marker image with its end cap as child 0 (and its label, if any).</summary>
@@ -311,8 +289,6 @@ static partial class Scene
         Btn<Bingo.Talrorex.uButton>(over, "ButtonMain", "MAIN MENU");
         Btn<Bingo.Talrorex.uButton>(over, "ButtonReplay", "REPLAY");
 
-        state.gameObject.AddComponent<GameOverStateModel>();
-        state.gameObject.AddComponent<GameOverStateView>();
-        return state.gameObject.AddComponent<GameOverStateController>();
+        return Mvc<GameOverStateModel, GameOverStateView, GameOverStateController>(state.gameObject);
     }
 }

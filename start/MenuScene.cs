@@ -18,23 +18,11 @@ static partial class Scene
         view.buttonPlay = Btn(canvas, "ButtonPlay", "PLAY");
 
         RectTransform profile = Ui(canvas, "Profile", new Vector2(600, 400));
-        view.textPlayerName = Label(profile, "TextPlayerName");
-        view.textHighScore = Label(profile, "TextHighScore");
-        view.textBestDistance = Label(profile, "TextBestDistance");
-        view.textOrbs = Label(profile, "TextOrbs");
-        view.textClass = Label(profile, "TextClass");
-        view.textWorldIndicator = Label(profile, "TextWorldIndicator");
+        Labels(view, profile, "TextPlayerName", "TextHighScore", "TextBestDistance", "TextOrbs", "TextClass", "TextWorldIndicator");
 
         RectTransform stats = Ui(canvas, "ExpandedStats", new Vector2(600, 600));
-        view.textStatScore = Label(stats, "TextStatScore");
-        view.textStatDistance = Label(stats, "TextStatDistance");
-        view.textStatOrbs = Label(stats, "TextStatOrbs");
-        view.textStatSector = Label(stats, "TextStatSector");
-        view.textStatMultiplier = Label(stats, "TextStatMultiplier");
-        view.textStatNearMiss = Label(stats, "TextStatNearMiss");
-        view.textStatShipDestroyed = Label(stats, "TextStatShipDestroyed");
-        view.textStatJumps = Label(stats, "TextStatJumps");
-        view.textStatTimePlayed = Label(stats, "TextStatTimePlayed");
+        Labels(view, stats, "TextStatScore", "TextStatDistance", "TextStatOrbs", "TextStatSector", "TextStatMultiplier",
+            "TextStatNearMiss", "TextStatShipDestroyed", "TextStatJumps", "TextStatTimePlayed");
 
         // The quest elements come before MainMenuUIController: their Start sets QuestManager.questID,
         // and the controller's Start must run last.
@@ -125,10 +113,7 @@ static partial class Scene
         {
             element.questArray[i] = QuestNode(rect, "Quest" + i);
         }
-        element.textPath = Label(rect, "TextPath");
-        element.textTitle = Label(rect, "TextTitle");
-        element.textDescription = Label(rect, "TextDescription");
-        element.textQuestCount = Label(rect, "TextQuestCount");
+        Labels(element, rect, "TextPath", "TextTitle", "TextDescription", "TextQuestCount");
         element.btnReward = Btn(rect, "ButtonReward" + suffix, "CLAIM");
         element.btnSelect = Btn(rect, "ButtonSelect" + suffix, "SELECT");
         return element;
@@ -149,8 +134,7 @@ static partial class Scene
     {
         RectTransform rect = Ui(parent, "ShipSelection", new Vector2(1400, 800));
         ShipSelectionElement element = rect.gameObject.AddComponent<ShipSelectionElement>();
-        element.textShipName = Label(rect, "TextShipName");
-        element.textShipPrice = Label(rect, "TextShipPrice");
+        Labels(element, rect, "TextShipName", "TextShipPrice");
         element.textLoad = Label(rect, "TextLoad", "LOADING");
         element.imgHandling = Img(rect, "ImageHandling");
         element.imgPower = Img(rect, "ImagePower");
@@ -215,8 +199,7 @@ static partial class Scene
         RectTransform rect = Ui(parent, name, new Vector2(800, 80));
         MissionElement row = rect.gameObject.AddComponent<MissionElement>();
         row.rank = rank;
-        row.textTitle = Label(rect, "TextTitle");
-        row.textPercentage = Label(rect, "TextPercentage");
+        Labels(row, rect, "TextTitle", "TextPercentage");
         row.imageSlider = Img(rect, "ImageSlider", new Vector2(600, 10));
         Set(row, "inProgressColor", new Color(0f, 0.67f, 1f, 1f));
         Set(row, "completeColor", new Color(0.2f, 1f, 0.2f, 1f));

@@ -33,8 +33,7 @@ static partial class Scene
     {
         // As tall as the ship's hover swing, so shots fired from the ship's height reach it.
         GameObject go = Box(null, "EnemyShip", Enemy, Vector3.zero, new Vector3(8f, 6f, 10f), false);
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
+        Body(go, false);
 
         GameObject mesh = Child(go.transform, "EnemyMesh", Enemy);
         GameObject glow = Child(mesh.transform, "Tail Glow", Enemy);
@@ -87,9 +86,7 @@ static partial class Scene
     {
         GameObject go = Box(null, name, ProjectileLayer, Vector3.zero, new Vector3(0.5f, 0.5f, 0.5f), true);
         go.AddComponent<ParticleSystem>();
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        Body(go, true);
         Projectile projectile = go.AddComponent<Projectile>();
         projectile.type = type;
         projectile.damage = missile ? 60f : 40f;

@@ -23,7 +23,7 @@ static partial class Scene
         Box(level, "Obstacle1", Obstacle, new Vector3(20f, 5f, 160f), new Vector3(10f, 10f, 4f), false);
 
         GameObject hover = Child(null, "Hovercraft", new Vector3(0f, 3f, 0f), Player);
-        Rigidbody body = hover.AddComponent<Rigidbody>();
+        hover.AddComponent<Rigidbody>();
         BoxCollider col = hover.AddComponent<BoxCollider>();
         col.size = new Vector3(2f, 1f, 2f);
         // Child 0 is the model the ship banks.

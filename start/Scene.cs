@@ -90,6 +90,24 @@ static partial class Scene
         return go;
     }
 
+    /// <summary>A Rigidbody without gravity (the code moves it, or kinematic ones follow their transform).</summary>
+    public static Rigidbody Body(GameObject go, bool kinematic)
+    {
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.isKinematic = kinematic;
+        return body;
+    }
+
+    /// <summary>Sets each named Text child's field on target: the field is the name in camelCase ("TextScore" -> textScore).</summary>
+    public static void Labels(object target, Transform parent, params string[] names)
+    {
+        foreach (string name in names)
+        {
+            Set(target, char.ToLowerInvariant(name[0]) + name.Substring(1), Label(parent, name));
+        }
+    }
+
     public static ParticleSystem Particles(Transform parent, string name)
     {
         return Add<ParticleSystem>(parent, name);

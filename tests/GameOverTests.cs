@@ -2,8 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
+using static GameRun;
 
 // The end of a run, driven through the built start: crash, continue, end run, restart, main menu,
 // quests and replay ghosts.
@@ -12,44 +13,16 @@ public class GameOverTests
     const string Play = "frames 30; click ButtonPlay; frames 300; ";
     const string Crash = "key Q; frames 400; ";
 
-    /// <summary>The text of the first screen line whose path ends with /name (null if none).</summary>
-    static string Text(string screen, string name)
-    {
-        Match m = Regex.Match(screen, "/" + Regex.Escape(name) + ": (.*)");
-        return m.Success ? m.Groups[1].Value.Trim() : null;
-    }
-
-    /// <summary>Every `screen` block of an output: the "path: text" lines just before each "--".</summary>
-    static string[] Screens(string output)
-    {
-        var screens = new System.Collections.Generic.List<string>();
-        string block = "";
-        foreach (string line in output.Split('\n'))
-        {
-            if (line == "--")
-            {
-                screens.Add(block);
-            }
-            block = Regex.IsMatch(line, "^[^:]*/[^:]*: ") ? block + line + "\n" : "";
-        }
-        return screens.ToArray();
-    }
-
     static int Number(string text)
     {
         return int.Parse(Regex.Replace(text, "[^0-9]", ""));
     }
 
-    static JObject Record(string prefs, string key)
-    {
-        return JObject.Parse((string)JObject.Parse(File.ReadAllText(prefs))[key]);
-    }
-
     [Fact]
     public void CrashShowsTheContinuePanelAfterTheCrashSequenceAndSavesTheRun()
     {
-        string prefs = GameRun.NewPrefs();
-        string output = GameRun.Start(prefs, Play + "screen; key Q; frames 60; screen; frames 340; screen; click ButtonEndRun; frames 60; quit");
+        string prefs = NewPrefs();
+        string output = Start(prefs, Play + "screen; key Q; frames 60; screen; frames 340; screen; click ButtonEndRun; frames 60; quit");
         string[] screens = Screens(output);
         int distance = Number(Text(screens[0], "TextDistance"));
         int sector = Number(Text(screens[0], "TextSector"));
@@ -58,21 +31,21 @@ public class GameOverTests
         Assert.Equal("CONTINUE?", Text(screens[2], "TextContinue"));
         Assert.InRange(Number(Text(screens[2], "TextContinueTimer")), 1, 5);
 
-        string menu = GameRun.LastScreen(GameRun.Start(prefs, "frames 30; screen; quit"));
+        string menu = LastScreen(Start(prefs, "frames 30; screen; quit"));
         Assert.InRange(Number(Text(menu, "TextBestDistance")), distance, distance + 50);
         Assert.True(Number(Text(menu, "TextHighScore")) >= distance);
         Assert.Equal(sector, Number(Text(menu, "TextStatSector")));
         Assert.Equal("1", Text(menu, "TextStatShipDestroyed"));
         Assert.Contains("TextPercentage: 100 %", menu);
-        Assert.InRange(Record(prefs, "PlayerData").Value<float>("lastRunScore"), distance, distance + 50);
+        Assert.InRange((float)Saved(prefs, "PlayerData")["lastRunScore"], distance, distance + 50);
     }
 
     [Fact]
     public void EachContinueButtonWorksOnceAndTheFailedAdEndsTheRun()
     {
-        string prefs = GameRun.NewPrefs();
+        string prefs = NewPrefs();
         File.WriteAllText(prefs, "{\"PlayerData\":\"{\\\"orbCollected\\\":600.0,\\\"name\\\":\\\"PlayerData\\\"}\"}");
-        string output = GameRun.Start(prefs, Play + Crash + "screen; click ButtonFree; frames 80; screen; frames 100; screen; "
+        string output = Start(prefs, Play + Crash + "screen; click ButtonFree; frames 80; screen; frames 100; screen; "
             + Crash + "click ButtonFree; click ButtonOrbs; frames 120; screen; "
             + Crash + "click ButtonOrbs; click ButtonAds; frames 60; screen; quit");
         string[] screens = Screens(output);
@@ -84,7 +57,7 @@ public class GameOverTests
         Assert.Single(Regex.Matches(output, "Button Clicked: ButtonFree"));
         Assert.Single(Regex.Matches(output, "Button Clicked: ButtonOrbs"));
         Assert.Null(Text(screens[3], "TextContinue"));
-        Assert.Equal(100f, Record(prefs, "PlayerData").Value<float>("orbCollected"));
+        Assert.Equal(100f, (float)Saved(prefs, "PlayerData")["orbCollected"]);
 
         Assert.Contains("Button Clicked: ButtonAds", output);
         Assert.Equal("GAME OVER", Text(screens[4], "TextGameOver"));
@@ -94,8 +67,8 @@ public class GameOverTests
     [Fact]
     public void CountdownRunningOutShowsTheGameOverPanelAndCreditsMissionsOnce()
     {
-        string prefs = GameRun.NewPrefs();
-        string output = GameRun.Start(prefs, "frames 30; click ButtonPlay; frames 210; screen; frames 90; key Q; frames 500; screen; frames 200; screen; quit");
+        string prefs = NewPrefs();
+        string output = Start(prefs, "frames 30; click ButtonPlay; frames 210; screen; frames 90; key Q; frames 500; screen; frames 200; screen; quit");
         string[] screens = Screens(output);
 
         Assert.EndsWith("- COMPLETED!", Text(screens[0], "TextMissionCompleted"));
@@ -107,13 +80,13 @@ public class GameOverTests
         string[] finished = Regex.Matches(output, "Finished Mission (\\d+)").Select(m => m.Groups[1].Value).ToArray();
         Assert.True(finished.Length >= 2);
         Assert.Equal(finished.Distinct(), finished);
-        Assert.Equal(1, Record(prefs, "Mission" + finished[0]).Value<int>("isFinished"));
+        Assert.Equal(1, (int)Saved(prefs, "Mission" + finished[0])["isFinished"]);
     }
 
     [Fact]
     public void RestartStartsANewRunFromTheStartLine()
     {
-        string output = GameRun.Start(GameRun.NewPrefs(), Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 40; screen; frames 120; screen; quit");
+        string output = Run(Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 40; screen; frames 120; screen; quit");
         string[] screens = Screens(output);
 
         Assert.Contains("Restart", output);
@@ -127,7 +100,7 @@ public class GameOverTests
     [Fact]
     public void MainMenuShowsTheRunsResultsAndPlaysAgain()
     {
-        string output = GameRun.Start(GameRun.NewPrefs(), Play + "screen; " + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; click ButtonPlay; frames 60; screen; quit");
+        string output = Run(Play + "screen; " + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; click ButtonPlay; frames 60; screen; quit");
         string[] screens = Screens(output);
         int distance = Number(Text(screens[0], "TextDistance"));
 
@@ -143,8 +116,8 @@ public class GameOverTests
     [Fact]
     public void QuestsMetInTheRunAreCompletedWhenItStops()
     {
-        string prefs = GameRun.NewPrefs();
-        string output = GameRun.Start(prefs, Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 300; "
+        string prefs = NewPrefs();
+        string output = Start(prefs, Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 300; "
             + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; click ButtonRewardMastery; frames 30; screen; quit");
         string[] screens = Screens(output);
 
@@ -153,23 +126,23 @@ public class GameOverTests
         Assert.Equal("2/7", Text(screens[0], "QuestMastery/TextQuestCount"));
         Assert.Equal("LONG HAUL", Text(screens[0], "QuestMastery/TextTitle"));
         Assert.Equal("CLAIM", Text(screens[0], "ButtonRewardMastery/Text"));
-        Assert.Equal(0, Record(prefs, "Quest1").Value<int>("isFinished"));
+        Assert.Equal(0, (int)Saved(prefs, "Quest1")["isFinished"]);
         Assert.True(Number(Text(screens[1], "Profile/TextOrbs")) > Number(Text(screens[0], "Profile/TextOrbs")));
     }
 
     [Fact]
     public void TheLastAndBestRunsAreKeptAndMarkedOnTheNextRun()
     {
-        string prefs = GameRun.NewPrefs();
+        string prefs = NewPrefs();
         string end = Crash + "click ButtonEndRun; frames 60; click ButtonRestart; ";
-        string output = GameRun.Start(prefs, Play + end + "frames 150; " + end + "frames 60; screen; quit");
-        JObject saved = JObject.Parse(File.ReadAllText(prefs));
-        string screen = GameRun.LastScreen(output);
+        string output = Start(prefs, Play + end + "frames 150; " + end + "frames 60; screen; quit");
+        JsonObject saved = Stored(prefs);
+        string screen = LastScreen(output);
 
         float lastEnd = FilmEnd((string)saved["LastRunFilm"]);
         float bestEnd = FilmEnd((string)saved["BestRunFilm"]);
         Assert.InRange(lastEnd, 300f, bestEnd - 1000f);
-        Assert.InRange(bestEnd, Record(prefs, "PlayerData").Value<float>("shipBestDistance") - 50f, float.MaxValue);
+        Assert.InRange(bestEnd, (float)Saved(prefs, "PlayerData")["shipBestDistance"] - 50f, float.MaxValue);
         Assert.Equal(Math.Round(lastEnd), Number(Text(screen, "TextLastRun")));
         Assert.Equal(Math.Round(bestEnd), Number(Text(screen, "TextHighScore")));
     }
@@ -177,8 +150,8 @@ public class GameOverTests
     /// <summary>The distance of a film's last frame (frames are [distance, {id: {x, y, z, ...}}], then the names).</summary>
     static float FilmEnd(string json)
     {
-        JArray film = JArray.Parse(json);
-        Assert.Equal("Ship", (string)film.Last[0]);
+        JsonArray film = JsonNode.Parse(json).AsArray();
+        Assert.Equal("Ship", (string)film[film.Count - 1][0]);
         return film.Take(film.Count - 1).Max(f => (float)f[0]);
     }
 }

@@ -1,8 +1,12 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,15 +50,28 @@ public static class GameRun
         }
     }
 
+    /// <summary>Runs the start with a fresh PlayerPrefs file.</summary>
+    public static string Run(string script, params string[] args)
+    {
+        return Start(NewPrefs(), script, args);
+    }
+
+    /// <summary>A local port nothing listens on (yet).</summary>
+    public static int FreePort()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     /// <summary>Starts the leaderboard stand-in on a free port; returns its process and URL.</summary>
     public static Process StartServer(out string url, int port = 0)
     {
         if (port == 0)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = FreePort();
         }
         url = "http://127.0.0.1:" + port;
         ProcessStartInfo info = new ProcessStartInfo("dotnet");
@@ -66,11 +83,68 @@ public static class GameRun
         return server;
     }
 
+    /// <summary>Runs test with the URL of a fresh leaderboard stand-in, stopped afterwards.</summary>
+    public static void WithServer(Action<string> test)
+    {
+        using (Process server = StartServer(out string url))
+        {
+            try
+            {
+                test(url);
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+    }
+
     /// <summary>The lines of the last `screen` block of an output.</summary>
     public static string LastScreen(string output)
     {
         int end = output.LastIndexOf("\n--");
         int start = output.LastIndexOf("\n--", end - 1);
         return output.Substring(start + 1, end - start);
+    }
+
+    /// <summary>Every `screen` block of an output: the "path: text" lines just before each "--".</summary>
+    public static string[] Screens(string output)
+    {
+        List<string> screens = new List<string>();
+        string block = "";
+        foreach (string line in output.Split('\n'))
+        {
+            if (line == "--")
+            {
+                screens.Add(block);
+            }
+            block = Regex.IsMatch(line, "^[^:]*/[^:]*: ") ? block + line + "\n" : "";
+        }
+        return screens.ToArray();
+    }
+
+    /// <summary>The texts of the screen lines whose path ends with /name, in order.</summary>
+    public static string[] Texts(string screen, string name)
+    {
+        return Regex.Matches(screen, "/" + Regex.Escape(name) + ": (.*)").Select(m => m.Groups[1].Value).ToArray();
+    }
+
+    /// <summary>The text of the first screen line whose path ends with /name, trimmed (null if none).</summary>
+    public static string Text(string screen, string name)
+    {
+        return Texts(screen, name).FirstOrDefault()?.Trim();
+    }
+
+    /// <summary>The saved PlayerPrefs file.</summary>
+    public static JsonObject Stored(string prefs)
+    {
+        return (JsonObject)JsonNode.Parse(File.ReadAllText(prefs));
+    }
+
+    /// <summary>A saved record (DataHandler keeps it as a JSON string under its name).</summary>
+    public static JsonNode Saved(string prefs, string key)
+    {
+        return JsonNode.Parse(Stored(prefs)[key].GetValue<string>());
     }
 }

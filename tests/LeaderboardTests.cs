@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -30,32 +28,22 @@ public class LeaderboardTests
     [Fact]
     public void MainMenuFillsTheBoardFromTheBackend()
     {
-        using (Process server = GameRun.StartServer(out string url))
+        GameRun.WithServer(url =>
         {
-            try
-            {
-                string screen = GameRun.LastScreen(GameRun.Start(GameRun.NewPrefs(), "frames 120; screen; quit", "--buddy", url));
-                Assert.Equal(new[] { "ANN B.", "612,400,000", "1", "ST" }, new[] { "TextUsername", "TextScore", "TextNumber", "TextRank" }.Select(t => Row(screen, 0, t)));
-                Assert.Equal(new[] { "NOVA_RIDER", "143,250,000", "2", "ND" }, new[] { "TextUsername", "TextScore", "TextNumber", "TextRank" }.Select(t => Row(screen, 1, t)));
-                Assert.Equal("3RD", Row(screen, 2, "TextNumber") + Row(screen, 2, "TextRank"));
-                Assert.Equal("10TH", Row(screen, 9, "TextNumber") + Row(screen, 9, "TextRank"));
-                Assert.DoesNotContain("LeaderboardGlobalLoader", screen);
-                Assert.DoesNotContain("LeaderboardGlobalError", screen);
-            }
-            finally
-            {
-                server.Kill();
-            }
-        }
+            string screen = GameRun.LastScreen(GameRun.Run("frames 120; screen; quit", "--buddy", url));
+            Assert.Equal(new[] { "ANN B.", "612,400,000", "1", "ST" }, new[] { "TextUsername", "TextScore", "TextNumber", "TextRank" }.Select(t => Row(screen, 0, t)));
+            Assert.Equal(new[] { "NOVA_RIDER", "143,250,000", "2", "ND" }, new[] { "TextUsername", "TextScore", "TextNumber", "TextRank" }.Select(t => Row(screen, 1, t)));
+            Assert.Equal("3RD", Row(screen, 2, "TextNumber") + Row(screen, 2, "TextRank"));
+            Assert.Equal("10TH", Row(screen, 9, "TextNumber") + Row(screen, 9, "TextRank"));
+            Assert.DoesNotContain("LeaderboardGlobalLoader", screen);
+            Assert.DoesNotContain("LeaderboardGlobalError", screen);
+        });
     }
 
     [Fact]
     public void RetryFillsTheBoardOnceTheBackendIsUp()
     {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = GameRun.FreePort();
 
         ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
         foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Start.dll"), "--buddy", "http://127.0.0.1:" + port })
@@ -100,49 +88,30 @@ public class LeaderboardTests
     [Fact]
     public void NewHighScoreIsPostedAndRankedOnTheBoard()
     {
-        using (Process server = GameRun.StartServer(out string url))
+        GameRun.WithServer(url =>
         {
-            try
-            {
-                string output = GameRun.Start(GameRun.NewPrefs(), "frames 120; screen; click ButtonPlay; frames 300; key Q; frames 400; click ButtonEndRun; frames 120; click ButtonMain; frames 120; screen; quit", "--buddy", url);
-                Assert.DoesNotContain("GUEST_", output.Substring(0, output.IndexOf("clicked ButtonPlay")));
-                Assert.Matches("Posting score to Buddy[\\s\\S]*Buddy: GetScores[\\s\\S]*clicked ButtonMain", output);
+            string output = GameRun.Run("frames 120; screen; click ButtonPlay; frames 300; key Q; frames 400; click ButtonEndRun; frames 120; click ButtonMain; frames 120; screen; quit", "--buddy", url);
+            Assert.DoesNotContain("GUEST_", output.Substring(0, output.IndexOf("clicked ButtonPlay")));
+            Assert.Matches("Posting score to Buddy[\\s\\S]*Buddy: GetScores[\\s\\S]*clicked ButtonMain", output);
 
-                string screen = GameRun.LastScreen(output);
-                string best = Regex.Match(screen, "Profile/TextHighScore: (.*)").Groups[1].Value;
-                Assert.NotEqual("0", best);
-                long[] scores = Enumerable.Range(0, 10).Select(i => long.Parse(Row(screen, i, "TextScore").Replace(",", ""))).ToArray();
-                Assert.Equal(scores.OrderByDescending(s => s), scores);
-                int own = Array.IndexOf(scores, long.Parse(best.Replace(",", "")));
-                Assert.NotEqual(-1, own);
-                Assert.StartsWith("GUEST_", Row(screen, own, "TextUsername"));
-            }
-            finally
-            {
-                server.Kill();
-            }
-        }
+            string screen = GameRun.LastScreen(output);
+            string best = Regex.Match(screen, "Profile/TextHighScore: (.*)").Groups[1].Value;
+            Assert.NotEqual("0", best);
+            long[] scores = Enumerable.Range(0, 10).Select(i => long.Parse(Row(screen, i, "TextScore").Replace(",", ""))).ToArray();
+            Assert.Equal(scores.OrderByDescending(s => s), scores);
+            int own = Array.IndexOf(scores, long.Parse(best.Replace(",", "")));
+            Assert.NotEqual(-1, own);
+            Assert.StartsWith("GUEST_", Row(screen, own, "TextUsername"));
+        });
     }
 
     [Fact]
     public void NextWorldSeedTakesOverWhenTheDayRollsOver()
     {
         string prefs = GameRun.NewPrefs();
-        string output;
-        string url;
-        using (Process server = GameRun.StartServer(out url))
-        {
-            try
-            {
-                output = GameRun.Start(prefs, "frames 360; quit", "--buddy", url);
-            }
-            finally
-            {
-                server.Kill();
-                server.WaitForExit();
-            }
-        }
-        JsonNode saved = JsonNode.Parse(File.ReadAllText(prefs));
+        string output = null, url = null;
+        GameRun.WithServer(u => output = GameRun.Start(prefs, "frames 360; quit", "--buddy", url = u));
+        JsonNode saved = GameRun.Stored(prefs);
         string seed = (string)saved["WorldSeed"], next = (string)saved["NextWorldSeed"];
         Assert.Contains("Using world seed: " + seed + " nextseed: " + next, output);
         Assert.NotEqual(seed, next);
@@ -151,31 +120,24 @@ public class LeaderboardTests
         saved["WorldSeedDay"] = (long)saved["WorldSeedDay"] - 1;
         File.WriteAllText(prefs, saved.ToJsonString());
         string screen = GameRun.LastScreen(GameRun.Start(prefs, "frames 120; screen; quit", "--buddy", url));
-        Assert.Equal(next, (string)JsonNode.Parse(File.ReadAllText(prefs))["WorldSeed"]);
+        Assert.Equal(next, (string)GameRun.Stored(prefs)["WorldSeed"]);
         Assert.Matches("Profile/TextWorldIndicator: DAY [1-7]\n", screen);
     }
 
     [Fact]
     public void PutThroughTheBatchEnvelopeChangesTheStoredValue()
     {
-        using (Process server = GameRun.StartServer(out string url))
+        GameRun.WithServer(url =>
         {
-            try
-            {
-                REST rest = new REST(url);
-                Dictionary<string, string> headers = new Dictionary<string, string> { { "Content-Type", "application/json" } };
-                WWW device = rest.Post("/devices", "{appid: 'j5', appkey: 'j5-key', platform: 'REST Client'}", headers);
-                headers["Authorization"] = "Buddy " + Result(device.text)["accessToken"];
+            REST rest = new REST(url);
+            Dictionary<string, string> headers = new Dictionary<string, string> { { "Content-Type", "application/json" } };
+            WWW device = rest.Post("/devices", "{appid: 'j5', appkey: 'j5-key', platform: 'REST Client'}", headers);
+            headers["Authorization"] = "Buddy " + Result(device.text)["accessToken"];
 
-                Assert.Null(rest.Put("/metadata/app/motd", "{value: 'fly safe'}", headers).error);
-                Assert.Null(rest.Put("/metadata/app/motd", "{value: 'mind the gap'}", headers).error);
-                Assert.Equal("mind the gap", Result(rest.Get("/metadata/app/motd", headers).text)["value"]);
-            }
-            finally
-            {
-                server.Kill();
-            }
-        }
+            Assert.Null(rest.Put("/metadata/app/motd", "{value: 'fly safe'}", headers).error);
+            Assert.Null(rest.Put("/metadata/app/motd", "{value: 'mind the gap'}", headers).error);
+            Assert.Equal("mind the gap", Result(rest.Get("/metadata/app/motd", headers).text)["value"]);
+        });
     }
 
     static Dictionary<string, object> Result(string json)
@@ -222,7 +184,7 @@ public class LeaderboardTests
     [Fact]
     public void SocialLoginRefreshesTheBoardAndFindsFriendsScores()
     {
-        using (Process server = GameRun.StartServer(out string url))
+        GameRun.WithServer(url =>
         {
             BuddyHelper buddy = Scene(url, out GameObject root);
             try
@@ -277,15 +239,14 @@ public class LeaderboardTests
             finally
             {
                 UnityEngine.Object.DestroyImmediate(root);
-                server.Kill();
             }
-        }
+        });
     }
 
     [Fact]
     public void MetadataIsStoredForTheLoggedInUser()
     {
-        using (Process server = GameRun.StartServer(out string url))
+        GameRun.WithServer(url =>
         {
             BuddyHelper buddy = Scene(url, out GameObject root);
             Runtime.EndLoad();
@@ -307,8 +268,7 @@ public class LeaderboardTests
             finally
             {
                 UnityEngine.Object.DestroyImmediate(root);
-                server.Kill();
             }
-        }
+        });
     }
 }

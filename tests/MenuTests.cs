@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
+using static GameRun;
 
 // The main menu as a player meets it: each test starts the built game with a fresh PlayerPrefs file
 // (written beforehand with the state a player would have) and reads the screen, the log and the saved file.
@@ -13,7 +14,7 @@ public class MenuTests
     /// <summary>A fresh PlayerPrefs file holding the entries; records (objects) are stored as JSON strings.</summary>
     static string Prefs(params (string key, object value)[] entries)
     {
-        string prefs = GameRun.NewPrefs();
+        string prefs = NewPrefs();
         File.WriteAllText(prefs, "{}");
         foreach (var (key, value) in entries)
         {
@@ -29,29 +30,7 @@ public class MenuTests
         File.WriteAllText(prefs, file.ToJsonString());
     }
 
-    static JsonObject Stored(string prefs)
-    {
-        return (JsonObject)JsonNode.Parse(File.ReadAllText(prefs));
-    }
-
-    /// <summary>A saved record (DataHandler keeps it as a JSON string under its name).</summary>
-    static JsonNode Saved(string prefs, string key)
-    {
-        return JsonNode.Parse(Stored(prefs)[key].GetValue<string>());
-    }
-
-    /// <summary>The `screen` blocks of an output, in order.</summary>
-    static string[] Screens(string output)
-    {
-        return output.Split("\n--").Where(s => s.Contains("Game/")).ToArray();
-    }
-
-    /// <summary>Texts of the visible labels whose path ends with tail.</summary>
-    static string[] Texts(string screen, string tail)
-    {
-        return screen.Split('\n').Where(l => l.Contains(tail + ": ")).Select(l => l.Substring(l.IndexOf(tail + ": ") + tail.Length + 2)).ToArray();
-    }
-
+    /// <summary>The text of the one visible label whose path ends with tail.</summary>
     static string Text(string screen, string tail)
     {
         return Texts(screen, tail).Single();
@@ -66,7 +45,7 @@ public class MenuTests
             // Day 1 was claimed 21 hours ago: the next day is due in 3 hours.
             ("DailyRewardTimestamp", DateTime.Now.AddHours(-21).AddSeconds(30).ToString()));
 
-        string screen = GameRun.LastScreen(GameRun.Start(prefs, "frames 2; screen"));
+        string screen = LastScreen(Start(prefs, "frames 2; screen"));
 
         Assert.Equal("NOVA", Text(screen, "Profile/TextPlayerName"));
         Assert.Equal("750,000", Text(screen, "Profile/TextHighScore"));
@@ -88,7 +67,7 @@ public class MenuTests
     {
         string prefs = Prefs(("PlayerData", new { orbCollected = 2500, name = "PlayerData" }));
 
-        string[] screens = Screens(GameRun.Start(prefs,
+        string[] screens = Screens(Start(prefs,
             "frames 5; click ButtonShip3; frames 60; screen; click ButtonAboard; frames 10; screen; " +
             "click ButtonShip1; frames 60; screen; click ButtonAboard; frames 10; screen"));
 
@@ -103,7 +82,7 @@ public class MenuTests
         Assert.Equal("500", Text(screens[3], "Profile/TextOrbs"));
         Assert.Equal(1, (int)Saved(prefs, "ShipData3")["isFinished"]);
 
-        screens = Screens(GameRun.Start(prefs, "frames 10; screen; click ButtonShip0; frames 60; screen; click ButtonAboard; frames 10"));
+        screens = Screens(Start(prefs, "frames 10; screen; click ButtonShip0; frames 60; screen; click ButtonAboard; frames 10"));
 
         Assert.Equal("CURRENT", Text(screens[0], "TextShipPrice"));
         Assert.Equal("500", Text(screens[0], "TextTotalOrbs"));
@@ -123,7 +102,7 @@ public class MenuTests
             ("Quest0", new { isFinished = 0, isCurrent = 0, progress = 100, name = "Quest0" }),
             ("Quest1", new { isFinished = 0, isCurrent = 0, progress = 200, name = "Quest1" }));
 
-        string output = GameRun.Start(prefs,
+        string output = Start(prefs,
             "frames 5; screen; click ButtonSelectPower; frames 2; click ButtonRewardMastery; frames 2; click ButtonRewardMastery; frames 2; screen");
         string[] screens = Screens(output);
 
@@ -159,13 +138,13 @@ public class MenuTests
         Func<int[]> current = () => rows.Keys.Where(id => (int)Saved(prefs, "Mission" + id)["isCurrent"] == 1).ToArray();
         Func<string, string[]> shown = s => Enumerable.Range(0, 3).Select(i => Text(s, "Missions/Mission" + i + "/TextTitle")).OrderBy(t => t).ToArray();
 
-        GameRun.Start(prefs, "frames 5");
+        Start(prefs, "frames 5");
         int[] today = current();
         Assert.Equal(3, today.Length);
 
         // Half way through one of them, a later start the same day shows the same three.
         Put(prefs, "Mission" + today[0], new { isFinished = 0, isCurrent = 1, progress = target(today[0]) / 2, name = "Mission" + today[0] });
-        string screen = GameRun.LastScreen(GameRun.Start(prefs, "frames 5; screen"));
+        string screen = LastScreen(Start(prefs, "frames 5; screen"));
         Assert.Equal(today, current());
         Assert.Equal(today.Select(title).OrderBy(t => t), shown(screen));
         int row = Enumerable.Range(0, 3).Single(i => Text(screen, "Missions/Mission" + i + "/TextTitle") == title(today[0]));
@@ -174,7 +153,7 @@ public class MenuTests
         // It is finished, and the next day begins: a new set of three takes the place of today's.
         Put(prefs, "Mission" + today[0], new { isFinished = 1, isCurrent = 1, progress = target(today[0]), name = "Mission" + today[0] });
         Put(prefs, "DailyRewardTimestamp", DateTime.Now.AddDays(-1).AddMinutes(-1).ToString());
-        screen = GameRun.LastScreen(GameRun.Start(prefs, "frames 5; click ButtonMissions; frames 2; screen"));
+        screen = LastScreen(Start(prefs, "frames 5; click ButtonMissions; frames 2; screen"));
         int[] next = current();
         Assert.Equal(3, next.Length);
         Assert.DoesNotContain(today[0], next);
@@ -190,7 +169,7 @@ public class MenuTests
     {
         string prefs = Prefs();
 
-        string[] screens = Screens(GameRun.Start(prefs, "frames 5; screen; click Day1; frames 2; click Day1; click Day2; frames 2; screen"));
+        string[] screens = Screens(Start(prefs, "frames 5; screen; click Day1; frames 2; click Day1; click Day2; frames 2; screen"));
 
         Assert.Equal("50 ORBS", Text(screens[0], "Day1/TextReward"));
         Assert.Equal("23H 59MIN", Text(screens[0], "TextTimer"));

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
+using static GameRun;
 
 // A run from the main menu on the short fixed track (start/Track.cs), played through the start
 // program: the ship starts at z = 0 and flies 300 units a second, near misses at z = 700 and 1400,
@@ -11,23 +12,11 @@ public class RunTests
 {
     const string Play = "frames 30; click ButtonPlay; ";
 
-    static string Run(string script, params string[] args)
-    {
-        return GameRun.Start(GameRun.NewPrefs(), script, args);
-    }
-
     /// <summary>The output up to each `screen` block's end, block by block (the log lines before a
     /// block come with it; only the block's lines name a path).</summary>
     static string[] Screens(string output)
     {
         return output.Split("\n--");
-    }
-
-    /// <summary>The text of the HUD label NAME in a screen block, null when it is not shown.</summary>
-    static string Text(string screen, string name)
-    {
-        Match m = Regex.Match(screen, "/" + Regex.Escape(name) + ": (.*)");
-        return m.Success ? m.Groups[1].Value.Trim() : null;
     }
 
     static int Number(string screen, string name)
@@ -69,7 +58,7 @@ public class RunTests
 
         // Held left from the start, the ship flies wide of the pad and the ramp.
         output = Run(Play + "touch left 30; frames 180; screen; frames 90");
-        string steered = GameRun.LastScreen(output);
+        string steered = LastScreen(output);
         Assert.True(Number(steered, "TextDistance") > 1000);
         Assert.Null(Text(steered, "TextStatus"));
         Assert.Equal("1x", Text(steered, "TextMultiplier"));
@@ -132,8 +121,8 @@ public class RunTests
     [Fact]
     public void ExitPointChangesTheSectorAndKeyLJumpsToSeven()
     {
-        string prefs = GameRun.NewPrefs();
-        string output = GameRun.Start(prefs, Play + "frames 300; screen; frames 60; screen; key L; frames 5; screen; key Q; frames 30; quit");
+        string prefs = NewPrefs();
+        string output = Start(prefs, Play + "frames 300; screen; frames 60; screen; key L; frames 5; screen; key Q; frames 30; quit");
         string[] s = Screens(output);
         Assert.Equal("SECTOR 1", Text(s[0], "TextSector"));
         Assert.Equal("SECTOR 2", Text(s[1], "TextSector"));
@@ -200,11 +189,11 @@ public class RunTests
         // A held left touch takes it past the obstacle; Space boosts it into the thousands.
         output = Run("touch left 90; key Space; frames 120; screen", "--scene", "prototype");
         Assert.DoesNotContain("Hit it", output);
-        Assert.Matches("^[0-9],[0-9]{3}$", Text(GameRun.LastScreen(output), "TextScore"));
+        Assert.Matches("^[0-9],[0-9]{3}$", Text(LastScreen(output), "TextScore"));
 
         // Tab lifts it over the obstacle.
         output = Run("frames 20; key Tab; frames 130; screen", "--scene", "prototype");
         Assert.DoesNotContain("Hit it", output);
-        Assert.True(int.Parse(Text(GameRun.LastScreen(output), "TextScore"), NumberStyles.AllowThousands) > 200);
+        Assert.True(int.Parse(Text(LastScreen(output), "TextScore"), NumberStyles.AllowThousands) > 200);
     }
 }

@@ -11,6 +11,19 @@ namespace Bingo
         {
             InjectAttribute.Inject(this);
         }
+
+        /// <summary>
+        /// The T on this object, else in its (active) children.
+        /// </summary>
+        protected T Locate<T>() where T : Component
+        {
+            T found = GetComponent<T>();
+            if (found == null)
+            {
+                found = GetComponentInChildren<T>();
+            }
+            return found;
+        }
     }
 
     /// <summary>
@@ -29,7 +42,7 @@ namespace Bingo
             {
                 if (_model == null)
                 {
-                    _model = Locate<M>();
+                    _model = LocateInScene<M>();
                 }
                 return _model;
             }
@@ -41,19 +54,15 @@ namespace Bingo
             {
                 if (_view == null)
                 {
-                    _view = Locate<V>();
+                    _view = LocateInScene<V>();
                 }
                 return _view;
             }
         }
 
-        private T Locate<T>() where T : Component
+        private T LocateInScene<T>() where T : Component
         {
-            T found = GetComponent<T>();
-            if (found == null)
-            {
-                found = GetComponentInChildren<T>();
-            }
+            T found = Locate<T>();
             if (found == null)
             {
                 found = FindObjectOfType<T>();

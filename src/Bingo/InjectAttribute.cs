@@ -12,9 +12,9 @@ namespace Bingo
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
     public class InjectAttribute : Attribute
     {
-        static private MethodInfo getComponent;
-        static private MethodInfo getComponentInChildren;
-        static private MethodInfo findObjectOfType;
+        static private MethodInfo getComponent = GenericMethod(typeof(Component), "GetComponent", BindingFlags.Instance | BindingFlags.Public);
+        static private MethodInfo getComponentInChildren = GenericMethod(typeof(Component), "GetComponentInChildren", BindingFlags.Instance | BindingFlags.Public);
+        static private MethodInfo findObjectOfType = GenericMethod(typeof(MonoBehaviour), "FindObjectOfType", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
 
         public readonly bool sceneWide;
 
@@ -34,43 +34,22 @@ namespace Bingo
         /// </summary>
         public static void Inject(MonoBehaviour behaviour)
         {
-            if (behaviour == null)
-            {
-                return;
-            }
-
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type type = behaviour.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            for (Type type = behaviour.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (PropertyInfo property in type.GetProperties(flags))
                 {
                     InjectAttribute inject = Attribute.GetCustomAttribute(property, typeof(InjectAttribute)) as InjectAttribute;
-                    if (inject == null)
+                    if (inject != null)
                     {
-                        continue;
+                        property.SetValue(behaviour, inject.Find(behaviour, property.PropertyType));
                     }
-
-                    MethodInfo setter = property.GetSetMethod(true);
-                    if (setter == null || property.GetIndexParameters().Length > 0)
-                    {
-                        Debug.LogError(behaviour + ": [Inject] property " + property.Name + " has no setter");
-                        continue;
-                    }
-
-                    setter.Invoke(behaviour, new object[] { inject.Find(behaviour, property.PropertyType) });
                 }
             }
         }
 
         private object Find(Component owner, Type type)
         {
-            if (getComponent == null)
-            {
-                getComponent = GenericMethod(typeof(Component), "GetComponent", BindingFlags.Instance | BindingFlags.Public);
-                getComponentInChildren = GenericMethod(typeof(Component), "GetComponentInChildren", BindingFlags.Instance | BindingFlags.Public);
-                findObjectOfType = GenericMethod(typeof(MonoBehaviour), "FindObjectOfType", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-            }
-
             if (sceneWide)
             {
                 return Call(findObjectOfType, type, null);
@@ -97,33 +76,11 @@ namespace Bingo
         }
 
         /// <summary>
-        /// Runs the engine's generic lookup for the given type. Types the lookup does not accept
-        /// (its constraint) find nothing. A destroyed object counts as nothing.
+        /// Runs the engine's generic lookup for the given type.
         /// </summary>
         private static object Call(MethodInfo method, Type type, object target)
         {
-            if (method == null)
-            {
-                return null;
-            }
-
-            MethodInfo typed;
-            try
-            {
-                typed = method.MakeGenericMethod(type);
-            }
-            catch (ArgumentException)
-            {
-                return null;
-            }
-
-            object found = typed.Invoke(target, null);
-            UnityEngine.Object unityObject = found as UnityEngine.Object;
-            if (found is UnityEngine.Object && unityObject == null)
-            {
-                return null;
-            }
-            return found;
+            return method.MakeGenericMethod(type).Invoke(target, null);
         }
     }
 }

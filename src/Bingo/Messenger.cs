@@ -19,11 +19,6 @@ namespace Bingo
         /// </summary>
         static public void AddListener<T>(T tag, Handler handler)
         {
-            if (handler == null)
-            {
-                return;
-            }
-
             List<Handler> list;
             if (!listeners.TryGetValue(tag, out list))
             {
@@ -39,7 +34,7 @@ namespace Bingo
         static public void RemoveListener<T>(T tag, Handler handler)
         {
             List<Handler> list;
-            if (handler != null && listeners.TryGetValue(tag, out list))
+            if (listeners.TryGetValue(tag, out list))
             {
                 list.Remove(handler);
             }
@@ -56,11 +51,6 @@ namespace Bingo
             if (!listeners.TryGetValue(tag, out list) || list.Count == 0)
             {
                 return;
-            }
-
-            if (args == null)
-            {
-                args = new object[0];
             }
 
             Handler[] handlers = list.ToArray();

@@ -64,7 +64,7 @@ namespace Bingo
             for (int i = 0; i < current.Length; i++)
             {
                 AssertInfo info = current[i];
-                if (info.condition == null || info.condition())
+                if (info.condition())
                 {
                     pending.Remove(info);
                     if (info.onComplete != null)

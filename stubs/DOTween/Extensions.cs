@@ -39,20 +39,17 @@ namespace DG.Tweening
 
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration)
         {
-            return TweenManager.Float(target, () => target.localPosition.x,
-                x => { Vector3 p = target.localPosition; p.x = x; target.localPosition = p; }, endValue, duration);
+            return LocalMoveAxis(target, 0, endValue, duration);
         }
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
-            return TweenManager.Float(target, () => target.localPosition.y,
-                y => { Vector3 p = target.localPosition; p.y = y; target.localPosition = p; }, endValue, duration);
+            return LocalMoveAxis(target, 1, endValue, duration);
         }
 
         public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration)
         {
-            return TweenManager.Float(target, () => target.localPosition.z,
-                z => { Vector3 p = target.localPosition; p.z = z; target.localPosition = p; }, endValue, duration);
+            return LocalMoveAxis(target, 2, endValue, duration);
         }
 
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
@@ -121,6 +118,12 @@ namespace DG.Tweening
             return TweenManager.Vec2(target, () => target.anchoredPosition, v => target.anchoredPosition = v, endValue, duration);
         }
 
+        static Tweener LocalMoveAxis(Transform target, int axis, float endValue, float duration)
+        {
+            return TweenManager.Float(target, () => target.localPosition[axis],
+                v => { Vector3 p = target.localPosition; p[axis] = v; target.localPosition = p; }, endValue, duration);
+        }
+
         static void SetPosition(Rigidbody body, Vector3 p)
         {
             body.position = p;
@@ -132,16 +135,14 @@ namespace DG.Tweening
         {
             int n = Math.Max(2, (int)(vibrato * duration));
             var p = new Vector3[n + 1];
-            p[0] = p[n] = new Vector3(0f, 0f, 0f);
             float mix = Math.Min(Math.Max(randomness / 180f, 0f), 1f);
             Vector3 dir = RandomDirection();
             for (int i = 1; i < n; i++)
             {
                 Vector3 r = RandomDirection();
-                Vector3 d = new Vector3(-dir.x * (1f - mix) + r.x * mix, -dir.y * (1f - mix) + r.y * mix, -dir.z * (1f - mix) + r.z * mix);
-                dir = Length(d) > 1e-4f ? d.normalized : r;
-                float decay = 1f - (float)(i - 1) / n;
-                p[i] = new Vector3(dir.x * strength.x * decay, dir.y * strength.y * decay, dir.z * strength.z * decay);
+                Vector3 d = -dir * (1f - mix) + r * mix;
+                dir = d.magnitude > 1e-4f ? d.normalized : r;
+                p[i] = Vector3.Scale(dir, strength) * (1f - (float)(i - 1) / n);
             }
             return p;
         }
@@ -151,17 +152,12 @@ namespace DG.Tweening
             while (true)
             {
                 var v = new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f));
-                float l = Length(v);
+                float l = v.magnitude;
                 if (l > 1e-3f && l <= 1f)
                 {
                     return v.normalized;
                 }
             }
-        }
-
-        static float Length(Vector3 v)
-        {
-            return (float)Math.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z);
         }
 
         // Full punch, then alternate sides with shrinking size (the back swings scaled by elasticity), ending at zero.
@@ -170,11 +166,10 @@ namespace DG.Tweening
             int n = Math.Max(2, (int)(vibrato * duration));
             elasticity = Math.Min(Math.Max(elasticity, 0f), 1f);
             var p = new Vector3[n + 1];
-            p[0] = p[n] = new Vector3(0f, 0f, 0f);
             for (int i = 1; i < n; i++)
             {
                 float amount = (float)(n - i + 1) / n * (i % 2 == 1 ? 1f : -elasticity);
-                p[i] = new Vector3(punch.x * amount, punch.y * amount, punch.z * amount);
+                p[i] = punch * amount;
             }
             return p;
         }

@@ -531,9 +531,9 @@ namespace DG.Tweening
         {
             if (mode == RotateMode.LocalAxisAdd)
             {
-                Quaternion q0 = new Quaternion(0f, 0f, 0f, 1f);
-                return Make(target, () => { q0 = get(); return new Vector3(0f, 0f, 0f); },
-                    v => set(Multiply(q0, Quaternion.Euler(v))),
+                Quaternion q0 = Quaternion.identity;
+                return Make(target, () => { q0 = get(); return Vector3.zero; },
+                    v => set(q0 * Quaternion.Euler(v)),
                     end, duration, Lerp);
             }
             Func<Vector3, Vector3, Vector3> adjust = null;
@@ -550,15 +550,6 @@ namespace DG.Tweening
             if (a > 180f) a -= 360f;
             else if (a < -180f) a += 360f;
             return a;
-        }
-
-        internal static Quaternion Multiply(Quaternion a, Quaternion b)
-        {
-            return new Quaternion(
-                a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-                a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
-                a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
-                a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
         }
 
         // Offsets through key points (first and last zero), spread evenly over the tween; for shakes and punches.
@@ -579,8 +570,7 @@ namespace DG.Tweening
                 int n = p.Length - 1;
                 float s = f * n;
                 int i = Math.Min((int)s, n - 1);
-                Vector3 o = Lerp(p[i], p[i + 1], s - i);
-                set(new Vector3(start.x + o.x, start.y + o.y, start.z + o.z));
+                set(start + Lerp(p[i], p[i + 1], s - i));
             };
             Add(tw);
             return tw;

@@ -120,11 +120,8 @@ namespace MiniJSON
                     }
                     sb.Append(']');
                     break;
-                case float f:
-                    WriteFloating(sb, f.ToString("R", CultureInfo.InvariantCulture));
-                    break;
-                case double d:
-                    WriteFloating(sb, d.ToString("R", CultureInfo.InvariantCulture));
+                case float _: case double _:
+                    WriteFloating(sb, ((IFormattable)value).ToString("R", CultureInfo.InvariantCulture));
                     break;
                 case sbyte _: case byte _: case short _: case ushort _: case int _: case uint _: case long _: case ulong _:
                     sb.Append(((IFormattable)value).ToString(null, CultureInfo.InvariantCulture));

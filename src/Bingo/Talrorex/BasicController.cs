@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Bingo.Talrorex
 {
     /// <summary>
-    /// A controller for a BasicModel and a BasicView. Awake fills [Inject] properties and then
-    /// finds the model and the view on this object or its children; either may be absent (null).
+    /// A controller for a BasicModel and a BasicView, found on first access on this object or its
+    /// children; either may be absent (null).
     /// </summary>
     public class BasicController<M, V> : Controller where M : BasicModel where V : BasicView
     {
@@ -12,7 +12,7 @@ namespace Bingo.Talrorex
         private V _view;
 
         /// <summary>
-        /// Looked up again on access while missing, so a subclass that skips Awake still gets it.
+        /// Looked up again on access while missing.
         /// </summary>
         protected M model
         {
@@ -36,23 +36,6 @@ namespace Bingo.Talrorex
                 }
                 return _view;
             }
-        }
-
-        public override void Awake()
-        {
-            base.Awake();
-            _model = Locate<M>();
-            _view = Locate<V>();
-        }
-
-        private T Locate<T>() where T : Component
-        {
-            T found = GetComponent<T>();
-            if (found == null)
-            {
-                found = GetComponentInChildren<T>();
-            }
-            return found;
         }
     }
 }

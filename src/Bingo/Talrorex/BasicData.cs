@@ -23,17 +23,14 @@ namespace Bingo.Talrorex
         public static T Get<T>(string name) where T : BasicData, new()
         {
             BasicData record;
-            if (name != null && records.TryGetValue(name, out record) && record is T)
+            if (records.TryGetValue(name, out record) && record is T)
             {
                 return (T)record;
             }
 
             T created = new T();
             created.name = name;
-            if (name != null)
-            {
-                records[name] = created;
-            }
+            records[name] = created;
             return created;
         }
     }

@@ -19,17 +19,12 @@ namespace Bingo.Talrorex
         public static T GetInfo<T>(string csvFileName, string rowName) where T : BasicData, new()
         {
             TextAsset listing = Resources.Load("Data/" + csvFileName) as TextAsset;
-            if (listing == null || rowName == null)
+            if (listing == null)
             {
                 return null;
             }
 
             List<string[]> rows = DataLoader.Parse(listing.text);
-            if (rows.Count < 2)
-            {
-                return null;
-            }
-
             string[] header = rows[0];
             for (int r = 1; r < rows.Count; r++)
             {

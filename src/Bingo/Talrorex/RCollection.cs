@@ -71,26 +71,23 @@ namespace Bingo.Talrorex
             }
 
             Dictionary<string, List<T>> collected = new Dictionary<string, List<T>>();
-            if (context != null)
+            Component[] components = context.transform.GetComponentsInChildren<Component>(true);
+            for (int i = 0; i < components.Length; i++)
             {
-                Component[] components = context.transform.GetComponentsInChildren<Component>(true);
-                for (int i = 0; i < components.Length; i++)
+                T item = components[i] as T;
+                if (item == null || (filter != null && !filter(item)))
                 {
-                    T item = components[i] as T;
-                    if (item == null || (filter != null && !filter(item)))
-                    {
-                        continue;
-                    }
-
-                    string key = components[i].gameObject.name;
-                    List<T> list;
-                    if (!collected.TryGetValue(key, out list))
-                    {
-                        list = new List<T>();
-                        collected.Add(key, list);
-                    }
-                    list.Add(item);
+                    continue;
                 }
+
+                string key = components[i].gameObject.name;
+                List<T> list;
+                if (!collected.TryGetValue(key, out list))
+                {
+                    list = new List<T>();
+                    collected.Add(key, list);
+                }
+                list.Add(item);
             }
             _cache = collected;
         }

@@ -29,7 +29,7 @@ namespace UnityEngine
             GameObject source = RootOf(original);
             if (source == null)
             {
-                Object copy = (Object)CopyPlain(original);
+                Object copy = CopyPlain(original);
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -47,7 +47,7 @@ namespace UnityEngine
         private static GameObject Build(GameObject src, Transform parent, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
         {
             GameObject go = new GameObject(src.name, src.transform is RectTransform);
-            go.m_ActiveSelf = parent == null ? false : src.activeSelf;
+            go.m_ActiveSelf = parent != null && src.activeSelf;
             go.layer = src.layer;
             go.tag = src.tag;
             if (parent != null)
@@ -152,11 +152,7 @@ namespace UnityEngine
         }
 
         // Non-GameObject assets (materials...): a shallow copy.
-        private static object CopyPlain(Object original)
-        {
-            MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-            Object copy = (Object)memberwise.Invoke(original, null);
-            return copy;
-        }
+        private static Object CopyPlain(Object original) =>
+            (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool isAssetRoot;      // set by Runtime.RegisterPrefab
-        private int m_Layer;
 
         public GameObject(string name) : this(name, false) { }
 
@@ -33,11 +32,7 @@ namespace UnityEngine
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
 
-        public int layer
-        {
-            get { return m_Layer; }
-            set { m_Layer = value; }
-        }
+        public int layer { get; set; }
 
         public string tag { get; set; } = "Untagged";
 

@@ -46,7 +46,7 @@ namespace UnityEngine
         // Sees components on active scene objects only (not prefabs, not destroyed).
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (Component c in Runtime.AllComponents())
+            foreach (Component c in Runtime.Live<Component>())
                 if (c is T t && c.gameObject.activeInHierarchy) return t;
             return null;
         }

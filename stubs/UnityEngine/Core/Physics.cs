@@ -15,14 +15,7 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 
         // As in Unity: the rigidbody's transform when the collider has one, else the collider's.
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody body = rigidbody;
-                return body != null ? body.transform : collider != null ? collider.transform : null;
-            }
-        }
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
     }
 
     public class ContactPoint
@@ -87,10 +80,10 @@ namespace UnityEngine
             if (dir.sqrMagnitude < 1e-12f) return false;
             float best = float.PositiveInfinity;
             bool hit = false;
+            Vector3 grow = new Vector3(radius, radius, radius);
             foreach (Collider c in Queryable(layerMask))
             {
                 c.GetBox(out Vector3 min, out Vector3 max);
-                Vector3 grow = new Vector3(radius, radius, radius);
                 if (!Slab(origin, dir, min - grow, max + grow, out float t)) continue;
                 if (t > maxDistance || t >= best) continue;
                 best = t;
@@ -133,9 +126,7 @@ namespace UnityEngine
 
         private static void DetectContacts()
         {
-            List<Collider> list = new List<Collider>();
-            foreach (Collider c in Runtime.Live<Collider>())
-                if (c.enabled && c.gameObject.activeInHierarchy) list.Add(c);
+            List<Collider> list = new List<Collider>(Queryable(AllLayers));
             Vector3[] mins = new Vector3[list.Count], maxs = new Vector3[list.Count];
             Rigidbody[] bodies = new Rigidbody[list.Count];
             for (int i = 0; i < list.Count; i++)

@@ -35,7 +35,7 @@ namespace UnityEngine
         {
             Object obj = Load(path);
             if (obj is T t) return t;
-            GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
+            GameObject go = Cloner.RootOf(obj);
             if (go is T root) return root;
             if (go != null && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
             return null;

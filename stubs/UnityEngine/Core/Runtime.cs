@@ -61,13 +61,13 @@ namespace UnityEngine.Hosting
             if (parent != null && inLoad.Contains(parent.m_GameObject)) WakeLoaded(parent.m_GameObject, inLoad, done);
             if (!CanMessage(go)) return;
             foreach (Component c in go.components.ToArray())
-                if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
+                if (c is MonoBehaviour mb) Wake(mb);
         }
 
         /// <summary>Makes Resources.Load(path) return the prefab; the prefab's hierarchy becomes an asset (no messages, not in the scene).</summary>
         public static void RegisterPrefab(string path, Object prefab)
         {
-            GameObject root = prefab as GameObject ?? (prefab as Component)?.gameObject;
+            GameObject root = Cloner.RootOf(prefab);
             if (root != null) root.isAssetRoot = true;
             prefabs[path] = prefab;
         }
@@ -93,7 +93,6 @@ namespace UnityEngine.Hosting
             Time.unscaledFrameDelta = Time.FrameTime;
             Time.frameDelta = Time.FrameTime * Time.timeScale;
             Time.now += Time.frameDelta;
-            Time.unscaledNow += Time.FrameTime;
             Time.realNow += Time.FrameTime;
 
             RunStarts();
@@ -152,16 +151,7 @@ namespace UnityEngine.Hosting
                 if (!go.destroyed && !go.IsAsset) yield return go;
         }
 
-        // Index loops (no copies): callers do not run game code while iterating.
-        internal static IEnumerable<Component> AllComponents()
-        {
-            for (int i = 0; i < components.Count; i++)
-            {
-                Component c = components[i];
-                if (!c.destroyed && c.m_GameObject != null && !c.m_GameObject.destroyed && !c.m_GameObject.IsAsset) yield return c;
-            }
-        }
-
+        // Index loop (no copies): callers do not run game code while iterating.
         internal static IEnumerable<T> Live<T>() where T : Component
         {
             List<Component> list = typeof(T) == typeof(Collider) ? colliders : typeof(T) == typeof(Rigidbody) ? rigidbodies : components;
@@ -266,7 +256,7 @@ namespace UnityEngine.Hosting
         {
             if (!go.m_ActiveSelf || go.destroyed) return;
             foreach (Component c in go.components.ToArray())
-                if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
+                if (c is MonoBehaviour mb) Wake(mb);
             foreach (Transform child in go.transform.children.ToArray())
                 if (go.activeInHierarchy) Activate(child.m_GameObject);
         }
@@ -294,15 +284,16 @@ namespace UnityEngine.Hosting
 
         private static MonoBehaviour[] Ticking() => behaviours.ToArray();
 
-        private static bool Ticks(MonoBehaviour mb) =>
-            mb.started && mb.enabled && !mb.destroyed && CanMessage(mb.m_GameObject) && mb.m_GameObject.activeInHierarchy;
+        private static bool Runs(MonoBehaviour mb) =>
+            mb.enabled && !mb.destroyed && CanMessage(mb.m_GameObject) && mb.m_GameObject.activeInHierarchy;
+
+        private static bool Ticks(MonoBehaviour mb) => mb.started && Runs(mb);
 
         private static void RunStarts()
         {
             foreach (MonoBehaviour mb in Ticking())
             {
-                if (mb.started || !mb.awoken || !mb.enabled || mb.destroyed) continue;
-                if (!CanMessage(mb.m_GameObject) || !mb.m_GameObject.activeInHierarchy) continue;
+                if (mb.started || !mb.awoken || !Runs(mb)) continue;
                 mb.started = true;
                 Send(mb, "Start");
             }
@@ -542,10 +533,7 @@ namespace UnityEngine.Hosting
 
         private static void DestroyBehaviour(MonoBehaviour mb)
         {
-            if (!mb.destroyed && mb.m_GameObject != null && CanMessage(mb.m_GameObject))
-            {
-                if (mb.m_GameObject.activeInHierarchy) Sleep(mb);
-            }
+            if (!mb.destroyed && mb.m_GameObject != null && CanMessage(mb.m_GameObject) && mb.m_GameObject.activeInHierarchy) Sleep(mb);
             StopCoroutines(mb, r => true);
             CancelInvoke(mb, null);
             mb.destroyed = true;

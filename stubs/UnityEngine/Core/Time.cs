@@ -4,7 +4,7 @@ namespace UnityEngine
     public static class Time
     {
         internal const float FrameTime = 1f / 60f;
-        internal static double now, fixedNow, unscaledNow, realNow;
+        internal static double now, fixedNow, realNow;
         internal static float frameDelta, unscaledFrameDelta;
         internal static bool inFixedStep;
         private static float scale = 1f;
@@ -14,7 +14,7 @@ namespace UnityEngine
         public static float time => (float)(inFixedStep ? fixedNow : now);
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float unscaledDeltaTime => unscaledFrameDelta;
-        public static float unscaledTime => (float)unscaledNow;
+        public static float unscaledTime => (float)realNow;
         public static float realtimeSinceStartup => (float)realNow;
 
         public static float timeScale

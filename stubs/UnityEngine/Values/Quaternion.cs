@@ -58,15 +58,9 @@ namespace UnityEngine
                 Quaternion q = Normalize(this);
                 double sinX = 2.0 * (q.w * q.x - q.y * q.z);
                 double ex, ey, ez;
-                if (sinX > 0.999999)
+                if (Math.Abs(sinX) > 0.999999)
                 {
-                    ex = Math.PI / 2;
-                    ey = Math.Atan2(-2.0 * (q.x * q.z - q.w * q.y), 1.0 - 2.0 * (q.y * q.y + q.z * q.z));
-                    ez = 0;
-                }
-                else if (sinX < -0.999999)
-                {
-                    ex = -Math.PI / 2;
+                    ex = Math.Sign(sinX) * Math.PI / 2;
                     ey = Math.Atan2(-2.0 * (q.x * q.z - q.w * q.y), 1.0 - 2.0 * (q.y * q.y + q.z * q.z));
                     ez = 0;
                 }

@@ -1,7 +1,5 @@
 namespace Unity.IO.Compression
 {
-    using System;
-
     /// <summary>
     /// The bytes still to be compressed: Count bytes of Buffer from StartIndex on.
     /// </summary>
@@ -15,10 +13,6 @@ namespace Unity.IO.Compression
 
         internal void ConsumeBytes(int n)
         {
-            if (n < 0 || n > Count)
-            {
-                throw new ArgumentOutOfRangeException("n");
-            }
             StartIndex += n;
             Count -= n;
         }

@@ -46,10 +46,6 @@ namespace Unity.IO.Compression
         /// </summary>
         internal void WriteBits(int n, uint bits)
         {
-            if (n < 0 || n > 16)
-            {
-                throw new ArgumentOutOfRangeException("n");
-            }
             bitBuf |= (bits & ((1u << n) - 1)) << bitCount;
             bitCount += n;
             if (bitCount >= 16)
