@@ -172,8 +172,9 @@ public class MainMenuUIView : MonoBehaviour
 
         for (int i = 0; i < elements.Length; i++)
         {
-            elements[i].gameObject.SetActive(i < missions.Length);
-            if (i < missions.Length)
+            // A mission type with no mission left to give leaves a null entry: its row stays hidden.
+            elements[i].gameObject.SetActive(i < missions.Length && missions[i] != null);
+            if (elements[i].gameObject.activeSelf)
             {
                 elements[i].SetMissionValue(missions[i]);
             }

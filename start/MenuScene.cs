@@ -51,6 +51,7 @@ static partial class Scene
         view.missionListRow = MissionRow(missionList, "MissionRow", 0);
         view.missionListRow.gameObject.SetActive(false);
         Button buttonMissions = Btn(missions, "ButtonMissions", "ALL MISSIONS");
+        Button buttonCloseMissions = Btn(missionList, "ButtonCloseMissions", "CLOSE");
 
         view.rewardElement = DailyReward(canvas);
         view.textDailyRewardClaimed = Label(view.rewardElement.transform, "TextDailyRewardClaimed");
@@ -58,6 +59,8 @@ static partial class Scene
         RectTransform shipPanel = Ui(canvas, "ShipSelectionPanel", new Vector2(1920, 1080));
         view.shipSelectionPanel = shipPanel.gameObject;
         view.shipSelectionElement = ShipSelection(shipPanel);
+        // The shop opens with ButtonShipSelection.
+        view.shipSelectionPanel.SetActive(false);
         view.buttonShipSelection = Btn(canvas, "ButtonShipSelection", "SHIPS");
 
         view.donatePanel = Ui(canvas, "DonatePanel", new Vector2(800, 600)).gameObject;
@@ -78,13 +81,14 @@ static partial class Scene
 
         MainMenuUIController controller = canvas.gameObject.AddComponent<MainMenuUIController>();
         // The inspector's persistent listeners: each day of the calendar claims its reward, the
-        // missions button opens the full list.
+        // missions button opens the full list and its close button closes it.
         for (int i = 0; i < view.rewardElement.dailyReward.Length; i++)
         {
             int day = i;
             view.rewardElement.dailyReward[i].GetComponent<Button>().onClick.AddListener(delegate { controller.ClaimReward(day); });
         }
         buttonMissions.onClick.AddListener(delegate { view.SetMissionsExpandState(true); });
+        buttonCloseMissions.onClick.AddListener(delegate { view.SetMissionsExpandState(false); });
         GlobalLeaderboardUIHelper leaderboardHelper = canvas.gameObject.AddComponent<GlobalLeaderboardUIHelper>();
         // One badge per rank class S, A, B, C, D, E, F (GetRankIndex gives 0..6).
         Sprite[] badges = new Sprite[7];

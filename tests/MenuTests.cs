@@ -68,26 +68,30 @@ public class MenuTests
         string prefs = Prefs(("PlayerData", new { orbCollected = 2500, name = "PlayerData" }));
 
         string[] screens = Screens(Start(prefs,
-            "frames 5; click ButtonShip3; frames 60; screen; click ButtonAboard; frames 10; screen; " +
+            "frames 5; screen; click ButtonShipSelection; frames 2; click ButtonShip3; frames 60; screen; click ButtonAboard; frames 10; screen; " +
             "click ButtonShip1; frames 60; screen; click ButtonAboard; frames 10; screen"));
 
-        Assert.Equal("DARK FALCON - 08", Text(screens[0], "TextShipName"));
-        Assert.Equal("PRICE : 15,000 ORBS", Text(screens[0], "TextShipPrice"));
-        Assert.Equal("NOT ENOUGH ORBS", Text(screens[1], "TextShipPrice"));
-        Assert.Equal("2,500", Text(screens[1], "Profile/TextOrbs"));
-        Assert.Equal("ENDLESS - 73", Text(screens[2], "TextShipName"));
-        Assert.Equal("PRICE : 2,000 ORBS", Text(screens[2], "TextShipPrice"));
+        // The shop is closed until its button opens it.
+        Assert.Empty(Texts(screens[0], "TextShipName"));
+        Assert.Equal("DARK FALCON - 08", Text(screens[1], "TextShipName"));
+        Assert.Equal("PRICE : 15,000 ORBS", Text(screens[1], "TextShipPrice"));
+        Assert.Equal("NOT ENOUGH ORBS", Text(screens[2], "TextShipPrice"));
+        Assert.Equal("2,500", Text(screens[2], "Profile/TextOrbs"));
+        Assert.Equal("ENDLESS - 73", Text(screens[3], "TextShipName"));
+        Assert.Equal("PRICE : 2,000 ORBS", Text(screens[3], "TextShipPrice"));
         // Bought: the shop closes and the orbs go down by the price.
-        Assert.Empty(Texts(screens[3], "TextShipName"));
-        Assert.Equal("500", Text(screens[3], "Profile/TextOrbs"));
+        Assert.Empty(Texts(screens[4], "TextShipName"));
+        Assert.Equal("500", Text(screens[4], "Profile/TextOrbs"));
         Assert.Equal(1, (int)Saved(prefs, "ShipData3")["isFinished"]);
 
-        screens = Screens(Start(prefs, "frames 10; screen; click ButtonShip0; frames 60; screen; click ButtonAboard; frames 10"));
+        screens = Screens(Start(prefs, "frames 10; click ButtonShipSelection; frames 2; screen; click ButtonShip0; frames 60; screen; click ButtonAboard; frames 10; screen"));
 
         Assert.Equal("CURRENT", Text(screens[0], "TextShipPrice"));
         Assert.Equal("500", Text(screens[0], "TextTotalOrbs"));
         Assert.Equal("STEALTH - 02", Text(screens[1], "TextShipName"));
         Assert.Equal("SELECT", Text(screens[1], "TextShipPrice"));
+        // Selected: the shop closes.
+        Assert.Empty(Texts(screens[2], "TextShipName"));
         JsonNode player = Saved(prefs, "PlayerData");
         Assert.Equal(0, (int)player["shipIndex"]);
         Assert.Equal(500f, (float)player["orbCollected"]);
@@ -136,7 +140,7 @@ public class MenuTests
         Func<int, float> target = id => float.Parse(rows[id][5]);
         string prefs = Prefs();
         Func<int[]> current = () => rows.Keys.Where(id => (int)Saved(prefs, "Mission" + id)["isCurrent"] == 1).ToArray();
-        Func<string, string[]> shown = s => Enumerable.Range(0, 3).Select(i => Text(s, "Missions/Mission" + i + "/TextTitle")).OrderBy(t => t).ToArray();
+        Func<string, string[]> shown = s => Enumerable.Range(0, 3).SelectMany(i => Texts(s, "Missions/Mission" + i + "/TextTitle")).OrderBy(t => t).ToArray();
 
         Start(prefs, "frames 5");
         int[] today = current();
@@ -153,7 +157,8 @@ public class MenuTests
         // It is finished, and the next day begins: a new set of three takes the place of today's.
         Put(prefs, "Mission" + today[0], new { isFinished = 1, isCurrent = 1, progress = target(today[0]), name = "Mission" + today[0] });
         Put(prefs, "DailyRewardTimestamp", DateTime.Now.AddDays(-1).AddMinutes(-1).ToString());
-        screen = LastScreen(Start(prefs, "frames 5; click ButtonMissions; frames 2; screen"));
+        string[] screens = Screens(Start(prefs, "frames 5; click ButtonMissions; frames 2; screen; click ButtonCloseMissions; frames 2; screen"));
+        screen = screens[0];
         int[] next = current();
         Assert.Equal(3, next.Length);
         Assert.DoesNotContain(today[0], next);
@@ -162,6 +167,24 @@ public class MenuTests
         Assert.Equal(new[] { "100 %" }, Texts(screen, "ClaimedMissionList/MissionRow(Clone)/TextPercentage"));
         Assert.Equal(rows.Keys.Except(next).Except(today.Take(1)).Select(title).OrderBy(t => t),
             Texts(screen, "PendingMissionList/MissionRow(Clone)/TextTitle").OrderBy(t => t));
+        Assert.Empty(Texts(screens[1], "MissionRow(Clone)/TextTitle"));
+
+        // Every distance mission is finished and the next day begins: no distance mission is left to give, so the
+        // other two show; a second start the same day keeps the streak.
+        foreach (int id in rows.Keys.Where(id => rows[id][1] == "Distance"))
+        {
+            Put(prefs, "Mission" + id, new { isFinished = 1, isCurrent = 0, progress = target(id), name = "Mission" + id });
+        }
+        Put(prefs, "DailyRewardTimestamp", DateTime.Now.AddDays(-1).AddMinutes(-1).ToString());
+        string output = Start(prefs, "frames 5; screen");
+        Assert.DoesNotContain("Exception", output);
+        Assert.Equal(2, current().Length);
+        Assert.Equal(current().Select(title).OrderBy(t => t), shown(LastScreen(output)));
+        Assert.Equal(3, (int)Stored(prefs)["DailyRewardStreak"]);
+        string claimed = (string)Stored(prefs)["DailyRewardTimestamp"];
+        Assert.DoesNotContain("Exception", Start(prefs, "frames 5"));
+        Assert.Equal(3, (int)Stored(prefs)["DailyRewardStreak"]);
+        Assert.Equal(claimed, (string)Stored(prefs)["DailyRewardTimestamp"]);
     }
 
     [Fact]
