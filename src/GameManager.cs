@@ -28,6 +28,8 @@ public static class GameManager
     public static int orbsWithRestriction;
 
     public static bool hasCompletedQuest;
+    // Set once the run's quest has been checked, so a run completes at most one quest.
+    public static bool isQuestStopped;
 
     public static void Reset()
     {
@@ -53,6 +55,7 @@ public static class GameManager
         jumpHeight = 0f;
         jumpPowerUpCount = 0;
         orbsWithRestriction = 0;
+        isQuestStopped = false;
 
         // Quest 0 asks for a run without steering: it starts completed and ShipView.Turn clears it
         // on the first steer. Every other quest starts open.

@@ -59,15 +59,30 @@ public class QuestManager : MonoSingleton<QuestManager>
     }
 
     /// <summary>
-    /// Called when a run stops. The current quest is completed if the run met its condition:
-    /// GameManager.hasCompletedQuest for the quests ShipView watches (0, 5, 11, 19, 20), the run
-    /// statistics for the others. The path then moves on to its next quest.
+    /// Whether the run has met the current quest's condition: GameManager.hasCompletedQuest for
+    /// the quests ShipView watches (0, 5, 11, 19, 20), the run statistics for the others.
+    /// </summary>
+    public bool IsCurrentQuestMet()
+    {
+        QuestData quest = GetQuest(questID);
+        return quest != null && quest.data.isFinished == 1 && (GameManager.hasCompletedQuest || IsMetByRunStatistics(quest.id));
+    }
+
+    /// <summary>
+    /// Called when a run stops, once per run however often: the current quest is completed if the
+    /// run met its condition, and the path moves on to its next quest.
     /// </summary>
     public void StopCurrentQuest()
     {
+        if (GameManager.isQuestStopped)
+        {
+            return;
+        }
+        GameManager.isQuestStopped = true;
+
         QuestData quest = GetQuest(questID);
 
-        if (quest != null && quest.data.isFinished == 1 && (GameManager.hasCompletedQuest || IsMetByRunStatistics(quest.id)))
+        if (IsCurrentQuestMet())
         {
             quest.data.isFinished = 0;
             quest.data.isCurrent = 0;

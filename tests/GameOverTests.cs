@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -41,13 +42,13 @@ public class GameOverTests
     }
 
     [Fact]
-    public void EachContinueButtonWorksOnceAndTheFailedAdEndsTheRun()
+    public void EachContinueButtonWorksOnceAndTheAdContinuesTheRun()
     {
         string prefs = NewPrefs();
         File.WriteAllText(prefs, "{\"PlayerData\":\"{\\\"orbCollected\\\":600.0,\\\"name\\\":\\\"PlayerData\\\"}\"}");
         string output = Start(prefs, Play + Crash + "screen; click ButtonFree; frames 80; screen; frames 100; screen; "
             + Crash + "click ButtonFree; click ButtonOrbs; frames 120; screen; "
-            + Crash + "click ButtonOrbs; click ButtonAds; frames 60; screen; quit");
+            + Crash + "click ButtonOrbs; click ButtonAds; frames 200; screen; frames 60; screen; quit");
         string[] screens = Screens(output);
 
         Assert.NotNull(Text(screens[0], "ButtonFree/Text"));
@@ -59,9 +60,27 @@ public class GameOverTests
         Assert.Null(Text(screens[3], "TextContinue"));
         Assert.Equal(100f, (float)Saved(prefs, "PlayerData")["orbCollected"]);
 
+        // The watched ad rewinds the crash and the run flies on.
         Assert.Contains("Button Clicked: ButtonAds", output);
-        Assert.Equal("GAME OVER", Text(screens[4], "TextGameOver"));
         Assert.Null(Text(screens[4], "TextContinue"));
+        Assert.Null(Text(screens[4], "TextGameOver"));
+        Assert.True(Number(Text(screens[5], "TextDistance")) > Number(Text(screens[4], "TextDistance")));
+    }
+
+    [Fact]
+    public void AnAdSkippedOrFailedEndsTheRun()
+    {
+        foreach (string result in new[] { "Skipped", "Failed" })
+        {
+            string screen = LastScreen(StartHere(NewPrefs(), Play + Crash + "click ButtonAds; frames 60; screen; quit", engine =>
+            {
+                FieldInfo answer = engine.GetType("UnityEngine.Advertisements.Advertisement").GetField("result");
+                answer.SetValue(null, Enum.Parse(answer.FieldType, result));
+            }));
+
+            Assert.Equal("GAME OVER", Text(screen, "TextGameOver"));
+            Assert.Null(Text(screen, "TextContinue"));
+        }
     }
 
     [Fact]
@@ -114,19 +133,24 @@ public class GameOverTests
     }
 
     [Fact]
-    public void QuestsMetInTheRunAreCompletedWhenItStops()
+    public void QuestsMetInTheRunAreCompletedWhenItStopsOneARun()
     {
+        // The second run meets both "First Boost" and "Long Haul" and is stopped by two taps; a short third run
+        // meets neither.
         string prefs = NewPrefs();
         string output = Start(prefs, Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 300; "
+            + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; click ButtonRestart; frames 90; "
             + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; click ButtonRewardMastery; frames 30; screen; quit");
         string[] screens = Screens(output);
 
         Assert.Contains("Completed Quest 0", output);
         Assert.Contains("Completed Quest 1", output);
+        Assert.DoesNotContain("Completed Quest 2", output);
         Assert.Equal("2/7", Text(screens[0], "QuestMastery/TextQuestCount"));
         Assert.Equal("LONG HAUL", Text(screens[0], "QuestMastery/TextTitle"));
         Assert.Equal("CLAIM", Text(screens[0], "ButtonRewardMastery/Text"));
         Assert.Equal(0, (int)Saved(prefs, "Quest1")["isFinished"]);
+        Assert.Equal("+300 ORBS", Text(screens[1], "TextQuestReward"));
         Assert.True(Number(Text(screens[1], "Profile/TextOrbs")) > Number(Text(screens[0], "Profile/TextOrbs")));
     }
 

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -47,6 +49,42 @@ public static class GameRun
             string output = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(120000), "the start did not finish");
             return output;
+        }
+    }
+
+    /// <summary>
+    /// Runs the start inside this process, in a load context of its own (fresh statics), after setup has been
+    /// called with that context's engine stand-in assembly: the test's own call. Returns everything it printed.
+    /// </summary>
+    public static string StartHere(string prefs, string script, Action<Assembly> setup)
+    {
+        string scriptFile = Path.GetTempFileName();
+        File.WriteAllText(scriptFile, script.Replace("; ", "\n"));
+        HostContext context = new HostContext();
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefs);
+        try
+        {
+            setup(context.LoadFromAssemblyName(new AssemblyName("UnityEngine")));
+            Console.SetOut(output);
+            context.LoadFromAssemblyName(new AssemblyName("Start")).EntryPoint.Invoke(null, new object[] { new[] { scriptFile } });
+        }
+        finally
+        {
+            Console.SetOut(console);
+            Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", null);
+        }
+        return output.ToString();
+    }
+
+    /// <summary>Loads the game's assemblies anew from the test's folder; the framework's stay shared.</summary>
+    class HostContext : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            string path = Path.Combine(Dir, name.Name + ".dll");
+            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
         }
     }
 
