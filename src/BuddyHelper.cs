@@ -12,8 +12,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
     private string appId;
     [SerializeField]
     private string appKey;
-    [SerializeField]
-    private string serverUrl = "https://api.buddyplatform.com";
+    public string serverUrl = "https://api.buddyplatform.com";
 
     private string appAccessToken;
     private string userAccessToken;
@@ -213,8 +212,6 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
             {
                 var result = data["result"] as Dictionary<string, object>;
                 appAccessToken = result["accessToken"].ToString();
-                // Until a social login the device's own user (from the registration) posts the scores.
-                userId = userId ?? result["id"].ToString();
                 time = result["accessTokenExpires"].ToString();
 
                 long serverTime = 0;
@@ -371,6 +368,8 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
 
         // The score is written under data_<userId>, which the leaderboard query lists by its data_
         // prefix.
+        headers["Authorization"] = "Buddy " + userAccessToken;
+
         var args = new Dictionary<string, string>();
 
         var data = "{ value: { score: " + score + " }}";
@@ -378,7 +377,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
 
         args.Add("value", "{ score: " + score + " }");
 
-        var www = Post("/batch", requests);
+        var www = rest.Post("/batch", requests, headers);
         yield return www;
 
         if (OwnScore != null)

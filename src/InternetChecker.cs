@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -15,7 +14,7 @@ public static class InternetChecker
     public static void Init()
     {
         HasConnectivity = false;
-        url = GetServerUrl();
+        url = MonoSingleton<BuddyHelper>.Instance.serverUrl;
     }
 
     public static IEnumerator Ping()
@@ -28,13 +27,5 @@ public static class InternetChecker
 
         // An HTTP status line means the server answered, whatever it answered.
         HasConnectivity = string.IsNullOrEmpty(www.error) || www.responseHeaders.ContainsKey("STATUS");
-    }
-
-    private static string GetServerUrl()
-    {
-        // serverUrl is BuddyHelper's private serialized setting; it is read the way the engine's
-        // serializer reads it.
-        FieldInfo field = typeof(BuddyHelper).GetField("serverUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        return (string)field.GetValue(MonoSingleton<BuddyHelper>.Instance);
     }
 }

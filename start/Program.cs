@@ -1,6 +1,7 @@
 // The start does the Unity host's part: it builds the scene Unity would load (the scene file and the
 // prefabs, in code, art left out), runs the player loop of the stand-in engine, and takes typed commands
-// (frames, click, key, touch, screen, pose, quit) from a script file or stdin.
+// (frames, click, key, touch, screen, pose, login, quit) from a script file or stdin. login plays the sign-in
+// service (not rebuilt): it hands the game a signed-in id as the game's sign-in code would.
 using System;
 using System.IO;
 using System.Text;
@@ -115,6 +116,9 @@ static class Program
             case "screen":
                 Screen();
                 break;
+            case "login":
+                Login(words[1]);
+                break;
             case "quit":
                 return false;
             default:
@@ -142,6 +146,20 @@ static class Program
             }
         }
         Console.WriteLine("no active button " + name);
+    }
+
+    /// <summary>The sign-in stand-in: once the service answers with the id, the game's sign-in code hands it and its
+    /// access token (made up here) to the leaderboard, which logs in to the backend with them.</summary>
+    static void Login(string id)
+    {
+        GlobalLeaderboardUIHelper helper = UnityEngine.Object.FindObjectOfType<GlobalLeaderboardUIHelper>();
+        if (helper == null)
+        {
+            Console.WriteLine("no main menu to sign in from");
+            return;
+        }
+        Console.WriteLine("signed in " + id);
+        helper.UpdateBuddyWithSocial(id, "token-" + id);
     }
 
     /// <summary>Prints where the active objects named name stand: local position and local euler angles.</summary>

@@ -86,22 +86,34 @@ public class LeaderboardTests
     }
 
     [Fact]
-    public void NewHighScoreIsPostedAndRankedOnTheBoard()
+    public void ScoresArePostedUnderTheSocialLoginOnlyOneRowPerPlayer()
     {
         GameRun.WithServer(url =>
         {
-            string output = GameRun.Run("frames 120; screen; click ButtonPlay; frames 300; key Q; frames 400; click ButtonEndRun; frames 120; click ButtonMain; frames 120; screen; quit", "--buddy", url);
-            Assert.DoesNotContain("GUEST_", output.Substring(0, output.IndexOf("clicked ButtonPlay")));
-            Assert.Matches("Posting score to Buddy[\\s\\S]*Buddy: GetScores[\\s\\S]*clicked ButtonMain", output);
+            string prefs = GameRun.NewPrefs();
+            Func<string, int, string> run = (login, frames) => GameRun.Start(prefs, "frames 120; " + login + "screen; click ButtonPlay; frames " + frames
+                + "; key Q; frames 400; click ButtonEndRun; frames 60; click ButtonMain; frames 120; screen; quit", "--buddy", url);
 
-            string screen = GameRun.LastScreen(output);
-            string best = Regex.Match(screen, "Profile/TextHighScore: (.*)").Groups[1].Value;
-            Assert.NotEqual("0", best);
-            long[] scores = Enumerable.Range(0, 10).Select(i => long.Parse(Row(screen, i, "TextScore").Replace(",", ""))).ToArray();
-            Assert.Equal(scores.OrderByDescending(s => s), scores);
-            int own = Array.IndexOf(scores, long.Parse(best.Replace(",", "")));
-            Assert.NotEqual(-1, own);
-            Assert.StartsWith("GUEST_", Row(screen, own, "TextUsername"));
+            // Without a login the run's end posts nothing: the board stays as it was.
+            string output = run("", 300);
+            Assert.Contains("Posting score to Buddy", output);
+            string[] screens = GameRun.Screens(output);
+            Assert.Equal(GameRun.Texts(screens[0], "TextScore"), GameRun.Texts(screens[1], "TextScore"));
+
+            // Signed in, the best score is posted under the player's own user and ranked in its place; a later start
+            // signed in as the same player with a better run moves that same row.
+            string earlier = null;
+            foreach (int frames in new[] { 300, 700 })
+            {
+                string screen = GameRun.LastScreen(run("login 2001; frames 60; ", frames));
+                string best = GameRun.Text(screen, "TextHighScore");
+                Assert.NotEqual(earlier, best);
+                long[] scores = GameRun.Texts(screen, "TextScore").Select(t => long.Parse(t.Replace(",", ""))).ToArray();
+                Assert.Equal(scores.OrderByDescending(x => x), scores);
+                Assert.Single(GameRun.Texts(screen, "TextUsername"), "FACEBOOK_2001");
+                Assert.Equal(best, Row(screen, Array.IndexOf(GameRun.Texts(screen, "TextUsername"), "FACEBOOK_2001"), "TextScore"));
+                earlier = best;
+            }
         });
     }
 
@@ -177,7 +189,7 @@ public class LeaderboardTests
         Runtime.BeginLoad();
         root = new GameObject("LeaderboardTest");
         BuddyHelper buddy = Part<BuddyHelper>(root, "BuddyHelper");
-        Set(buddy, "serverUrl", url);
+        buddy.serverUrl = url;
         return buddy;
     }
 

@@ -3,7 +3,7 @@
 // and parse: {"status": n, "result": ...} envelopes, "/Date(ms)/" expiries, metadata {key, value} records, listing by
 // key prefix sorted by value with the paging token "limit;skip", and batch envelopes {requests: '[...]'}.
 // It starts with a few demo players on the board (some linked to a Facebook id, as the game's social login leaves
-// them); each registered device gets a guest user of its own to post scores under until it logs in socially.
+// them); a social login maps the same identity to the same user every time.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -216,15 +216,12 @@ static class BuddyServer
         return new JObject { ["accessToken"] = token, ["accessTokenExpires"] = "/Date(" + expires + ")/" };
     }
 
-    // Any app id/key is accepted (the game's are serialized settings that a scene may leave empty). The device gets a
-    // guest user ("id" in the result) whose app-scope records it may write with its app token.
+    // Any app id/key is accepted (the game's are serialized settings that a scene may leave empty).
     static Reply RegisterDevice(JObject parameters)
     {
         string token;
         JObject result = NewToken(out token);
         appTokens.Add(token);
-        User guest = NewUser("guest_" + nextUserNumber);
-        result["id"] = guest.id;
         return new Reply(201, result);
     }
 
