@@ -51,7 +51,8 @@ public class RulesDataTests
         UseTempPrefs();
     }
 
-    // Saves go to a fresh temp file rather than the working directory.
+    // Saves go to a fresh temp file rather than the working directory. A record stored as "" reads as
+    // nothing stored (DataHandler.Load gives false), which is how a test starts a record afresh.
     internal static void UseTempPrefs()
     {
         string path = Path.Combine(Path.GetTempPath(), "t3-rules-prefs.json");
@@ -92,7 +93,7 @@ public class RulesDataTests
     [Fact]
     public void ModelsLoadCsvRowThenSavedDataByObjectName()
     {
-        PlayerPrefs.DeleteKey("13");
+        PlayerPrefs.SetString("13", "");
         T3RowModel fromCsv = new GameObject("13").AddComponent<T3RowModel>();
         Assert.Equal(MissionType.Multiplier, fromCsv.type);
         Assert.Equal(5f, fromCsv.target);
@@ -104,7 +105,7 @@ public class RulesDataTests
 
         T3RowUIModel uiModel = new GameObject("14").AddComponent<T3RowUIModel>();
         Assert.Equal(10f, uiModel.target);      // UI models ignore saved data
-        PlayerPrefs.DeleteKey("14");
+        PlayerPrefs.SetString("14", "");
         Object.DestroyImmediate(fromCsv.gameObject);
         Object.DestroyImmediate(fromSave.gameObject);
         Object.DestroyImmediate(uiModel.gameObject);
@@ -114,7 +115,7 @@ public class RulesDataTests
     {
         for (int i = 0; i < 18; i++)
         {
-            PlayerPrefs.DeleteKey("Mission" + i);
+            PlayerPrefs.SetString("Mission" + i, "");
         }
     }
 
@@ -188,7 +189,7 @@ public class RulesDataTests
     {
         for (int i = 0; i < DailyRewardManager.MAXDAYS; i++)
         {
-            PlayerPrefs.DeleteKey("DailyReward" + i);
+            PlayerPrefs.SetString("DailyReward" + i, "");
         }
         PlayerPrefs.SetInt("DailyRewardStreak", streak);
         PlayerPrefs.SetString("DailyRewardTimestamp", (DateTime.Now - sinceLastClaim).ToString());

@@ -38,7 +38,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
 
         // Instantiate: clones a GameObject (or a component's GameObject) with its whole hierarchy; see Cloner.
-        public static Object Instantiate(Object original) => Cloner.Clone(original);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
         public static void DestroyImmediate(Object obj) => Runtime.DestroyNow(obj);

@@ -49,8 +49,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") =>
             Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
 
-        public static void DeleteKey(string key) => Values.Remove(key);
-
         public static void Save()
         {
             try

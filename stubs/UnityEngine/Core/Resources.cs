@@ -57,7 +57,5 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, skip, data.Length - skip);
             }
         }
-
-        public override string ToString() => text;
     }
 }

@@ -12,7 +12,7 @@ namespace UnityEngine
         // Inside FixedUpdate (and WaitForFixedUpdate resumes) deltaTime is the fixed step and time the fixed time, as in Unity.
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float time => (float)(inFixedStep ? fixedNow : now);
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static float unscaledDeltaTime => unscaledFrameDelta;
         public static float unscaledTime => (float)realNow;
         public static float realtimeSinceStartup => (float)realNow;

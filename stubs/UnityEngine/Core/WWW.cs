@@ -11,7 +11,6 @@ namespace UnityEngine
         // No proxy: the only server the game talks to runs on 127.0.0.1.
         private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(5) };
 
-        public bool isDone { get; private set; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
         public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
@@ -55,7 +54,6 @@ namespace UnityEngine
             {
                 error = ex is System.Threading.Tasks.TaskCanceledException ? "Request timeout" : ex.Message;
             }
-            isDone = true;
         }
 
         public void Dispose() { }

@@ -47,13 +47,10 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [SerializeField] private bool m_Enabled = true;
         [SerializeField] private Material m_Material;
         // Not serialized: a clone shares the instance material until its own first `material` get (as in Unity).
         private bool materialInstanced;
         private MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
-
-        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
         /// <summary>The first get makes a per-renderer copy of the shared material, as Unity does.</summary>
         public Material material

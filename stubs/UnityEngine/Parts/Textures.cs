@@ -9,7 +9,6 @@ namespace UnityEngine
         protected int m_Height;
 
         public int width => m_Width;
-        public int height => m_Height;
     }
 
     public class Texture2D : Texture
@@ -60,10 +59,5 @@ namespace UnityEngine
         }
     }
 
-    public class TextMesh : Component
-    {
-        [SerializeField] private string m_Text = "";
-
-        public string text { get { return m_Text; } set { m_Text = value; } }
-    }
+    public class TextMesh : Component { }
 }

@@ -55,10 +55,5 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable
-    {
-        [SerializeField] private string m_Text = "";
-
-        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-    }
+    public class InputField : Selectable { }
 }

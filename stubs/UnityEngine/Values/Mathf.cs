@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public static int Max(int a, int b) => a > b ? a : b;
 
-        public static float Round(float f) => (float)Math.Round(f);
         /// <summary>Halves round to the even integer, as in Unity.</summary>
         public static int RoundToInt(float f) => (int)Math.Round(f);
 
