@@ -182,6 +182,40 @@ public class InGameStateController : StateController<InGameStateModel, InGameSta
         view.UpdateCollectedOrbs();
     }
 
+    public void ShowQuestCompleted()
+    {
+        view.ShowQuestCompleted();
+    }
+
+    public void DisplayEndText(Vector3 position)
+    {
+        view.DisplayEndText(position);
+    }
+
+    public void AnimateEndText(bool onShowAnimation)
+    {
+        view.AnimateEndText(onShowAnimation);
+    }
+
+    public void RotateInGamePanel(float rotation)
+    {
+        view.RotateInGamePanel(rotation);
+    }
+
+    /// <summary>
+    /// The HUD's jump button: with a jump charge the ship jumps and the charge is spent; without
+    /// one nothing happens.
+    /// </summary>
+    public void UseJumpCharge()
+    {
+        if (GameManager.jumpPowerUpCount > 0)
+        {
+            GameManager.jumpPowerUpCount--;
+            ingameController.shipController.Jump();
+            view.UpdateJumpCount(GameManager.jumpPowerUpCount);
+        }
+    }
+
     /// <summary>
     /// Starts the run's music from the beginning.
     /// </summary>

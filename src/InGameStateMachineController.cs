@@ -30,10 +30,6 @@ public class InGameStateMachineController : StateMachineController
     public float powerupLeadDistance = 1200f;
     public float powerupSpread = 400f;
 
-    /// <summary>
-    /// An arrow key press steers for this many seconds.
-    /// </summary>
-    public float keySteerDuration = 0.4f;
     public float fadeTime = 0.5f;
 
     #endregion
@@ -50,6 +46,7 @@ public class InGameStateMachineController : StateMachineController
     private bool isContinue;
     private bool isGameStarted;
     private bool showSectorInfo;
+    private bool isQuestShown;
 
     private float startPosition;
     private float distance;
@@ -57,8 +54,6 @@ public class InGameStateMachineController : StateMachineController
     private float playStartTime;
 
     private float steerDirection;
-    private float keyDirection;
-    private float keySteerTime;
 
     private ReplayShipController lastRunGhost;
     private ReplayShipController bestRunGhost;
@@ -157,8 +152,28 @@ public class InGameStateMachineController : StateMachineController
         ReplayRecorder recorder = MonoSingleton<ReplayRecorder>.Instance;
         recorder.distance = distance;
         PlayGhosts(recorder);
+        // The sector-end marker stands where the current sector ends, ahead of the ship.
+        inGameStateController.DisplayEndText(new Vector3(0f, 0f, startPosition + sectorStartDistance + levelController.model.sectorLength));
+
+        // The quest notifier shows once, when the run meets the current quest's condition.
+        if (!isQuestShown && MonoSingleton<QuestManager>.Instance.IsCurrentQuestMet())
+        {
+            isQuestShown = true;
+            inGameStateController.ShowQuestCompleted();
+        }
 
         UpdateSteering();
+    }
+
+    /// <summary>
+    /// The HUD panel tilts with the steering, each fixed step of a run.
+    /// </summary>
+    void FixedUpdate()
+    {
+        if (isGameStarted)
+        {
+            inGameStateController.RotateInGamePanel(steerDirection);
+        }
     }
 
     #endregion
@@ -180,10 +195,13 @@ public class InGameStateMachineController : StateMachineController
         distance = 0f;
         sectorStartDistance = 0f;
         steerDirection = 0f;
-        keySteerTime = 0f;
 
         GameManager.Reset();
+        // A quest already met when the run starts shows no notifier.
+        isQuestShown = MonoSingleton<QuestManager>.Instance.IsCurrentQuestMet();
         inGameStateController.InitializeRun();
+        // The warp gate closes itself when passed; every run finds it armed.
+        WarpPoint.EnableWarp(true);
 
         shipController.Initialize();
         projectileController.Initialize();
@@ -197,6 +215,11 @@ public class InGameStateMachineController : StateMachineController
 
         OnGameStarted(true, false);
         shipController.EnableControl();
+        if (MonoSingleton<DailyRewardManager>.Instance.useBooster)
+        {
+            shipController.PlayHeadStart();
+        }
+        inGameStateController.AnimateEndText(true);
         enemyController.SpawnEnemy(true);
         inGameStateController.PlayBGM();
         StartRecording();
@@ -369,53 +392,32 @@ public class InGameStateMachineController : StateMachineController
     }
 
     /// <summary>
-    /// A touch on the left half of the screen steers left, on the right half right; an arrow key
-    /// press steers for keySteerDuration seconds. The ship is told only when the direction
-    /// changes, since each Turn restarts its turn speed ramp. Status 2 is left, 1 right, 0 none.
+    /// A touch on the left half of the screen steers left, on the right half right. Like the
+    /// prototype's axis (Ship.cs), the steering eases toward the held side at 5 a second, and back
+    /// toward 0 once released. The ship is told only when the value changes, since each Turn
+    /// restarts its turn speed ramp. Status 2 is left held, 1 right, 0 none.
     /// </summary>
     void UpdateSteering()
     {
         float direction = 0f;
-        bool touching = false;
         for (int i = 0; i < Input.touchCount; i++)
         {
             Touch touch = Input.GetTouch(i);
             if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved)
             {
                 direction = touch.position.x < Screen.width / 2 ? -1f : 1f;
-                touching = true;
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.LeftArrow))
-        {
-            keyDirection = -1f;
-            keySteerTime = keySteerDuration;
-        }
-        else if (Input.GetKeyDown(KeyCode.RightArrow))
-        {
-            keyDirection = 1f;
-            keySteerTime = keySteerDuration;
-        }
-
-        if (keySteerTime > 0f)
-        {
-            keySteerTime -= Time.deltaTime;
-            if (!touching)
-            {
-                direction = keyDirection;
-            }
-        }
-
-        SetSteering(direction);
+        SetSteering(Mathf.Lerp(steerDirection, direction, Time.deltaTime * 5f), direction < 0f ? 2 : (direction > 0f ? 1 : 0));
     }
 
-    void SetSteering(float direction)
+    void SetSteering(float direction, int status)
     {
         if (direction != steerDirection)
         {
             steerDirection = direction;
-            shipController.Turn(direction, direction < 0f ? 2 : (direction > 0f ? 1 : 0));
+            shipController.Turn(direction, status);
         }
     }
 
@@ -434,8 +436,7 @@ public class InGameStateMachineController : StateMachineController
 
         CancelInvoke("EndSectorIntro");
         showSectorInfo = false;
-        keySteerTime = 0f;
-        SetSteering(0f);
+        SetSteering(0f, 0);
         enemyController.SpawnEnemy(false);
 
         MonoSingleton<ReplayRecorder>.Instance.PauseRecording();

@@ -31,7 +31,7 @@ static partial class Scene
         // A pool entry is fired again 40 shots (2 s of fire) later: long enough to reach an enemy.
         machine.projectileController = Mvc<ProjectileModel, Bingo.View, ProjectileController>(Child(inGame.transform, "Projectiles"), m => m.maxProjectile = 40);
 
-        // The last-run and best-run ghosts (parked behind the start; the flow does not drive them).
+        // The last-run and best-run ghosts (parked behind the start until a run replays them).
         Ghost(inGame.transform, "GhostLastRun", new Color(0.3f, 0.8f, 1f, 1f));
         Ghost(inGame.transform, "GhostBestRun", new Color(1f, 0.8f, 0.2f, 1f));
 
@@ -205,6 +205,7 @@ static partial class Scene
         PowerupIcon(panel, "Invinsible", new Vector2(-440f, 400f));
         Image jump = Img(panel, "ButtonJump", new Vector2(120, 120));
         Label(jump.rectTransform, "TextJumpCount", "x0");
+        Button jumpButton = jump.gameObject.AddComponent<Button>();
 
         Notifier(panel, "ImageQuestNotifier", "TextQuestCompleted", "QUEST COMPLETED!");
         Notifier(panel, "ImageCheckpointNotifier", "TextCheckpoint", "CHECKPOINT");
@@ -220,7 +221,10 @@ static partial class Scene
         // The kill score pop-up fades in from clear.
         Label(enemyScores, "enemyScoreText", "500").color = new Color(1f, 1f, 1f, 0f);
 
-        return Mvc<InGameStateModel, InGameStateView, InGameStateController>(state.gameObject);
+        InGameStateController controller = Mvc<InGameStateModel, InGameStateView, InGameStateController>(state.gameObject);
+        // The inspector's persistent listener: the jump button spends a jump charge.
+        jumpButton.onClick.AddListener(controller.UseJumpCharge);
+        return controller;
     }
 
     /// <summary>An end-line marker image with its end cap as child 0 (and its label, if any).</summary>

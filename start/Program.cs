@@ -162,14 +162,20 @@ static class Program
         helper.UpdateBuddyWithSocial(id, "token-" + id);
     }
 
-    /// <summary>Prints where the active objects named name stand: local position and local euler angles.</summary>
+    /// <summary>Prints where the active objects named name stand: local position and local euler angles, and for a
+    /// UI object its anchored position and size.</summary>
     static void Pose(string name)
     {
         foreach (GameObject go in Runtime.SceneObjects())
         {
             if (go.name == name && go.activeInHierarchy)
             {
-                Console.WriteLine(PathOf(go.transform) + " pose " + go.transform.localPosition.ToString("F2") + " " + go.transform.localEulerAngles);
+                string pose = PathOf(go.transform) + " pose " + go.transform.localPosition.ToString("F2") + " " + go.transform.localEulerAngles;
+                if (go.transform is RectTransform rect)
+                {
+                    pose += string.Format(" anchored ({0:F2}, {1:F2}) size ({2:F2}, {3:F2})", rect.anchoredPosition.x, rect.anchoredPosition.y, rect.sizeDelta.x, rect.sizeDelta.y);
+                }
+                Console.WriteLine(pose);
             }
         }
     }

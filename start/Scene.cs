@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 static partial class Scene
 {
-    // Layers the code hard-codes (MISSING.md, "Layers hard-coded in src"), plus Unity's Default and UI
+    // Layers the code hard-codes, plus Unity's Default and UI
     // layers and one free layer (8) for the shots.
     public const int Default = 0;
     public const int UI = 5;

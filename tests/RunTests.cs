@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 using static GameRun;
@@ -56,9 +57,12 @@ public class RunTests
         // The ramp after the pad launches one jump.
         Assert.Single(Regex.Matches(output, "^jumping$", RegexOptions.Multiline));
 
-        // Held left from the start, the ship flies wide of the pad and the ramp.
-        output = Run(Play + "touch left 30; frames 180; screen; frames 90");
+        // Held left from the start, the ship flies wide of the pad and the ramp; the HUD tilts with the steering,
+        // and the release after a full hold of over two seconds rolls the ship.
+        output = Run(Play + "touch left 180; pose InGamePanel; frames 180; screen; frames 90");
         string steered = LastScreen(output);
+        Assert.Contains("/InGamePanel pose (0.00, 0.00, 0.00) (0.0, 5.0, 0.0)", output);
+        Assert.Contains("Stop Rotate 410", output);
         Assert.True(Number(steered, "TextDistance") > 1000);
         Assert.Null(Text(steered, "TextStatus"));
         Assert.Equal("1x", Text(steered, "TextMultiplier"));
@@ -72,7 +76,7 @@ public class RunTests
     public void OrbRowsAndMagnet()
     {
         // Seed 0: an orb row at x = -46 (z 400..600) and a magnet at x = -26, z = 1200.
-        string output = Run(Play + "frames 10; touch left 6; frames 115; screen; touch right 4; frames 116; touch right 3; screen; "
+        string output = Run(Play + "frames 10; touch left 6; frames 115; screen; touch right 3; frames 110; touch right 5; screen; "
             + "key L; frames 381; screen");
         string[] s = Screens(output);
         Assert.Equal("3 ORBS", Text(s[0], "TextOrbCount"));
@@ -87,10 +91,10 @@ public class RunTests
     [Fact]
     public void InvincibilityCarriesTheShipThroughAnObstacle()
     {
-        // Seed 18: an invincibility power-up at x = 16, z = 1200; right after it the ship is
-        // steered through the obstacle at x = -25, z = 1400.
-        const string script = Play + "frames 145; touch right 2; frames 66; screen; touch left 6; frames 20; screen; frames 60; screen";
-        string output = Run(script, "--seed", "18");
+        // Seed 114: an invincibility power-up at x = -25, z = 1200, right in front of the obstacle at
+        // x = -25, z = 1400; the ship is steered onto that line.
+        const string script = Play + "frames 10; touch left 4; frames 243; screen; frames 30; screen; frames 120; screen";
+        string output = Run(script, "--seed", "114");
         string[] s = Screens(output);
         Assert.Equal("INVINCIBLE!", Text(s[0], "TextStatus"));
         Assert.Equal("10000", Text(s[0], "TextStatusInfo"));
@@ -122,9 +126,13 @@ public class RunTests
     public void ExitPointChangesTheSectorAndKeyLJumpsToSeven()
     {
         string prefs = NewPrefs();
-        string output = Start(prefs, Play + "frames 300; screen; frames 60; screen; key L; frames 5; screen; key Q; frames 30; quit");
+        string output = Start(prefs, Play + "frames 100; pose ImageSectorEnd; frames 200; screen; pose ImageSectorEnd; frames 60; screen; key L; frames 5; screen; key Q; frames 30; quit");
         string[] s = Screens(output);
         Assert.Equal("SECTOR 1", Text(s[0], "TextSector"));
+        // The sector-end marker stands at the exit point ahead and comes down the screen as the ship nears it.
+        MatchCollection marker = Regex.Matches(output, "ImageSectorEnd pose .* anchored \\([-0-9.]+, ([-0-9.]+)\\) size \\(8.00, 30.00\\)");
+        Assert.Equal(2, marker.Count);
+        Assert.True(double.Parse(marker[1].Groups[1].Value, CultureInfo.InvariantCulture) < double.Parse(marker[0].Groups[1].Value, CultureInfo.InvariantCulture));
         Assert.Equal("SECTOR 2", Text(s[1], "TextSector"));
         Assert.Equal("SECTOR 7", Text(s[2], "TextSector"));
         // The crash saves the records: sector 7 is the farthest reached.
@@ -132,15 +140,64 @@ public class RunTests
     }
 
     [Fact]
-    public void WarpGateSurgesTheShipToSectorThree()
+    public void WarpGateSurgesTheShipToSectorThreeOnEveryRun()
     {
-        string output = Run(Play + "frames 420; screen; frames 240; screen");
+        string output = Run(Play + "frames 420; screen; frames 240; screen; "
+            + "key Q; frames 400; click ButtonEndRun; frames 60; click ButtonRestart; frames 480; screen; frames 240; screen");
         string[] s = Screens(output);
-        Assert.Contains("Starting Warp", output);
-        Assert.Equal("SECTOR 2", Text(s[0], "TextSector"));
-        Assert.Equal("SECTOR 3", Text(s[1], "TextSector"));
-        // TerrainManager's warp distance is 5000.
-        Assert.True(Number(s[1], "TextDistance") >= 5000);
+        Assert.Equal(2, Regex.Matches(output, "Starting Warp").Count);
+        for (int run = 0; run < 4; run += 2)
+        {
+            Assert.Equal("SECTOR 2", Text(s[run], "TextSector"));
+            Assert.Equal("SECTOR 3", Text(s[run + 1], "TextSector"));
+            // TerrainManager's warp distance is 5000.
+            Assert.True(Number(s[run + 1], "TextDistance") >= 5000);
+        }
+    }
+
+    [Fact]
+    public void DaySixRewardStartsTheRunWithAHeadStart()
+    {
+        // The sixth day's reward is claimed: the run starts boosted (three times the speed) and invincible.
+        string prefs = NewPrefs();
+        File.WriteAllText(prefs, "{\"DailyRewardStreak\": 6, \"DailyRewardTimestamp\": \"" + DateTime.Now.AddHours(-1).ToString()
+            + "\", \"DailyReward5\": \"{\\\"isClaimed\\\": 1, \\\"id\\\": 6, \\\"name\\\": \\\"DailyReward5\\\"}\"}");
+        string boosted = LastScreen(Start(prefs, Play + "frames 40; screen"));
+        string plain = LastScreen(Run(Play + "frames 40; screen"));
+
+        Assert.Equal("INVINCIBLE!", Text(boosted, "TextStatus"));
+        Assert.True(Number(boosted, "TextDistance") > 2 * Number(plain, "TextDistance"));
+    }
+
+    [Fact]
+    public void JumpButtonSpendsAJumpCharge()
+    {
+        // The power path is finished, so power-ups may be jump charges; seed 9 puts one at x = -5, z = 1200.
+        string prefs = NewPrefs();
+        File.WriteAllText(prefs, "{" + string.Join(", ", Enumerable.Range(7, 7).Select(id =>
+            "\"Quest" + id + "\": \"{\\\"isFinished\\\": 0, \\\"name\\\": \\\"Quest" + id + "\\\"}\"")) + "}");
+        string output = Start(prefs, Play + "frames 10; touch left 2; frames 260; screen; click ButtonJump; frames 2; screen; click ButtonJump; frames 2", "--seed", "9");
+        string[] s = Screens(output);
+
+        Assert.Equal("x1", Text(s[0], "TextJumpCount"));
+        Assert.Equal("x0", Text(s[1], "TextJumpCount"));
+        // Only the click with a charge jumps.
+        Assert.Equal(new[] { "jumping", "" }, Regex.Matches(output, "clicked ButtonJump\n(jumping)?").Select(m => m.Groups[1].Value));
+    }
+
+    [Fact]
+    public void QuestNotifierShowsWhenTheRunMeetsTheQuest()
+    {
+        // With "No Hands" done, the boost pad meets "First Boost" during the run. "No Hands" itself is met from the
+        // start, so a new player's run shows nothing.
+        string prefs = NewPrefs();
+        File.WriteAllText(prefs, "{\"Quest0\": \"{\\\"isFinished\\\": 0, \\\"name\\\": \\\"Quest0\\\"}\"}");
+        const string script = Play + "frames 200; screen; frames 30; screen";
+
+        string[] s = Screens(Start(prefs, script));
+        Assert.Null(Text(s[0], "TextQuestCompleted"));
+        Assert.Equal("QUEST COMPLETED!", Text(s[1], "TextQuestCompleted"));
+        Assert.DoesNotContain("TextQuestCompleted", Run(script));
     }
 
     /// <summary>The pose lines of NAME in the output, in order.</summary>

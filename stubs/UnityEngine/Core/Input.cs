@@ -20,7 +20,7 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    public enum KeyCode { Tab = 9, Space = 32, K = 107, L = 108, Q = 113, RightArrow = 275, LeftArrow = 276 }
+    public enum KeyCode { Tab = 9, Space = 32, K = 107, L = 108, Q = 113 }
 
     public static class Screen
     {
