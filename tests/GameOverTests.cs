@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -44,8 +43,7 @@ public class GameOverTests
     [Fact]
     public void EachContinueButtonWorksOnceAndTheAdContinuesTheRun()
     {
-        string prefs = NewPrefs();
-        File.WriteAllText(prefs, "{\"PlayerData\":\"{\\\"orbCollected\\\":600.0,\\\"name\\\":\\\"PlayerData\\\"}\"}");
+        string prefs = Prefs(("PlayerData", new { orbCollected = 600, name = "PlayerData" }));
         string output = Start(prefs, Play + Crash + "screen; click ButtonFree; frames 80; screen; frames 100; screen; "
             + Crash + "click ButtonFree; click ButtonOrbs; frames 120; screen; "
             + Crash + "click ButtonOrbs; click ButtonAds; frames 200; screen; frames 60; screen; quit");

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -25,6 +26,25 @@ public static class GameRun
     public static string NewPrefs()
     {
         return Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json");
+    }
+
+    /// <summary>A fresh PlayerPrefs file holding the entries; records (objects) are stored as JSON strings.</summary>
+    public static string Prefs(params (string key, object value)[] entries)
+    {
+        string prefs = NewPrefs();
+        File.WriteAllText(prefs, "{}");
+        foreach (var (key, value) in entries)
+        {
+            Put(prefs, key, value);
+        }
+        return prefs;
+    }
+
+    public static void Put(string prefs, string key, object value)
+    {
+        JsonObject file = Stored(prefs);
+        file[key] = value is string || value is int ? JsonValue.Create(value) : JsonValue.Create(JsonSerializer.Serialize(value));
+        File.WriteAllText(prefs, file.ToJsonString());
     }
 
     /// <summary>Runs the start with the script's lines; returns everything it printed.</summary>

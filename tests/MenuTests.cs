@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
 using static GameRun;
@@ -11,25 +10,6 @@ using static GameRun;
 // (written beforehand with the state a player would have) and reads the screen, the log and the saved file.
 public class MenuTests
 {
-    /// <summary>A fresh PlayerPrefs file holding the entries; records (objects) are stored as JSON strings.</summary>
-    static string Prefs(params (string key, object value)[] entries)
-    {
-        string prefs = NewPrefs();
-        File.WriteAllText(prefs, "{}");
-        foreach (var (key, value) in entries)
-        {
-            Put(prefs, key, value);
-        }
-        return prefs;
-    }
-
-    static void Put(string prefs, string key, object value)
-    {
-        JsonObject file = Stored(prefs);
-        file[key] = value is string || value is int ? JsonValue.Create(value) : JsonValue.Create(JsonSerializer.Serialize(value));
-        File.WriteAllText(prefs, file.ToJsonString());
-    }
-
     /// <summary>The text of the one visible label whose path ends with tail.</summary>
     static string Text(string screen, string tail)
     {

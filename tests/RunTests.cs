@@ -159,9 +159,8 @@ public class RunTests
     public void DaySixRewardStartsTheRunWithAHeadStart()
     {
         // The sixth day's reward is claimed: the run starts boosted (three times the speed) and invincible.
-        string prefs = NewPrefs();
-        File.WriteAllText(prefs, "{\"DailyRewardStreak\": 6, \"DailyRewardTimestamp\": \"" + DateTime.Now.AddHours(-1).ToString()
-            + "\", \"DailyReward5\": \"{\\\"isClaimed\\\": 1, \\\"id\\\": 6, \\\"name\\\": \\\"DailyReward5\\\"}\"}");
+        string prefs = Prefs(("DailyRewardStreak", 6), ("DailyRewardTimestamp", DateTime.Now.AddHours(-1).ToString()),
+            ("DailyReward5", new { isClaimed = 1, id = 6, name = "DailyReward5" }));
         string boosted = LastScreen(Start(prefs, Play + "frames 40; screen"));
         string plain = LastScreen(Run(Play + "frames 40; screen"));
 
@@ -173,9 +172,7 @@ public class RunTests
     public void JumpButtonSpendsAJumpCharge()
     {
         // The power path is finished, so power-ups may be jump charges; seed 9 puts one at x = -5, z = 1200.
-        string prefs = NewPrefs();
-        File.WriteAllText(prefs, "{" + string.Join(", ", Enumerable.Range(7, 7).Select(id =>
-            "\"Quest" + id + "\": \"{\\\"isFinished\\\": 0, \\\"name\\\": \\\"Quest" + id + "\\\"}\"")) + "}");
+        string prefs = Prefs(Enumerable.Range(7, 7).Select(id => ("Quest" + id, (object)new { isFinished = 0, name = "Quest" + id })).ToArray());
         string output = Start(prefs, Play + "frames 10; touch left 2; frames 260; screen; click ButtonJump; frames 2; screen; click ButtonJump; frames 2", "--seed", "9");
         string[] s = Screens(output);
 
@@ -190,8 +187,7 @@ public class RunTests
     {
         // With "No Hands" done, the boost pad meets "First Boost" during the run. "No Hands" itself is met from the
         // start, so a new player's run shows nothing.
-        string prefs = NewPrefs();
-        File.WriteAllText(prefs, "{\"Quest0\": \"{\\\"isFinished\\\": 0, \\\"name\\\": \\\"Quest0\\\"}\"}");
+        string prefs = Prefs(("Quest0", new { isFinished = 0, name = "Quest0" }));
         const string script = Play + "frames 200; screen; frames 30; screen";
 
         string[] s = Screens(Start(prefs, script));
