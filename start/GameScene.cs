@@ -13,7 +13,6 @@ static partial class Scene
         Material skybox = BlankMaterial("Skybox");
         skybox.SetColor("_Tint", new Color(0.5f, 0.5f, 0.5f, 1f));
         RenderSettings.skybox = skybox;
-        RenderSettings.fog = true;
         RenderSettings.fogColor = new Color(0.15f, 0.55f, 1f, 1f);
 
         BuildManagers(buddyUrl);

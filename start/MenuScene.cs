@@ -48,7 +48,7 @@ static partial class Scene
         view.pendingMissionList = Ui(missionList, "PendingMissionList", new Vector2(900, 300));
         view.claimedMissionList = Ui(missionList, "ClaimedMissionList", new Vector2(900, 300));
         // The row template the view clones into the two lists.
-        view.missionListRow = MissionRow(missionList, "MissionRow", 0);
+        view.missionListRow = MissionRow(missionList, "MissionRow");
         view.missionListRow.gameObject.SetActive(false);
         Button buttonMissions = Btn(missions, "ButtonMissions", "ALL MISSIONS");
         Button buttonCloseMissions = Btn(missionList, "ButtonCloseMissions", "CLOSE");
@@ -193,16 +193,15 @@ static partial class Scene
         MissionElement[] rows = new MissionElement[count];
         for (int i = 0; i < count; i++)
         {
-            rows[i] = MissionRow(parent, prefix + i, 0);
+            rows[i] = MissionRow(parent, prefix + i);
         }
         return rows;
     }
 
-    static MissionElement MissionRow(Transform parent, string name, int rank)
+    static MissionElement MissionRow(Transform parent, string name)
     {
         RectTransform rect = Ui(parent, name, new Vector2(800, 80));
         MissionElement row = rect.gameObject.AddComponent<MissionElement>();
-        row.rank = rank;
         Labels(row, rect, "TextTitle", "TextPercentage");
         row.imageSlider = Img(rect, "ImageSlider", new Vector2(600, 10));
         Set(row, "inProgressColor", new Color(0f, 0.67f, 1f, 1f));

@@ -192,7 +192,6 @@ static class Program
         for (int i = 0; i < frames; i++)
         {
             Touch touch = new Touch();
-            touch.fingerId = 0;
             touch.position = new Vector2(x, 540f);
             touch.phase = i == 0 ? TouchPhase.Began : TouchPhase.Stationary;
             Runtime.SetTouches(touch);

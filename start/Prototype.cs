@@ -28,7 +28,6 @@ static partial class Scene
         col.size = new Vector3(2f, 1f, 2f);
         // Child 0 is the model the ship banks.
         Child(hover.transform, "Model");
-        ParticleSystem trail = Particles(hover.transform, "Thruster");
         ParticleSystem explosion = Particles(null, "Explosion");
 
         RectTransform canvas = Ui(null, "Canvas", new Vector2(1920, 1080));
@@ -46,7 +45,6 @@ static partial class Scene
         // Sideways force per unit of steering: enough to clear the first obstacle with a touch held
         // from the start.
         ship.turnSpeed = 20f;
-        ship.p_system = trail;
         ship.p_explosion = explosion;
         ship.t_score = score;
     }

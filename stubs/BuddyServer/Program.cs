@@ -163,7 +163,7 @@ static class BuddyServer
         string[] parts = path.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
 
         if (method == "POST" && path == "/devices")
-            return RegisterDevice(parameters);
+            return RegisterDevice();
 
         if (!IsKnownToken(token))
             return new Reply(401, null, "unknown access token");
@@ -217,7 +217,7 @@ static class BuddyServer
     }
 
     // Any app id/key is accepted (the game's are serialized settings that a scene may leave empty).
-    static Reply RegisterDevice(JObject parameters)
+    static Reply RegisterDevice()
     {
         string token;
         JObject result = NewToken(out token);

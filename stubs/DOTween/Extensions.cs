@@ -57,9 +57,9 @@ namespace DG.Tweening
             return TweenManager.Rotation(target, () => target.localRotation, q => target.localRotation = q, endValue, duration, mode);
         }
 
-        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
         {
-            return TweenManager.Rotation(target, () => target.rotation, q => target.rotation = q, endValue, duration, mode);
+            return TweenManager.Rotation(target, () => target.rotation, q => target.rotation = q, endValue, duration, RotateMode.Fast);
         }
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
@@ -85,10 +85,10 @@ namespace DG.Tweening
                 x => { Vector3 p = target.transform.position; p.x = x; SetPosition(target, p); }, endValue, duration);
         }
 
-        public static Tweener DORotate(this Rigidbody target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tweener DORotate(this Rigidbody target, Vector3 endValue, float duration)
         {
             return TweenManager.Rotation(target, () => target.rotation,
-                q => { target.rotation = q; target.transform.rotation = q; }, endValue, duration, mode);
+                q => { target.rotation = q; target.transform.rotation = q; }, endValue, duration, RotateMode.Fast);
         }
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)

@@ -96,12 +96,12 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in Fields(src.GetType()))
             {
-                object value = CopyValue(f.GetValue(src), f.FieldType, map, depth);
+                object value = CopyValue(f.GetValue(src), map, depth);
                 if (!ReferenceEquals(value, Skip)) f.SetValue(dst, value);
             }
         }
 
-        private static object CopyValue(object value, Type declared, Dictionary<Object, Object> map, int depth)
+        private static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
         {
             if (value == null) return null;
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
@@ -114,18 +114,17 @@ namespace UnityEngine
                 Array copy = Array.CreateInstance(element, array.Length);
                 for (int i = 0; i < array.Length; i++)
                 {
-                    object v = CopyValue(array.GetValue(i), element, map, depth + 1);
+                    object v = CopyValue(array.GetValue(i), map, depth + 1);
                     if (!ReferenceEquals(v, Skip)) copy.SetValue(v, i);
                 }
                 return copy;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                Type element = t.GetGenericArguments()[0];
                 IList copy = (IList)Activator.CreateInstance(t);
                 foreach (object item in (IList)value)
                 {
-                    object v = CopyValue(item, element, map, depth + 1);
+                    object v = CopyValue(item, map, depth + 1);
                     copy.Add(ReferenceEquals(v, Skip) ? null : v);
                 }
                 return copy;

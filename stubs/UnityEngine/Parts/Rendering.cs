@@ -104,7 +104,6 @@ namespace UnityEngine
         }
 
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static bool fog { get; set; }
     }
 
     public static class Gizmos
