@@ -80,10 +80,9 @@ public class QuestManager : MonoSingleton<QuestManager>
         }
         GameManager.isQuestStopped = true;
 
-        QuestData quest = GetQuest(questID);
-
         if (IsCurrentQuestMet())
         {
+            QuestData quest = GetQuest(questID);
             quest.data.isFinished = 0;
             quest.data.isCurrent = 0;
             DataHandler.Save(quest.data);
