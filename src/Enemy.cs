@@ -398,9 +398,6 @@ public class Enemy : EMonoBehaviour {
             Explode();
             GameManager.kills++;
             GameManager.isKilled = true;
-            if (GameManager.isKilled) {
-                GameManager.isKilled = false;
-            }
         }
     }
 }

@@ -179,7 +179,10 @@ public class GameOverStateController : StateController<GameOverStateModel, GameO
 		
 		case "ButtonOrbs":
 
-			// Takes 500 orbs without a balance check here, so the count can go negative.
+			// With fewer than 500 orbs the click does nothing and the countdown goes on.
+			if (MonoSingleton<DataController>.Instance.playerData.orbCollected < 500) {
+				break;
+			}
 			MonoSingleton<DataController>.Instance.playerData.orbCollected -= 500;
 			view.StopContinueTimer ();
 			OnContinueGame ();

@@ -264,6 +264,7 @@ public class InGameStateView : StateView
         totalOrb = 0f;
         multiplier = 1.0f;
         additionalScore = 0f;
+        enemyScore = 0f;
         showGhostShipOnce = false;
         isOrbUIshown = false;
 

@@ -260,7 +260,10 @@ public class MainMenuUIController : EMonoBehaviour {
 		if (data.isClaimed == 0 && currentIndx < dailyRewardManager.dailyRewardStreak) {
 			data.isClaimed = 1;
 			DataHandler.Save (data);
-			dataController.playerData.orbCollected += dailyRewardManager.Reward(currentIndx);
+			// Days 5 to 7 (indices 4 to 6) are power-up amounts, not orbs.
+			if (currentIndx < 4) {
+				dataController.playerData.orbCollected += dailyRewardManager.Reward(currentIndx);
+			}
 			DataHandler.Save (dataController.playerData);
 			dailyRewardManager.VerifyDailyReward ();
 			view.ShowClaimedDailyReward (currentIndx);

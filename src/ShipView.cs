@@ -136,7 +136,6 @@ public class ShipView : View<SonicSurge> {
         if (init) {
             shipModel = model;
             playerData = MonoSingleton<DataController>.Instance.playerData;
-            shipData = MonoSingleton<ShipDataController>.Instance.GetShipData(playerData.shipIndex);
             cameraTransform = transform.FindChild("CameraHandle/Camera").transform;
             playerCamera = cameraTransform.GetComponent<Camera>();
             originalMask = playerCamera.cullingMask;
@@ -174,6 +173,7 @@ public class ShipView : View<SonicSurge> {
             UpdateShip();
             Reset();
         }
+        shipData = MonoSingleton<ShipDataController>.Instance.GetShipData(playerData.shipIndex);
 
         radialBlur.enabled = SettingsController.EnableBlur;
         screenOverlay.enabled = SettingsController.EnableBlur;
@@ -245,6 +245,8 @@ public class ShipView : View<SonicSurge> {
     }
 
     public void Reset() {
+        nearMissCount = 0;
+        jumpCount = 0;
         turnTime = 0f;
         turnDirection = 0;
         currentTurn = 0;
@@ -945,6 +947,7 @@ public class ShipView : View<SonicSurge> {
                 GameManager.hasCompletedQuest = true;
             }
         }
+        GameManager.isKilled = false;
 
         if (MonoSingleton<QuestManager>.Instance.questID == 20 && !GameManager.hasCompletedQuest) {
             GameManager.hasCompletedQuest = GameManager.kills == GameManager.enemyCount ? true : false;

@@ -22,7 +22,7 @@ public class GameOverTests
     public void CrashShowsTheContinuePanelAfterTheCrashSequenceAndSavesTheRun()
     {
         string prefs = NewPrefs();
-        string output = Start(prefs, Play + "screen; key Q; frames 60; screen; frames 340; screen; click ButtonEndRun; frames 60; quit");
+        string output = Start(prefs, Play + "screen; key Q; frames 60; screen; frames 340; screen; click ButtonOrbs; frames 60; screen; click ButtonEndRun; frames 60; quit");
         string[] screens = Screens(output);
         int distance = Number(Text(screens[0], "TextDistance"));
         int sector = Number(Text(screens[0], "TextSector"));
@@ -30,6 +30,10 @@ public class GameOverTests
         Assert.Null(Text(screens[1], "TextContinueTimer"));
         Assert.Equal("CONTINUE?", Text(screens[2], "TextContinue"));
         Assert.InRange(Number(Text(screens[2], "TextContinueTimer")), 1, 5);
+        // Without 500 orbs the orbs continue does nothing: the countdown goes on.
+        Assert.Contains("Button Clicked: ButtonOrbs", output);
+        Assert.Equal("CONTINUE?", Text(screens[3], "TextContinue"));
+        Assert.True(Number(Text(screens[3], "TextContinueTimer")) < Number(Text(screens[2], "TextContinueTimer")));
 
         string menu = LastScreen(Start(prefs, "frames 30; screen; quit"));
         Assert.InRange(Number(Text(menu, "TextBestDistance")), distance, distance + 50);
@@ -38,6 +42,7 @@ public class GameOverTests
         Assert.Equal("1", Text(menu, "TextStatShipDestroyed"));
         Assert.Contains("TextPercentage: 100 %", menu);
         Assert.InRange((float)Saved(prefs, "PlayerData")["lastRunScore"], distance, distance + 50);
+        Assert.Equal(0f, (float)Saved(prefs, "PlayerData")["orbCollected"]);
     }
 
     [Fact]
@@ -103,7 +108,9 @@ public class GameOverTests
     [Fact]
     public void RestartStartsANewRunFromTheStartLine()
     {
-        string output = Run(Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 40; screen; frames 120; screen; quit");
+        // Each run passes both near misses.
+        string prefs = NewPrefs();
+        string output = Start(prefs, Play + Crash + "click ButtonEndRun; frames 60; click ButtonRestart; frames 40; screen; frames 260; screen; " + Crash + "click ButtonEndRun; frames 60; quit");
         string[] screens = Screens(output);
 
         Assert.Contains("Restart", output);
@@ -112,6 +119,7 @@ public class GameOverTests
         Assert.Equal("1x", Text(screens[0], "TextMultiplier"));
         Assert.Equal("SECTOR 1", Text(screens[0], "TextSector"));
         Assert.True(Number(Text(screens[1], "TextDistance")) > Number(Text(screens[0], "TextDistance")));
+        Assert.Equal(2f, (float)Saved(prefs, "PlayerData")["maxNearMiss"]);
     }
 
     [Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 using static GameRun;
 
@@ -64,7 +66,13 @@ public class MenuTests
         Assert.Equal("500", Text(screens[4], "Profile/TextOrbs"));
         Assert.Equal(1, (int)Saved(prefs, "ShipData3")["isFinished"]);
 
-        screens = Screens(Start(prefs, "frames 10; click ButtonShipSelection; frames 2; screen; click ButtonShip0; frames 60; screen; click ButtonAboard; frames 10; screen"));
+        // A run on the bought ship, then ship 0 is chosen and flown: each run steers with its own ship's handling.
+        const string steer = "click ButtonPlay; frames 30; touch right 30; pose Ship; ";
+        string output = Start(prefs, "frames 10; " + steer + "key Q; frames 400; click ButtonEndRun; frames 60; click ButtonMain; frames 120; "
+            + "click ButtonShipSelection; frames 2; screen; click ButtonShip0; frames 60; screen; click ButtonAboard; frames 10; screen; " + steer);
+        screens = Screens(output);
+        double[] x = Regex.Matches(output, "/Ship pose \\(([-0-9.]+),").Select(m => double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+        Assert.True(x[1] < x[0] - 10);
 
         Assert.Equal("CURRENT", Text(screens[0], "TextShipPrice"));
         Assert.Equal("500", Text(screens[0], "TextTotalOrbs"));
@@ -168,7 +176,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void DayOneRewardIsDueAtOnceAndPaysOnce()
+    public void DayOneRewardIsDueAtOnceAndPaysOnceAndPowerUpDaysPayNoOrbs()
     {
         string prefs = Prefs();
 
@@ -184,5 +192,13 @@ public class MenuTests
         Assert.Equal(50f, (float)Saved(prefs, "PlayerData")["orbCollected"]);
         Assert.Equal(1, (int)Saved(prefs, "DailyReward0")["isClaimed"]);
         Assert.Equal(0, (int)Saved(prefs, "DailyReward1")["isClaimed"]);
+
+        // Day 5 is due: its reward is the magnet bonus, not orbs.
+        Put(prefs, "DailyRewardStreak", 4);
+        Put(prefs, "DailyRewardTimestamp", DateTime.Now.AddDays(-1).AddMinutes(-1).ToString());
+        string screen = LastScreen(Start(prefs, "frames 5; click Day5; frames 2; screen"));
+        Assert.Equal("DAY 5 REWARD CLAIMED", Text(screen, "TextDailyRewardClaimed"));
+        Assert.Equal("50", Text(screen, "Profile/TextOrbs"));
+        Assert.Equal(1, (int)Saved(prefs, "DailyReward4")["isClaimed"]);
     }
 }
