@@ -158,6 +158,18 @@ public class GameOverTests
         Assert.Equal(0, (int)Saved(prefs, "Quest1")["isFinished"]);
         Assert.Equal("+300 ORBS", Text(screens[1], "TextQuestReward"));
         Assert.True(Number(Text(screens[1], "Profile/TextOrbs")) > Number(Text(screens[0], "Profile/TextOrbs")));
+
+        // "Air Strike", with the power path and the destruction path up to it done: on seed 9 the ship picks up a
+        // jump charge, and a kill comes just after the jump button lifts the ship. Without the jump, the same kill
+        // on the ground does not complete it.
+        foreach (bool jump in new[] { true, false })
+        {
+            prefs = Prefs(Enumerable.Range(7, 12).Select(id => ("Quest" + id, (object)new { isFinished = 0, name = "Quest" + id })).ToArray());
+            output = Start(prefs, "frames 30; click ButtonSelectDestruction; frames 2; click ButtonPlay; frames 10; touch left 2; frames 1455; "
+                + "touch right 2; frames 189; " + (jump ? "click ButtonJump; " : "") + "frames 60; " + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 60; quit", "--seed", "9");
+            Assert.Contains("Enemy killed at", output);
+            Assert.Equal(jump, output.Contains("Completed Quest 19"));
+        }
     }
 
     [Fact]
