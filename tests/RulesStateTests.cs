@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using Bingo;
+using Bingo.Talrorex;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-// Rules of Bingo.StateMachine (push/pop/change, nested machines) and StateMachineGroupManager.
+// Rules of Bingo.StateMachine (push/pop/change, nested machines), StateMachineGroupManager and the views' own children.
 public class RulesStateTests
 {
     static int count;
@@ -67,6 +68,9 @@ public class RulesStateTests
         root.ChangeState(c);            // but ChangeState replaces it
         Expect("a-", "c+");
         Assert.Equal(new IState[] { c }, root.stateStack);
+        root.ChangeState(a, ignoreCurrent: true);
+        Expect("c-", "a+");
+        Assert.Equal(new IState[] { a }, root.stateStack);
     }
 
     [Fact]
@@ -144,7 +148,22 @@ public class RulesStateTests
         root1.Update();
         root1.PushState(kept, preserve: true);
         Assert.Same(p1, root1.currentState);
-        Assert.Contains("p1+", log);
+        Expect("r0+", "R1u", "r0u", "r0~", "p1+", "p0+", "K+");    // each flagged state entered once
+
+        State n0 = S("n0");
+        StateMachine outer = M("O", M("N", n0));
+        Expect();                       // a nested initial machine waits for its parent's start too
+        outer.Update();
+        Expect("n0+", "N+", "Ou", "Nu", "n0u");
+
+        StateMachine inner = M("I", S("i0"));
+        outer.PushState(inner);
+        StateMachine kept2 = M("K2", S("k0"));
+        State k1 = S("k1");
+        kept2.PushState(k1);
+        outer.PushState(kept2, preserve: true);  // lands in the focused machine, stack kept
+        Assert.Same(k1, outer.currentState);
+        Assert.Equal(new IState[] { inner.stateStack[0], kept2 }, inner.stateStack);
 
         StateMachine root2 = M("R2", S("r2"));
         root2.Update();
@@ -154,6 +173,45 @@ public class RulesStateTests
         Assert.Equal(new IState[] { q0 }, reset.stateStack);
         Assert.False(q1.isActive);
         Assert.DoesNotContain("q1-", log);  // reset without exit callbacks
+    }
+
+    class PlainView : BasicUIView
+    {
+        public T DirectChild<T>(string name) where T : Component
+        {
+            return GetChildComponent<T>(name, false);
+        }
+    }
+
+    static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void ViewFindsWiresAndCleansItsOwnButtons()
+    {
+        Runtime.BeginLoad();
+        PlainView view = new GameObject("t3.view").AddComponent<PlainView>();
+        uButton own = Part<uButton>(view.gameObject, "Own");
+        PlainView nestedView = Part<PlainView>(view.gameObject, "t3.nested");
+        uButton nested = Part<uButton>(nestedView.gameObject, "Nested");
+        Runtime.EndLoad();
+
+        Assert.Same(own, view.DirectChild<uButton>("Own"));
+        nested.onUClick.AddListener(b => log.Add("nested"));
+        view.SetAllButtonClickDelegate(b => log.Add("view " + b.name));
+        own.OnPointerClick(null);
+        nested.OnPointerClick(null);
+        Expect("view Own", "nested");   // the nested view keeps its own handler
+
+        view.CleanButtonDelegates();
+        view.SetButtonClickDelegate("Own", () => log.Add("own"));
+        own.OnPointerClick(null);
+        Expect("own");
+        Object.DestroyImmediate(view.gameObject);
     }
 
     [Fact]

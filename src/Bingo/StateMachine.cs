@@ -132,7 +132,12 @@ namespace Bingo
 
         ~StateMachine()
         {
-            stateMap.Remove(this.name);
+            // A machine whose name was already taken never got an entry, so it leaves the
+            // registered one alone.
+            if (Get(this.name) == this)
+            {
+                stateMap.Remove(this.name);
+            }
         }
 
         static public StateMachine Get(string name)
@@ -224,9 +229,9 @@ namespace Bingo
                 }
                 else
                 {
-                    // The forwarded call drops preserve, so a nested machine pushed this way is
-                    // reset.
-                    currentStateMachine.PushState(state, ignoreCurrent);
+                    // The forwarded call keeps preserve, so a nested machine pushed this way keeps
+                    // its stack unless preserve is false.
+                    currentStateMachine.PushState(state, ignoreCurrent, preserve);
                 }
             }
             else
@@ -278,7 +283,7 @@ namespace Bingo
                     this.DisplayInfo(string.Format("Cannot pop <b>{0}</b> because it's the only state remaining!", top), -1);
                 }
             }
-            else if (parent == none && stateStack.Count > 1 || (parent != none && stateStack.Count > 0))
+            else if (parent == none && (overridePopCheck || stateStack.Count > 1) || (parent != none && stateStack.Count > 0))
             {
                 if (top != null)
                 {
@@ -394,7 +399,8 @@ namespace Bingo
             }else
             {
                 // Re-enters entries from top to bottom. Plain states are re-entered only if they
-                // are already flagged active.
+                // are already flagged active, and only when the parent is active; otherwise they
+                // stay flagged until this machine is entered.
                 for(int i = stateStack.Count-1; i >= 0; i--)
                 {
                     if(stateStack[i] != null)
@@ -404,12 +410,14 @@ namespace Bingo
                         {
                             machine.OnStatePush(preserve, invokeCallback);
                         }
-                        else if (stateStack[i].isActive)
+                        else if (invokeCallback && stateStack[i].isActive)
                         {
                             stateStack[i].OnStateEnter();
                         }
                     }
                 }
+                // The flagged initial state is entered here, not again by the deferred start.
+                hasStarted = true;
             }
             // Going through the setter may trigger the deferred initial enter.
             isActive = true;

@@ -70,7 +70,7 @@ namespace Bingo.Talrorex {
         public RCollection<Button> buttons {
             get {
                 if (_buttons == null) {
-                    _buttons = new RCollection<Button>(gameObject);
+                    _buttons = new RCollection<Button>(gameObject, isFirstParentUIView);
                 }
                 return _buttons;
             }
@@ -164,7 +164,11 @@ namespace Bingo.Talrorex {
         public void CleanButtonDelegates() {
             foreach (List<Button> btnlist in buttons.cache.Values) {
                 for (int i = 0; i < btnlist.Count; i++) {
-                    btnlist[i].onClick = null;
+                    btnlist[i].onClick.RemoveAllListeners();
+                    uButton btn = btnlist[i] as uButton;
+                    if (btn == null) continue;
+                    btn.onUClick.RemoveAllListeners();
+                    btn.onUDown.RemoveAllListeners();
                 }
             }
         }

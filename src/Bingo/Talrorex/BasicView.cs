@@ -39,8 +39,9 @@ namespace Bingo.Talrorex {
             // With persistent set, the whole subtree is searched. Otherwise only direct children
             // are checked.
             if (persistent) return GetChildComponent<T>(name);
-            foreach (T comp in transform) {
-                if (comp.name == name) {
+            foreach (Transform child in transform) {
+                T comp = child.GetComponent<T>();
+                if (comp != null && comp.name == name) {
                     return comp;
                 }
             }
