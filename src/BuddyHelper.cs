@@ -222,7 +222,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
                 // "/Date(1700000000000)/" yields 1700000000000, which the division below turns
                 // into seconds. The assignment also records whether a server time was parsed.
                 if (!(TimeManager.hasServerTime = long.TryParse(time.Substring(6, time.Length - 8), out serverTime)))
-                    serverTime = (DateTime.UtcNow.Ticks - epochTicks) / TimeSpan.TicksPerSecond;
+                    serverTime = (DateTime.UtcNow.Ticks - epochTicks) / TimeSpan.TicksPerMillisecond;
 
                 serverTime /= 1000; //Milliseconds from Unix
 
@@ -264,7 +264,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
         yield return www;
 
         var data = Json.Deserialize(www.text) as Dictionary<string, object>;
-        var status = (long) data["status"];
+        var status = String.IsNullOrEmpty(www.error) ? (long) data["status"] : 0;
 
         if (String.IsNullOrEmpty(www.error) && status >= 200 && status <= 202)
         {
@@ -385,7 +385,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
             var entry = OwnScore as Dictionary<string, object>;
             var user = entry["user"] as Dictionary<string, object>;
         user["score"] = GameStateManager.HighScore;
-        OwnScore = score;
+        OwnScore = entry;
     }
     }
 
@@ -460,7 +460,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
                 yield return batchWWW;
 
                 var batchResult = Json.Deserialize(batchWWW.text) as Dictionary<string, object>;
-                var batchStatus = (long)batchResult["status"];
+                var batchStatus = String.IsNullOrEmpty(batchWWW.error) ? (long)batchResult["status"] : 0;
 
                 if (batchStatus >= 200 && batchStatus <= 202)
                 {
@@ -502,9 +502,9 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
 
                         if (!string.IsNullOrEmpty(userId) && userId.Equals(_userId))
                         {
-                            // This is the position in batch result order, recorded before the sort
-                            // below.
-                            ownScoreIndex = i;
+                            // The key is this entry's position once the sort below restores the
+                            // ranking order.
+                            ownScoreIndex = key;
                             GameStateManager.ResolveScoresGlobal((int)scores[key]);
                         }
 
@@ -579,7 +579,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
         yield return batchWWW;
 
         var batchResult = Json.Deserialize(batchWWW.text) as Dictionary<string, object>;
-        var batchStatus = (long)batchResult["status"];
+        var batchStatus = String.IsNullOrEmpty(batchWWW.error) ? (long)batchResult["status"] : 0;
 
         if (batchStatus >= 200 && batchStatus <= 202)
         {
@@ -636,7 +636,7 @@ public class BuddyHelper : MonoSingleton<BuddyHelper>
             yield return batchWWW;
 
             batchResult = Json.Deserialize(batchWWW.text) as Dictionary<string, object>;
-            batchStatus = (long)batchResult["status"];
+            batchStatus = String.IsNullOrEmpty(batchWWW.error) ? (long)batchResult["status"] : 0;
 
             if (batchStatus >= 200 && batchStatus <= 202)
             {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using MiniJSON;
 
 public static class BuddyExtensions
 {
@@ -14,7 +15,7 @@ public static class BuddyExtensions
     {
         // Wraps a single call in a one-entry batch envelope with the given method, path and
         // parameters.
-        return string.Format("{{requests: \"[{{'Key': 0, 'Method':'{0}', 'Path': '{1}', 'Parameters': {2}}}]\"}}", method, subUrl, jsonData);
+        return "{requests: " + Json.Serialize(string.Format("[{{'Key': 0, 'Method':'{0}', 'Path': {1}, 'Parameters': {2}}}]", method, Json.Serialize(subUrl), jsonData)) + "}";
     }
 }
 

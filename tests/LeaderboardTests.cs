@@ -149,6 +149,10 @@ public class LeaderboardTests
             Assert.Null(rest.Put("/metadata/app/motd", "{value: 'fly safe'}", headers).error);
             Assert.Null(rest.Put("/metadata/app/motd", "{value: 'mind the gap'}", headers).error);
             Assert.Equal("mind the gap", Result(rest.Get("/metadata/app/motd", headers).text)["value"]);
+
+            // Plain JSON data (double quotes) under a path with a single quote.
+            Assert.Null(rest.Put("/metadata/app/pilot's_motd", "{\"value\": \"clear skies\"}", headers).error);
+            Assert.Equal("clear skies", Result(rest.Get("/metadata/app/pilot's_motd", headers).text)["value"]);
         });
     }
 
@@ -253,6 +257,56 @@ public class LeaderboardTests
                 UnityEngine.Object.DestroyImmediate(root);
             }
         });
+    }
+
+    [Fact]
+    public void BoardAskedForAsTheServerGoesAwayKeepsItsRowsAndThePlayersPostedBest()
+    {
+        string prefsFile = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", GameRun.NewPrefs());
+        Process server = GameRun.StartServer(out string url);
+        BuddyHelper buddy = Scene(url, out GameObject root);
+        PlayerData playerData = Part<DataController>(root, "Data").playerData;
+        Runtime.EndLoad();
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        try
+        {
+            // Ken Ito (Facebook id 1003, third on the board) signs in and posts a better best.
+            BuddyHelper.LoginSocial("1003", "facebook-token");
+            Until(() => buddy.isLoggedIn);
+            List<object> board = null;
+            BuddyHelper.GetScores(12, 0, scores => board = scores);
+            Until(() => board != null);
+            playerData.highestScore = 70000000;
+            WWW posted = null;
+            BuddyHelper.PostScore(70000000, www => posted = www);
+            Until(() => posted != null);
+
+            // The ranking arrives, then the server goes away before the players' names do: the board keeps its rows.
+            board = null;
+            BuddyHelper.GetScores(12, 0, scores => board = scores);
+            server.Kill();
+            server.WaitForExit();
+            Until(() => board != null);
+            Dictionary<string, object> user = (Dictionary<string, object>)((Dictionary<string, object>)board[2])["user"];
+            Assert.Equal("Ken I. 70000000", user["name"] + " " + user["score"]);
+            Assert.Equal(12, board.Count(row => row is Dictionary<string, object>));
+
+            // The world seeds and the friends' scores asked for with no server end without an error.
+            Console.SetOut(log);
+            BuddyHelper.GetWorldSeeds();
+            BuddyHelper.GetFriendsScores(new[] { "1001" });
+            Runtime.Step();
+            Assert.DoesNotContain("ERROR", log.ToString());
+        }
+        finally
+        {
+            Console.SetOut(console);
+            UnityEngine.Object.DestroyImmediate(root);
+            server.Kill();
+            Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
+        }
     }
 
     [Fact]
