@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using Bingo;
 using Bingo.Utilities;
 using Bingo.Talrorex;
@@ -90,7 +91,7 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
         {
             // On first run the hourly clock starts now, so the first hourly reward comes one hour
             // later.
-            _hourlyRewardTimestamp = DateTime.Now.ToString();
+            _hourlyRewardTimestamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
             PlayerPrefs.SetString("HourlyRewardTimestamp", _hourlyRewardTimestamp);
             PlayerPrefs.Save();
         }
@@ -99,14 +100,14 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
        {
             // On first run the daily timestamp is set one day back, so the daily reward is
             // eligible immediately.
-            _dailyRewardTimestamp = DateTime.Now.AddDays(-1).ToString();
+            _dailyRewardTimestamp = DateTime.Now.AddDays(-1).ToString(CultureInfo.InvariantCulture);
             PlayerPrefs.SetString("DailyRewardTimestamp", _dailyRewardTimestamp);
             PlayerPrefs.Save();
        }
 
-       // The ToString and Parse round trip both use the current culture.
-       cHourlyRewardTimestamp = DateTime.Parse(hourlyRewardTimestamp);
-       cDailyRewardTimestamp = DateTime.Parse(dailyRewardTimestamp);
+       // The ToString and Parse round trip both use the invariant culture.
+       cHourlyRewardTimestamp = DateTime.Parse(hourlyRewardTimestamp, CultureInfo.InvariantCulture);
+       cDailyRewardTimestamp = DateTime.Parse(dailyRewardTimestamp, CultureInfo.InvariantCulture);
              LoadDailyReward();
         VerifyDailyReward();
     }
@@ -152,7 +153,7 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
     public void OnClaimHourlyReward()
     {
         cHourlyRewardTimestamp = DateTime.Now;
-        hourlyRewardTimestamp = cHourlyRewardTimestamp.ToString();
+        hourlyRewardTimestamp = cHourlyRewardTimestamp.ToString(CultureInfo.InvariantCulture);
     }
 
     public long GetHourlyRewardTimeRemainingTicks()
@@ -176,7 +177,7 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
 
         // Two days or more since the last claim resets the streak to 1. For example, a claim at
         // Mon 10:00 followed by the next at Wed 10:00 or later resets it.
-        if (DateTime.Parse(dailyRewardTimestamp).AddDays(2) <= DateTime.Now)
+        if (DateTime.Parse(dailyRewardTimestamp, CultureInfo.InvariantCulture).AddDays(2) <= DateTime.Now)
         {
             dailyRewardStreak = 1;
             ResetDailyRewardData();
@@ -195,11 +196,11 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
         // Listeners get the new streak before the timestamp is updated.
         Messenger.Send(GameEventTags.GETDAILYREWARD, dailyRewardStreak);
         VerifyDailyReward();
-        dailyRewardTimestamp = DateTime.Now.ToString();
+        dailyRewardTimestamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
         
         // Reparsing the stored string keeps the cached time equal to what is persisted, which has
         // whole-second precision.
-        cDailyRewardTimestamp = DateTime.Parse(dailyRewardTimestamp);
+        cDailyRewardTimestamp = DateTime.Parse(dailyRewardTimestamp, CultureInfo.InvariantCulture);
     }
 
     private string GetDailyRewardRemainingTimeText()
@@ -208,8 +209,8 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
         if (remainingTicks >= 0)
         {
             DateTime dateRemainingTime = new DateTime(remainingTicks);
-            // Only minutes and seconds are shown, so 5 h 3 min left displays as 03:00.
-            string format = "{0:mm:ss}";
+            // Hours, minutes and seconds are shown, so 5 h 3 min left displays as 5:03:00.
+            string format = "{0:H:mm:ss}";
             return string.Format(format, dateRemainingTime);
         }
         return "0:00:00";

@@ -47,9 +47,9 @@ public class DataMission {
 	
 	public void Save()
 	{
-		// Saves only when a stored entry already exists, and the load first overwrites data with
-		// what is stored.
-		bool hasSaveData = DataHandler.Load<MissionData>(data, "Mission"+id);
+		// Saves only when a stored entry already exists; the check loads into a scratch record, so
+		// data keeps its changes.
+		bool hasSaveData = DataHandler.Load<MissionData>(new MissionData(), "Mission"+id);
 		
 		if(hasSaveData)
 		{

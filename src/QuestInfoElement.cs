@@ -175,7 +175,7 @@ public class QuestInfoElement : MonoBehaviour
     }
 
     private void SetQuestLineGuide (int index, int finished, string direction) {
-        if (finished == 0) {
+        if (finished == 0 && direction != string.Empty) {
             SetRectWidth(questArray[index].transform.FindChild(direction).GetComponent<RectTransform>(), GetLineWidth(direction));
         }
     }

@@ -274,7 +274,7 @@ public class ReplayRecorder : MonoSingleton<ReplayRecorder>
 			frameInfo = new Film.FrameInfo();
 
 			List<object> miniFrame = frameList[i] as List<object>;
-			frameInfo.time = (float)(double)miniFrame[0];
+			frameInfo.time = Convert.ToSingle(miniFrame[0]);
 
 
 
@@ -316,20 +316,20 @@ public class ReplayRecorder : MonoSingleton<ReplayRecorder>
 				{
 					previousInfo = new Film.TransformInfo();
 
-					float x = (float)(double)propDict["x"];
-					float y = (float)(double)propDict["y"];
-					float z = (float)(double)propDict["z"];
+					float x = Convert.ToSingle(propDict["x"]);
+					float y = Convert.ToSingle(propDict["y"]);
+					float z = Convert.ToSingle(propDict["z"]);
 					transformInfo.position = new Vector3(x, y, z);
 
-					float a = (float)(double)propDict["a"];
-					float b = (float)(double)propDict["b"];
-					float c = (float)(double)propDict["c"];
-					float d = (float)(double)propDict["d"];
+					float a = Convert.ToSingle(propDict["a"]);
+					float b = Convert.ToSingle(propDict["b"]);
+					float c = Convert.ToSingle(propDict["c"]);
+					float d = Convert.ToSingle(propDict["d"]);
 					transformInfo.rotation = new Quaternion(a, b, c, d);
 
-					float i2 = (float)(double)propDict["i"];
-					float j = (float)(double)propDict["j"];
-					float k = (float)(double)propDict["k"];
+					float i2 = Convert.ToSingle(propDict["i"]);
+					float j = Convert.ToSingle(propDict["j"]);
+					float k = Convert.ToSingle(propDict["k"]);
 					transformInfo.localScale = new Vector3(i2, j, k);
 
 					lastFrames.Add(realPropName, transformInfo);
@@ -364,7 +364,7 @@ public class ReplayRecorder : MonoSingleton<ReplayRecorder>
 		object o;
 		if (dict.TryGetValue(key, out o))
 		{
-			return (float)(double)o;
+			return Convert.ToSingle(o);
 		}
 		return previousValue;
 	}
@@ -563,7 +563,7 @@ public class Film
 		int firstIndex = searchResult < 0 ? ~searchResult - 1 : searchResult;
 		var first = frames[firstIndex];
 		var second = frames[firstIndex + 1];
-		float factor = (time - first.time) / (second.time - first.time);
+		float factor = second.time > first.time ? (time - first.time) / (second.time - first.time) : 0f;
 
 		if (lerp)
 		{

@@ -55,9 +55,9 @@ public class RewardElement : MonoBehaviour
         TimeSpan time = new TimeSpan(seconds);
 
         if (textTimer.IsActive()){
-            // Above 360000 the text shows hours and minutes, otherwise minutes and seconds. Whole
+            // From one hour up the text shows hours and minutes, otherwise minutes and seconds. Whole
             // days are not shown.
-            string timerText = seconds > 360000L ? string.Format("{0}H {1}MIN", time.Hours, time.Minutes): string.Format("{0}MIN {1}SEC", time.Minutes, time.Seconds);
+            string timerText = time.TotalHours >= 1 ? string.Format("{0}H {1}MIN", time.Hours, time.Minutes): string.Format("{0}MIN {1}SEC", time.Minutes, time.Seconds);
             textTimer.text = timerText;
         }
     }

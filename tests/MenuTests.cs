@@ -42,6 +42,10 @@ public class MenuTests
         Assert.Equal("9", Text(screen, "TextStatJumps"));
         Assert.Equal("1 h", Text(screen, "TextStatTimePlayed"));
         Assert.Contains(Text(screen, "TextTimer"), new[] { "3H 0MIN", "2H 59MIN" });
+
+        // Under an hour to go: minutes and seconds.
+        Put(prefs, "DailyRewardTimestamp", DateTime.Now.AddHours(-23).AddMinutes(-29).AddSeconds(-30).ToString());
+        Assert.Matches("^(30|29)MIN [0-9]+SEC$", Text(LastScreen(Start(prefs, "frames 2; screen")), "TextTimer"));
     }
 
     [Fact]

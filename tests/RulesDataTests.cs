@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Bingo.Talrorex;
 using UnityEngine;
@@ -182,6 +183,9 @@ public class RulesDataTests
         manager.CheckMissionCompletion(second.type, 1);
         Assert.Equal(1f, SavedMission(second.id).progress);
         Assert.Equal(0f, manager.GetDailyMission(2).data.progress);
+        second.data.progress = 3f;
+        second.Save();
+        Assert.Equal(3f, SavedMission(second.id).progress);
         Object.DestroyImmediate(manager.gameObject);
     }
 
@@ -209,6 +213,15 @@ public class RulesDataTests
         DailyRewardManager manager = Daily(3, TimeSpan.FromDays(2) - TimeSpan.FromMinutes(5));
         manager.OnClaimDailyReward();
         Assert.Equal(4, PlayerPrefs.GetInt("DailyRewardStreak"));
+        Assert.True(DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("DailyRewardTimestamp")) < TimeSpan.FromMinutes(1));
+        Object.DestroyImmediate(manager.gameObject);
+
+        // The region changes after the last claim (Thai dates count years from 543 BC), and back after this one.
+        manager = Daily(1, TimeSpan.FromDays(1));
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("th-TH");
+        manager.OnClaimDailyReward();
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Assert.Equal(2, PlayerPrefs.GetInt("DailyRewardStreak"));
         Assert.True(DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("DailyRewardTimestamp")) < TimeSpan.FromMinutes(1));
         Object.DestroyImmediate(manager.gameObject);
 

@@ -153,6 +153,8 @@ public class RulesMenuTests
         Assert.Equal("WEAPON HAS BEEN UPGRADED TO LASER", element.textDescription.text);
         Assert.False(element.btnSelect.gameObject.activeSelf);
         Assert.True(element.btnReward.gameObject.activeSelf);
+        // The last node has no next node: it draws no line and keeps its size.
+        Assert.Equal(element.questArray[5].GetComponent<RectTransform>().sizeDelta, element.questArray[6].GetComponent<RectTransform>().sizeDelta);
         Object.DestroyImmediate(root.gameObject);
     }
 

@@ -49,6 +49,12 @@ public class RulesReplayTests
         Assert.Equal(new Vector3(0f, 0f, 10f), a1.position);
         Assert.Equal(Vector3.one, a1.localScale);
         Assert.Equal(Quaternion.identity, a1.rotation);
+        // Whole values written as integers read as the same numbers.
+        Film whole = recorder.ImportFilmFromJSON("[[0,{\"0\":{\"x\":0,\"y\":0,\"z\":0,\"a\":0,\"b\":0,\"c\":0,\"d\":1,\"i\":1,\"j\":1,\"k\":1}}],"
+            + "[10,{\"0\":{\"z\":10}}],[\"a\"]]");
+        Assert.Equal(10f, whole.GetFrame(1).time);
+        Assert.Equal(new Vector3(0f, 0f, 10f), whole.GetFrame(1).changedTransforms["a"].position);
+        Assert.Equal(Vector3.one, whole.GetFrame(1).changedTransforms["a"].localScale);
 
         Transform pa = new GameObject("t3.pa").transform, pb = new GameObject("t3.pb").transform;
         recorder.AddPlaybackActor("a", pa);
