@@ -419,7 +419,7 @@ public class InGameStateView : StateView
         enemyScoreText.Add(txt);
 
         Sequence sequence = DOTween.Sequence();
-        sequence.Append(txt.rectTransform.DOLocalMoveY(position.y + UnityEngine.Random.Range(40, 70), 0.5f))
+        sequence.Append(txt.rectTransform.DOLocalMoveY(txt.rectTransform.localPosition.y + UnityEngine.Random.Range(40, 70), 0.5f))
                 .Join(txt.DOFade(1f, 0.2f))
                 .Insert(0.45f, txt.DOFade(0f, 0.2f))
                 .Append(txt.rectTransform.DOLocalMoveY(0f, 0f))
@@ -494,10 +494,8 @@ public class InGameStateView : StateView
     Sequence hudOnSeq;
     private void AnimateTargetHUD(float pos)
     {
-        // Skips the animation when the left bracket is already at the target. This compares
-        // localPosition.z, which the tweens below never set, so in practice the check passes only
-        // when pos is 0.
-        if (targetLeft.rectTransform.localPosition.z == -pos)
+        // Skips the animation when the left bracket is already at the target.
+        if (targetLeft.rectTransform.localPosition.x == -pos)
         {
             return;
         }
@@ -572,6 +570,7 @@ public class InGameStateView : StateView
 
     public void ShowCheckpointNotif(int sector)
     {
+        txtCheckpointNum.text = string.Format("SECTOR {0}", sector);
         Sequence seq = DOTween.Sequence();
         seq.Append(checkpointNotifRect.DOSizeDelta(notifierSize, 0.2f))
            .Append(txtCheckpointNum.rectTransform.DOAnchorPos(new Vector2(0, 0), 0.2f).OnStart(() =>
@@ -918,11 +917,11 @@ public class InGameStateView : StateView
         if (enemyScoreText.Count > 0)
         {
             // After the first run the list holds six entries (the original plus five clones); this
-            // loop resets only the first five. The clones keep the original's parent, scale and
+            // loop clears all six. The clones keep the original's parent, scale and
             // position so they share its layout.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < enemyScoreText.Count; i++)
             {
-                enemyScoreText[i].CrossFadeAlpha(0f, 0f, false);
+                enemyScoreText[i].DOFade(0f, 0f);
             }
         }
         else

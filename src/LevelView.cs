@@ -53,7 +53,7 @@ public class LevelView : View<SonicSurge> {
 	
 	void Update()
 	{
-		if(Input.GetKeyDown(KeyCode.L))
+		if(Debug.isDebugBuild && Input.GetKeyDown(KeyCode.L))
 		{
 			ChangeSector(7);
 		}
@@ -180,7 +180,7 @@ public class LevelView : View<SonicSurge> {
 			
 			mainLight.color = Color.Lerp(mainLight.color, levelModel.GetSectorColor(obstacleIndex), time);
 			
-			domeColor = Color.Lerp(domeColor, levelModel.GetSectorColor(obstacleIndex) * 0.5f, time);
+			domeColor = Color.Lerp(domeColor, domeNewColor, time);
 			
 			skyboxMat.SetColor(skyTint, Color.Lerp(initSkyColor, skyColor, time / lerpTime));
 			

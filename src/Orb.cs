@@ -255,6 +255,6 @@ public class Orb : MonoBehaviour {
 	void OnDrawGizmosSelected()
 	{
 		Gizmos.color = Color.blue;
-		Gizmos.DrawWireSphere(orb.position, _range);
+		Gizmos.DrawWireSphere(transform.position, _range);
 	}
 }

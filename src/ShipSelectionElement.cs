@@ -104,6 +104,8 @@ public class ShipSelectionElement : MonoBehaviour
        loadsize.x = 0;
        rectDividerLoad.sizeDelta = loadsize;
        textTotalOrbs.text = string.Format("{0:N0}", MonoSingleton<DataController>.Instance.playerData.orbCollected);
+       // A move to another ship holds off further taps until its stats are shown.
+       isAnimating = data.index != currentIndex;
        currentIndex = data.index;
        // The chain is: selector move 0.4 s, then divider grows to 179 wide over 0.3 s, then the
        // load text blinks.

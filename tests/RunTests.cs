@@ -113,7 +113,7 @@ public class RunTests
         // Seed 22: the boosted ship passes the first enemy before the exit point; an enemy that
         // swoops in after the warp lands ahead of the ship's line and is locked, shot and killed.
         string output = Run(Play + "frames 365; screen; frames 860; screen; frames 30; screen; "
-            + "key Q; frames 400; click ButtonEndRun; frames 60; click ButtonRestart; frames 100; screen", "--seed", "22");
+            + "key Q; frames 400; click ButtonEndRun; frames 60; click ButtonRestart; frames 100; screen; frames 1185; screen", "--seed", "22");
         string[] s = Screens(output);
         Assert.Equal("OVERTAKE!", Text(s[0], "TextStatus"));
         Assert.Null(Text(s[1], "enemyScoreText"));
@@ -123,6 +123,9 @@ public class RunTests
         Assert.Equal("10 ORBS", Text(s[2], "TextOrbCount"));
         // The kill's score stays with its run: the next one scores its distance alone.
         Assert.Equal(Number(s[3], "TextDistance"), Number(s[3], "TextScore"));
+        // The next run's kill shows its pop-up as well.
+        Assert.Contains("Enemy killed at", s[4]);
+        Assert.Matches("/enemyScoreText(\\(Clone\\))?: 500", s[4]);
     }
 
     [Fact]

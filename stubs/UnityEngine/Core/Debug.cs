@@ -9,6 +9,8 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write("WARNING: ", message);
         public static void LogError(object message) => Write("ERROR: ", message);
         public static void LogException(Exception exception) => Write("ERROR: ", exception);
+        // The start runs the game as a development build, as the editor does.
+        public static bool isDebugBuild => true;
 
         // An exception prints as one line (type, message, first frame); the full trace goes to stderr.
         private static void Write(string prefix, object message)
