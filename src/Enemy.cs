@@ -216,7 +216,7 @@ public class Enemy : EMonoBehaviour {
         }
 
         if (hitM && hitR) {
-            currentTime = 1;
+            currentTurn = 1;
             turnMultiplier = 1.5f;
         }
 
@@ -355,8 +355,8 @@ public class Enemy : EMonoBehaviour {
     }
 
     /// <summary>
-    /// Stops movement and completes all rigidbody tweens. Unlike DisableEnemy, this leaves the
-    /// rigidbody non-kinematic.
+    /// Stops movement and kills all rigidbody tweens without completing them, so the spawn tween's
+    /// Reset cannot revive the enemy. Unlike DisableEnemy, this leaves the rigidbody non-kinematic.
     /// </summary>
     void Kill() {
         isDead = true;
@@ -364,7 +364,7 @@ public class Enemy : EMonoBehaviour {
         enemyMesh.SetActive(false);
         collider.enabled = false;
         speed = cachedSpeed;
-        rigidbody.DOKill(true);
+        rigidbody.DOKill();
         Messenger.Send<GameEventTags>(GameEventTags.UPDATEACTIVEENEMY, -1f);
     }
 
@@ -391,7 +391,8 @@ public class Enemy : EMonoBehaviour {
         AudioManager.Play("EnemyHit", SOUND.SFX_BATTLE, false, 0.6f);
         hit.Play();
         health -= damage;
-        if (health <= 0) {
+        // A second shot landing in the same physics step finds the enemy already dead.
+        if (health <= 0 && !isDead) {
             AudioManager.Play("EnemyExplode", SOUND.SFX_BATTLE, false, 0.8f);
             // The kill event carries the position before Explode hides the ship.
             Messenger.Send<GameEventTags>(GameEventTags.UPDATEKILLEDENEMY, transform.position);

@@ -116,7 +116,7 @@ public class EnemyController : Controller<SonicSurge, EnemyModel, EnemyView>
         while (!ingameController.IsGameOver && !ingameController.onShowSectorInfo)
         {
             hasSpawn = false;
-            yield return new WaitForSeconds(Random.Range(3, 4));
+            yield return new WaitForSeconds(Random.Range(3f, 4f));
 
             if (!hasSpawn)
             {
@@ -146,10 +146,15 @@ public class EnemyController : Controller<SonicSurge, EnemyModel, EnemyView>
 
         for (int x = 0; x < count; x++)
         {
-            // A used enemy moves to the tail so the next call takes a different one.
+            // A used or still active enemy moves to the tail so the next call takes a different one.
             Enemy e = model.enemyList[0];
             if(e.enemyMesh.activeSelf && e.gameObject.activeSelf)
             {
+                // Nothing spawns, so nothing is counted.
+                GameManager.enemyCount--;
+                enemyCount--;
+                model.enemyList.RemoveAt(0);
+                model.enemyList.Add(e);
                 continue;
             }
 

@@ -49,7 +49,8 @@ public class OrbController : Controller <SonicSurge, OrbModel, OrbView> {
 	
 	IEnumerator ExplodeOrbsCoroutine(Vector3 startPosition)
 	{
-		
+		// Each burst keeps its own orbs, so overlapping bursts enable only their own.
+		Orb[] orbs = new Orb[shipKillOrbCount];
 		for(int i = 0; i < shipKillOrbCount; i++)
 		{
 			Orb orb = view.GetOrb;

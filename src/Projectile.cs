@@ -78,9 +78,10 @@ public class Projectile : EMonoBehaviour {
 	}
 
 	public void FireMissile(Transform enemyTransform, Transform shipTransform, Transform parent) {
-		// Firing at an inactive enemy does nothing, but the caller has already activated and
-		// rotated this pool entry.
+		// Firing at an inactive enemy does nothing; the caller has already activated and rotated
+		// this pool entry, so it is retired at once.
 		if(!enemyTransform.gameObject.activeSelf){
+			Destruct();
 			return;
 		}
 		
@@ -114,7 +115,7 @@ public class Projectile : EMonoBehaviour {
 			if(target.gameObject.activeSelf){
 				currentDamping = Mathf.Lerp(0, maxDamp, dampTimer / dampTime);
 				dampTimer += Time.fixedDeltaTime;
-				transform.Translate(direction * speed * Time.fixedDeltaTime);
+				transform.position += direction * speed * Time.fixedDeltaTime;
 				direction = Vector3.Lerp(direction, (target.position - transform.position).normalized, currentDamping);
 				
 				Quaternion rotation = Quaternion.LookRotation(target.position - transform.position);

@@ -54,9 +54,11 @@ public class ProjectileController : Controller<SonicSurge, ProjectileModel, View
         if (activeProjectile == ProjectileType.GUN)
         {
             // Takes the front of the pool and moves it to the back, so the oldest shot is reused;
-            // with fewer entries than shots in flight, a live shot gets yanked back.
+            // with fewer entries than shots in flight, a live shot gets yanked back. Switching it off
+            // first ends its flight and lets OnEnable reset it.
             Projectile projA = model.projectileList[0];
             projA.damage = shipData.damage;
+            projA.gameObject.SetActive(false);
             projA.gameObject.SetActive(true);
             // Gun and laser fire a pair, one at local x = 1 and one at x = -1.
             enemyPos.x = 1;
@@ -66,6 +68,7 @@ public class ProjectileController : Controller<SonicSurge, ProjectileModel, View
 
             Projectile projB = model.projectileList[0];
             projB.damage = shipData.damage;
+            projB.gameObject.SetActive(false);
             projB.gameObject.SetActive(true);
             enemyPos.x = -1;
             projB.FireGun(enemyPos, shipTransform, transform);
@@ -78,6 +81,7 @@ public class ProjectileController : Controller<SonicSurge, ProjectileModel, View
 
             Projectile projA = model.laserList[0];
             projA.damage = shipData.damage;
+            projA.gameObject.SetActive(false);
             projA.gameObject.SetActive(true);
             enemyPos.x = 1;
             projA.FireGun(enemyPos, shipTransform, transform);
@@ -86,6 +90,7 @@ public class ProjectileController : Controller<SonicSurge, ProjectileModel, View
 
             Projectile projB = model.laserList[0];
             projB.damage = shipData.damage;
+            projB.gameObject.SetActive(false);
             projB.gameObject.SetActive(true);
             enemyPos.x = -1;
             projB.FireGun(enemyPos, shipTransform, transform);
@@ -98,6 +103,7 @@ public class ProjectileController : Controller<SonicSurge, ProjectileModel, View
             Projectile projA = model.missileList[0];
             // Missiles fire singly, so each deals 1.5x ship damage, e.g. 40 becomes 60.
             projA.damage = shipData.damage * 1.5f;
+            projA.gameObject.SetActive(false);
             projA.gameObject.SetActive(true);
             projA.FireMissile(enemyTransform, shipTransform, transform);
             model.missileList.RemoveAt(0);

@@ -57,6 +57,7 @@ public class ShipView : View<SonicSurge> {
     private bool isSlowingDown;
     private bool isTurning;
     private bool isAutoFire;
+    private IEnumerator autoFire;
 
     private ParticleSystem explosion;
     private ParticleSystem invincibleFX;
@@ -247,6 +248,8 @@ public class ShipView : View<SonicSurge> {
     public void Reset() {
         nearMissCount = 0;
         jumpCount = 0;
+        miss = 0;
+        sector1Cleared = sector2Cleared = sector3Cleared = sector4Cleared = sector5Cleared = false;
         turnTime = 0f;
         turnDirection = 0;
         currentTurn = 0;
@@ -599,7 +602,12 @@ public class ShipView : View<SonicSurge> {
                 isAutoFire = true;
                 hideHUD = true;
                 ingameController.inGameStateController.DisplayTargetHUD(hit.transform.position,true);
-                StartCoroutine(StartAutoFire(hit.transform));
+                // A target found again within a firing interval replaces the last firing coroutine.
+                if (autoFire != null) {
+                    StopCoroutine(autoFire);
+                }
+                autoFire = StartAutoFire(hit.transform);
+                StartCoroutine(autoFire);
             }
         }else{
             isAutoFire = false;

@@ -159,14 +159,15 @@ public class GameOverTests
         Assert.Equal("+300 ORBS", Text(screens[1], "TextQuestReward"));
         Assert.True(Number(Text(screens[1], "Profile/TextOrbs")) > Number(Text(screens[0], "Profile/TextOrbs")));
 
-        // "Air Strike", with the power path and the destruction path up to it done: on seed 9 the ship picks up a
-        // jump charge, and a kill comes just after the jump button lifts the ship. Without the jump, the same kill
-        // on the ground does not complete it.
+        // "Air Strike", with the power path and the destruction path up to it done: on seed 22 the ship picks up a
+        // jump charge, then, lined up behind an enemy, hits it three times; the jump button at the top of the ship's
+        // hover lifts it just before the third. Without the jump, the same kill on the ground does not complete it.
         foreach (bool jump in new[] { true, false })
         {
             prefs = Prefs(Enumerable.Range(7, 12).Select(id => ("Quest" + id, (object)new { isFinished = 0, name = "Quest" + id })).ToArray());
-            output = Start(prefs, "frames 30; click ButtonSelectDestruction; frames 2; click ButtonPlay; frames 10; touch left 2; frames 1455; "
-                + "touch right 2; frames 189; " + (jump ? "click ButtonJump; " : "") + "frames 60; " + Crash + "click ButtonEndRun; frames 60; click ButtonMain; frames 60; quit", "--seed", "9");
+            output = Start(prefs, "frames 30; click ButtonSelectDestruction; frames 2; click ButtonPlay; frames 800; touch left 15; frames 145; touch right 15; "
+                + "frames 333; touch left 4; frames 53; touch right 2; frames 47; " + (jump ? "click ButtonJump; " : "") + "frames 60; " + Crash
+                + "click ButtonEndRun; frames 60; click ButtonMain; frames 60; quit", "--seed", "22");
             Assert.Contains("Enemy killed at", output);
             Assert.Equal(jump, output.Contains("Completed Quest 19"));
         }

@@ -110,19 +110,31 @@ public class RunTests
     [Fact]
     public void EnemiesAreOvertakenAndShotDown()
     {
-        // Seed 22: the boosted ship passes the first enemy before the exit point; an enemy that
-        // swoops in after the warp lands ahead of the ship's line and is locked, shot and killed.
-        string output = Run(Play + "frames 365; screen; frames 860; screen; frames 30; screen; "
+        // Seed 22: an enemy swoops in after the warp 11 to the left of the ship's line and is locked;
+        // the ship steers onto its line, passes another enemy and closes in until its shots kill it.
+        string output = Run(Play + "frames 1215; touch left 3; frames 160; screen; frames 120; screen; frames 40; screen; "
             + "key Q; frames 400; click ButtonEndRun; frames 60; click ButtonRestart; frames 100; screen", "--seed", "22");
         string[] s = Screens(output);
         Assert.Equal("OVERTAKE!", Text(s[0], "TextStatus"));
         Assert.Null(Text(s[1], "enemyScoreText"));
         Assert.Contains("Enemy killed at", s[2]);
         Assert.Equal("500", Text(s[2], "enemyScoreText"));
-        // Its scattered orbs fly to the ship.
+        // Its scattered orbs fly to the ship: one burst, though both shots of a pair land in the killing step.
         Assert.Equal("10 ORBS", Text(s[2], "TextOrbCount"));
         // The kill's score stays with its run: the next one scores its distance alone.
         Assert.Equal(Number(s[3], "TextDistance"), Number(s[3], "TextScore"));
+
+        // A short swerve loses the lock and finds it again within a firing interval: only the new
+        // opening burst fires, its three pairs in flight.
+        output = Run(Play + "frames 1222; touch right 2; frames 10; touch left 3; frames 18; pose Projectile(Clone)", "--seed", "22");
+        Assert.Equal(6, Regex.Matches(output, "/Projectile\\(Clone\\) pose ").Count);
+
+        // Seed 2: an enemy swooping in hits the ship and blows up there; the end of its swoop does not
+        // bring it back to fly on.
+        string[] crashed = Poses(Run(Play + "frames 1060; pose EnemyShip(Clone); frames 20; pose EnemyShip(Clone)", "--seed", "2"), "EnemyShip(Clone)")
+            .Where(p => p.StartsWith("(5.00,")).ToArray();
+        Assert.Equal(2, crashed.Length);
+        Assert.Equal(crashed[0], crashed[1]);
     }
 
     [Fact]
