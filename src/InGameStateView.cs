@@ -623,7 +623,7 @@ public class InGameStateView : StateView
         return returnValue;
     }
 
-    Sequence statusSeq, statusNearMiss;
+    Sequence statusSeq, statusInfoSeq;
     /// <summary>
     /// Displaies the andcombine status info (ex: NEAR MISS! 10000)
     /// </summary>
@@ -633,7 +633,7 @@ public class InGameStateView : StateView
         // Completing the running sequences first (Kill with complete) applies any pending
         // additionalScore tween in full before initAdditionalScore is read, so back-to-back
         // bonuses are never lost.
-        statusNearMiss.Kill(true);
+        statusInfoSeq.Kill(true);
         statusSeq.Kill(true);
         // A near miss is worth 5,000; every other status type is worth 10,000.
         float addToScore = type == PowerupType.NearMiss ? 5000 : 10000;
@@ -642,8 +642,8 @@ public class InGameStateView : StateView
         txtStatus.text = string.Format("{0}!", GetPowerUpInfo(type));
         txtStatusInfo.text = string.Format("{0}", addToScore);
 
-        statusNearMiss = DOTween.Sequence();
-        statusNearMiss.Append(txtStatusInfo.DOFade(1f, 0.2f))
+        statusInfoSeq = DOTween.Sequence();
+        statusInfoSeq.Append(txtStatusInfo.DOFade(1f, 0.2f))
                       .Join(txtStatus.DOFade(1f, 0.2f))
                       .Insert(0.1f, txtStatus.rectTransform.DOAnchorPos(new Vector2(0, -500), 0.2f).SetEase(Ease.OutBack))
                       .Join(txtScore.rectTransform.DOScale(new Vector3(-1.3f, 1.3f, 1.3f), 0.1f))
@@ -1139,14 +1139,14 @@ public class InGameStateView : StateView
     /// </summary>
     public bool SetFinalScore(float shipDistance)
     {
-        LevelData LevelData = dataController.levelData;
+        LevelData levelData = dataController.levelData;
         PlayerData playerData = dataController.playerData;
         bool isNewShipDist = false;
 
         // Stores the distance and multiplier last shown on the HUD. shipDistance is used only for
         // the best-distance and last-position records.
-        LevelData.distance = distance;
-        LevelData.multiplier = multiplier;
+        levelData.distance = distance;
+        levelData.multiplier = multiplier;
 
         playerData.lastRunScore = distance;
         if (shipDistance > playerData.shipBestDistance)
@@ -1198,21 +1198,21 @@ public class InGameStateView : StateView
     {
         // Progress is clamped to 0–1, so distance beyond the sector still shows a full bar. A
         // sectorDistance of 0 yields an infinity or NaN, and it is not guarded.
-        float shipPowerUpOrb = shipDistance / sectorDistance;
-        shipPowerUpOrb = Mathf.Clamp(shipPowerUpOrb, 0f, 1f);
-        leftOrbSlider.value = shipPowerUpOrb;
-        rightOrbSlider.value = shipPowerUpOrb;
+        float progress = shipDistance / sectorDistance;
+        progress = Mathf.Clamp(progress, 0f, 1f);
+        leftOrbSlider.value = progress;
+        rightOrbSlider.value = progress;
         // Right particle x goes from 20 at progress 0 to 0 at progress 1; the left one mirrors
         // this from -20 to 0. Because the clamps use xPos as one bound, they only stop x from
         // passing 0.
-        xPos = 20 - (shipPowerUpOrb * 1 * 20);
+        xPos = 20 - (progress * 1 * 20);
         xPos = Mathf.Clamp(xPos, 0, xPos);
         // y moves from about 9.03 at the start down to 8.36 at the end, its clamp floor.
-        yPos = 9 - (shipPowerUpOrb - 0.034f);
+        yPos = 9 - (progress - 0.034f);
         yPos = Mathf.Clamp(yPos, 8.36f, yPos);
 
         rightSliderParticle.transform.localPosition = new Vector3(xPos, yPos, 9);
-        xPos = -20 + (shipPowerUpOrb * 1 * 20);
+        xPos = -20 + (progress * 1 * 20);
         xPos = Mathf.Clamp(xPos, xPos, 0);
 
         leftSliderParticle.transform.localPosition = new Vector3(xPos, yPos, 9);

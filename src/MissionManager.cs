@@ -17,7 +17,7 @@ public class MissionManager : MonoSingleton<MissionManager> {
 	List<DataMission> sectorMission = new List<DataMission>();
 	List<DataMission> orbsMission = new List<DataMission>();
 	List<DataMission> nearmissMission = new List<DataMission>();
-	List<DataMission> powerupMission = new List<DataMission>();
+	List<DataMission> multiplierMission = new List<DataMission>();
 	List<DataMission> jumpMission = new List<DataMission>();
 	List<DataMission> dailyMission = new List<DataMission>();
 	
@@ -26,7 +26,7 @@ public class MissionManager : MonoSingleton<MissionManager> {
 	/// These are the indices that get shuffled to pick mission types; the array is shuffled in
 	/// place.
 	/// </summary>
-	int[] missionCount = new int[] { 0, 1, 2, 3, 4, 5 };
+	int[] missionTypeIndices = new int[] { 0, 1, 2, 3, 4, 5 };
 
 	public int dailyMissionCount {
 		get {
@@ -91,7 +91,7 @@ public class MissionManager : MonoSingleton<MissionManager> {
 		//check if there are missions that were not placed on the inProgress mission if the mission amount is greater than 1 then retrieve new missions
 		if(dailyMission.Count<=0)
 		{
-			int[] missionArr = ShuffleInt(missionCount);
+			int[] missionArr = ShuffleInt(missionTypeIndices);
 			
 			for(int i = 0; i < maxMission; i ++)
 			{
@@ -205,7 +205,7 @@ public class MissionManager : MonoSingleton<MissionManager> {
 		missionDictionary.Add(MissionType.Orbs, orbsMission);
 		missionDictionary.Add(MissionType.NearMiss, nearmissMission);
 		missionDictionary.Add(MissionType.Sector, sectorMission);
-		missionDictionary.Add(MissionType.Multiplier, powerupMission);
+		missionDictionary.Add(MissionType.Multiplier, multiplierMission);
 		missionDictionary.Add(MissionType.Jump, jumpMission);
 	}
 	
@@ -255,7 +255,7 @@ public class MissionManager : MonoSingleton<MissionManager> {
 				break;
 				
 			case MissionType.Multiplier:
-				powerupMission.Add(data);
+				multiplierMission.Add(data);
 				break;
         }
 		

@@ -214,13 +214,13 @@ public class Orb : MonoBehaviour {
 	{
 		if(IsNearShip())
 		{
-			Vector3 temp = orb.position;
+			Vector3 targetPosition = orb.position;
 			
 			// The magnet only lines the orb up with the ship on x; the ship's own approach does
 			// the collecting.
-			temp.x = _shipTransform.position.x;
+			targetPosition.x = _shipTransform.position.x;
 			
-			orb.position = Vector3.Lerp(orb.position, temp, Time.deltaTime * 50);
+			orb.position = Vector3.Lerp(orb.position, targetPosition, Time.deltaTime * 50);
 			isAnimating = true;
 		}
 	}

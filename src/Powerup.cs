@@ -106,25 +106,25 @@ public class Powerup : EMonoBehaviour {
 	
 	public void PlayPowerupAudio()
 	{
-		string audiohandler = string.Empty;
+		string clipName = string.Empty;
 		
 		// A type without a listed case plays with an empty clip name.
 		switch(type)
 		{
 			case PowerupType.Magnet:
-				audiohandler = "Magnet";
+				clipName = "Magnet";
 				break;
 				
 			case PowerupType.Invincible:
-				audiohandler = "Shield";
+				clipName = "Shield";
 				break;
 				
 			case PowerupType.Jump:
-				audiohandler = "Jump";
+				clipName = "Jump";
 				break;
 		}
 		
-		AudioManager.Play(audiohandler, "SFX_Battle", false, 0.7f);
+		AudioManager.Play(clipName, "SFX_Battle", false, 0.7f);
 	}
 	
 }

@@ -93,11 +93,11 @@ public class Projectile : EMonoBehaviour {
 		
 		rigidbody.position = transform.position;
 		transform.parent = parent;
-		float leftRightOffset = Random.Range(-1F, -0.5F);
+		float leftOffset = Random.Range(-1F, -0.5F);
 		float rightOffset = Random.Range(0.5F, 1F);
 		// Picks a sideways kick of -1..-0.5 or 0.5..1, so a missile never starts straight ahead.
-		float rightLeftOffSet = Random.Range(0, 2) == 0 ? leftRightOffset : rightOffset;
-		Vector3 initialDirection = transform.forward + transform.up *  Random.Range(0.1F, 0.3F) + transform.right *  rightLeftOffSet;
+		float sideOffset = Random.Range(0, 2) == 0 ? leftOffset : rightOffset;
+		Vector3 initialDirection = transform.forward + transform.up *  Random.Range(0.1F, 0.3F) + transform.right *  sideOffset;
 		StartCoroutine(HomingCoroutine(enemyTransform, initialDirection, 200, 1f, 0.5f));
 
 		

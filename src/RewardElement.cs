@@ -49,10 +49,10 @@ public class RewardElement : MonoBehaviour
         }
     }
 
-    public void SetTimer (long seconds)
+    public void SetTimer (long ticks)
     {
         // The TimeSpan(long) constructor reads its argument as ticks of 100 ns each.
-        TimeSpan time = new TimeSpan(seconds);
+        TimeSpan time = new TimeSpan(ticks);
 
         if (textTimer.IsActive()){
             // From one hour up the text shows hours and minutes, otherwise minutes and seconds. Whole

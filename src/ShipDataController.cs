@@ -9,13 +9,13 @@ public class ShipDataController : MonoSingleton<ShipDataController> {
 	void Awake () {
 		// List order must equal the index argument, since GetShipData looks ships up by position.
 		ShipData basicData = new ShipData (0,"STEALTH - 02",450f,3,40,0,0);
-		ShipData mulfiDData = new ShipData (1,"ENDLESS - 73",550f,4,50,2000,1);
-		ShipData spFala = new ShipData (2,"WILD WING - 024",600f,5,70,5000,1);
-		ShipData epMvs = new ShipData (3,"DARK FALCON - 08",700f,7,100,15000,1);
+		ShipData endlessData = new ShipData (1,"ENDLESS - 73",550f,4,50,2000,1);
+		ShipData wildWingData = new ShipData (2,"WILD WING - 024",600f,5,70,5000,1);
+		ShipData darkFalconData = new ShipData (3,"DARK FALCON - 08",700f,7,100,15000,1);
 		shipList.Add (basicData);
-		shipList.Add (mulfiDData);
-		shipList.Add (spFala);
-		shipList.Add (epMvs);
+		shipList.Add (endlessData);
+		shipList.Add (wildWingData);
+		shipList.Add (darkFalconData);
 	}
 	
 	public ShipData GetShipData(int index){

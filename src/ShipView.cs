@@ -96,7 +96,7 @@ public class ShipView : View<SonicSurge> {
     private BoxCollider boxCollider;
     private float pressTime;
     private Vector3 cachedCamPos;
-    private Collision hitTransform;
+    private Collision hitCollision;
 
     private float hitDistance;
     private float rotation;
@@ -782,7 +782,7 @@ public class ShipView : View<SonicSurge> {
             isGameOver = true;
             // A null collision is allowed (from the debug key). The crash camera then swings to
             // the default side.
-            hitTransform = collision;
+            hitCollision = collision;
             for (int i = 0; i < cameraTransform.childCount; i++) {
                 cameraTransform.GetChild(i).gameObject.SetActive(false);
             }
@@ -809,9 +809,9 @@ public class ShipView : View<SonicSurge> {
 
     private Sequence GetKillShipSequence(){
         float direction = 20f;
-        if (hitTransform != null) {
+        if (hitCollision != null) {
             // The camera swings 20 units toward the side of the first contact point.
-            direction = hitTransform.contacts[0].point.x > hitTransform.transform.position.x ? 20f : -20f;
+            direction = hitCollision.contacts[0].point.x > hitCollision.transform.position.x ? 20f : -20f;
         }
         // Timeline: the explosion plays at 0 s, and the ship hides and the fall sound starts at
         // 0.5 s. The camera shakes and pulls back, then slides sideways from 0.15 s over 5 s. The

@@ -48,9 +48,9 @@ namespace Bingo
         /// </summary>
         static public State Get(string name)
         {
-            State temp = null;
-            stateMap.TryGetValue(name, out temp);
-            return temp;
+            State state = null;
+            stateMap.TryGetValue(name, out state);
+            return state;
         }
 
         #region Core

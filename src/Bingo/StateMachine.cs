@@ -142,9 +142,9 @@ namespace Bingo
 
         static public StateMachine Get(string name)
         {
-            StateMachine temp = null;
-            stateMap.TryGetValue(name, out temp);
-            return temp;
+            StateMachine machine = null;
+            stateMap.TryGetValue(name, out machine);
+            return machine;
         }
 
         /// <summary>
