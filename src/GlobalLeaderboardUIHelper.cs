@@ -122,8 +122,7 @@ public class GlobalLeaderboardUIHelper : EMonoBehaviour {
 			view.SetLoaderState(MainMenuUIView.LeaderboardType.Global, false);
 
 			for ( int i=0; i<MonoSingleton<BuddyHelper>.Instance.scoreCache.Count; i++ ) {
-				object o = MonoSingleton<BuddyHelper>.Instance.scoreCache [i];
-				Dictionary<string, object> item = o as Dictionary<string, object>;
+				Dictionary<string, object> item = MonoSingleton<BuddyHelper>.Instance.scoreCache [i] as Dictionary<string, object>;
 				Dictionary<string, object> userItem = item ["user"] as Dictionary<string, object>;
 				string username          = userItem ["name"].ToString();
 				// The score arrives as a boxed long. It must be unboxed to long before narrowing,

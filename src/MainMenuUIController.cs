@@ -253,20 +253,19 @@ public class MainMenuUIController : EMonoBehaviour {
 	}
 
 	public void ClaimReward(int idx) {
-		int currentIndx = idx;
-		DailyRewardData data = dailyRewardManager.GetDailyRewardData (currentIndx);
+		DailyRewardData data = dailyRewardManager.GetDailyRewardData (idx);
 		// Only unclaimed rewards inside the streak can be claimed. A streak of 3 allows indices 0
 		// to 2. The claimed flag is saved before the orbs are added.
-		if (data.isClaimed == 0 && currentIndx < dailyRewardManager.dailyRewardStreak) {
+		if (data.isClaimed == 0 && idx < dailyRewardManager.dailyRewardStreak) {
 			data.isClaimed = 1;
 			DataHandler.Save (data);
 			// Days 5 to 7 (indices 4 to 6) are power-up amounts, not orbs.
-			if (currentIndx < 4) {
-				dataController.playerData.orbCollected += dailyRewardManager.Reward(currentIndx);
+			if (idx < 4) {
+				dataController.playerData.orbCollected += dailyRewardManager.Reward(idx);
 			}
 			DataHandler.Save (dataController.playerData);
 			dailyRewardManager.VerifyDailyReward ();
-			view.ShowClaimedDailyReward (currentIndx);
+			view.ShowClaimedDailyReward (idx);
 			InitializeDailyReward ();
 		}
 		// The profile is refreshed even when nothing was claimed.

@@ -200,10 +200,6 @@ public class Orb : MonoBehaviour {
 	
 	public void AutoPickup()
 	{
-		Vector3 temp = orb.position;
-		
-		temp.x = _shipTransform.position.x;
-		
 		// Heads straight for the ship; a factor of 50 times deltaTime closes most of the gap
 		// within a few frames.
 		orb.position = Vector3.Lerp(orb.position, _shipTransform.position, Time.deltaTime * 50);

@@ -29,7 +29,7 @@ public class OrbModel : Model
 			_prefabOrb = Resources.Load<Orb>(_pathOrb);
 			for (int i = 0; i < maxOrbCount; i++)
 	        {
-	            Orb _obj = (Orb) Instantiate(_prefabOrb);
+	            Orb _obj = Instantiate(_prefabOrb);
 	            _obj.transform.SetParent(this.transform);
 	            _obj.gameObject.SetActive(false);
 	            _prefabListOrb.Add(_obj);

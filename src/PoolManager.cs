@@ -34,7 +34,7 @@ public class PoolManager : MonoBehaviour
 		
 		for(int i = 0; i < m_obstacleCount; i ++)
 		{
-			GameObject _obj = Instantiate(m_obstaclePrefab) as GameObject;
+			GameObject _obj = Instantiate(m_obstaclePrefab);
 			_obj.transform.SetParent(tempParent.transform);
 			m_obstacle.Add(_obj);
 		}

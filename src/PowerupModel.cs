@@ -29,7 +29,7 @@ public class PowerupModel : Model
 			_prefabPowerup = Resources.Load<GameObject>(_pathPowerup);
 			for (int i = 0; i < maxPowerupCount; i++)
 	        {
-	            GameObject _obj = (GameObject) Instantiate(_prefabPowerup);
+	            GameObject _obj = Instantiate(_prefabPowerup);
 	            _obj.transform.SetParent(this.transform);
 	            _obj.SetActive(false);
 	            _prefabListPowerup.Add(_obj);

@@ -132,7 +132,6 @@ public class Projectile : EMonoBehaviour {
 	}
 
 	IEnumerator MoveProjectile(Vector3 direction) {
-		YieldInstruction yi = new WaitForFixedUpdate();
         // Lasers are the only other type routed here, so they move at 700 against the gun's 500.
         float speed = type == ProjectileType.GUN ? 500f : 700f;
 

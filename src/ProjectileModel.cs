@@ -72,19 +72,19 @@ public class ProjectileModel : Model {
         // throws.
         for(int i = 0 ; i < maxProjectile ; i ++)
         {
-            GameObject projectile = GameObject.Instantiate(projectileRes) as GameObject;
+            GameObject projectile = GameObject.Instantiate(projectileRes);
             projectile.transform.SetParent(transform);
             projectile.transform.localPosition = Vector3.zero;
             projectile.SetActive(false);
             _projectileList.Add(projectile.GetComponent<Projectile>());
 
-            GameObject laser = GameObject.Instantiate(laserRes) as GameObject;
+            GameObject laser = GameObject.Instantiate(laserRes);
             laser.transform.SetParent(transform);
             laser.transform.localPosition = Vector3.zero;
             laser.SetActive(false);
             _laserList.Add(laser.GetComponent<Projectile>());
 
-            GameObject missile = GameObject.Instantiate(missileRes) as GameObject;
+            GameObject missile = GameObject.Instantiate(missileRes);
             missile.transform.SetParent(transform);
             missile.transform.localPosition = Vector3.zero;
             // Missile prefabs start turned 180 degrees about y.

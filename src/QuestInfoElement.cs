@@ -145,8 +145,6 @@ public class QuestInfoElement : MonoBehaviour
     }
 
     public void ResetCurrentQuestDisplay (List<QuestData> data) {
-        string direction = string.Empty;
-
         for (int index = 0; index < MAXQUEST; index++)
         {
             for (int linesIndex = 0; linesIndex < line.Length; linesIndex++)

@@ -542,8 +542,7 @@ public class Film
 
     public FrameInfo EvaluateInt(int time)
     {
-        FrameInfo result = frames[Mathf.Clamp(time, 0, frames.Count - 1)];
-        return result;
+        return frames[Mathf.Clamp(time, 0, frames.Count - 1)];
     }
 
     public FrameInfo Evaluate(float time, bool lerp = true)

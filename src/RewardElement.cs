@@ -57,8 +57,7 @@ public class RewardElement : MonoBehaviour
         if (textTimer.IsActive()){
             // From one hour up the text shows hours and minutes, otherwise minutes and seconds. Whole
             // days are not shown.
-            string timerText = time.TotalHours >= 1 ? string.Format("{0}H {1}MIN", time.Hours, time.Minutes): string.Format("{0}MIN {1}SEC", time.Minutes, time.Seconds);
-            textTimer.text = timerText;
+            textTimer.text = time.TotalHours >= 1 ? string.Format("{0}H {1}MIN", time.Hours, time.Minutes): string.Format("{0}MIN {1}SEC", time.Minutes, time.Seconds);
         }
     }
 

@@ -622,7 +622,6 @@ public class ShipView : View<SonicSurge> {
     /// while the latch holds.
     /// </summary>
     IEnumerator StartAutoFire(Transform enemyPos){
-        float init = MonoSingleton<DailyRewardManager>.Instance.useMissile ? 1.5f : 0.01f;
         float interval = MonoSingleton<DailyRewardManager>.Instance.useMissile ? 3f : 0.1f;
         yield return Yielders.Get(0.01f);
         
@@ -834,8 +833,7 @@ public class ShipView : View<SonicSurge> {
     }
 
     private void DoLookAt() {
-        Vector3 lookAtPosition = shipTransform.position;
-        cameraTransform.parent.LookAt(lookAtPosition, Vector3.up);
+        cameraTransform.parent.LookAt(shipTransform.position, Vector3.up);
     }
 
     public void ContinueGame() {

@@ -63,7 +63,7 @@ namespace MiniJSON
                     return list;
                 case JTokenType.Integer:
                     object v = ((JValue)token).Value;
-                    return v is long ? v : (object)System.Convert.ToDouble(v, CultureInfo.InvariantCulture); // beyond long range
+                    return v is long ? v : System.Convert.ToDouble(v, CultureInfo.InvariantCulture); // beyond long range
                 case JTokenType.Float:
                     return System.Convert.ToDouble(((JValue)token).Value, CultureInfo.InvariantCulture);
                 case JTokenType.Boolean:

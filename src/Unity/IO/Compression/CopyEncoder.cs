@@ -50,8 +50,7 @@ namespace Unity.IO.Compression
         {
             output.WriteUInt16(len);
             // NLEN is the one's complement of LEN, so LEN 5 gives 0xFFFA.
-            ushort num = (ushort) ~len;
-            output.WriteUInt16(num);
+            output.WriteUInt16((ushort) ~len);
         }
     }
 }
