@@ -168,7 +168,7 @@ public class ShipView : View<SonicSurge> {
             // XOR flips each listed layer, so listed layers that the camera renders are hidden
             // during a warp. Any listed layer the camera does not already render would be switched
             // on instead.
-            int layersToSkip = (1 << 0) + (1 << 13) + (1 << 14) + (1 << 15) + (1 << 20) + (1 << 30);
+            int layersToSkip = (1 << 0) + (1 << 13) + (1 << 14) + (1 << 15) + enemyLayer + (1 << 30);
             layerMask = originalMask ^ layersToSkip;
         } else {
             UpdateShip();

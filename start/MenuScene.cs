@@ -171,9 +171,9 @@ static partial class Scene
     {
         RectTransform rect = Ui(parent, "DailyReward", new Vector2(1200, 300));
         RewardElement element = rect.gameObject.AddComponent<RewardElement>();
-        element.dailyReward = new GameObject[7];
-        element.sprDailyReward = new Sprite[7];
-        for (int i = 0; i < 7; i++)
+        element.dailyReward = new GameObject[DailyRewardManager.MAXDAYS];
+        element.sprDailyReward = new Sprite[DailyRewardManager.MAXDAYS];
+        for (int i = 0; i < DailyRewardManager.MAXDAYS; i++)
         {
             RectTransform day = Ui(rect, "Day" + (i + 1), new Vector2(150, 200));
             Group(day);

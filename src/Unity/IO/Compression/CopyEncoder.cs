@@ -21,10 +21,10 @@ namespace Unity.IO.Compression
             {
                 // Leaves room for padding and pending bits, and caps the length at 0xfffb, within
                 // the 16-bit length field.
-                bytesToCopy = Math.Min(input.Count, (output.FreeBytes - 5) - output.BitsInBuffer);
-                if (bytesToCopy >= 0xfffb)
+                bytesToCopy = Math.Min(input.Count, (output.FreeBytes - PaddingSize) - output.BitsInBuffer);
+                if (bytesToCopy >= MaxUncompressedBlockSize - PaddingSize)
                 {
-                    bytesToCopy = 0xfffb;
+                    bytesToCopy = MaxUncompressedBlockSize - PaddingSize;
                 }
             }
             if (isFinal)
