@@ -81,7 +81,7 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
             }
 
             dailyDataArray[index] = data;
-            UnityEngine.Debug.Log("reward" + dailyDataArray[index].name);
+            Debug.Log("reward" + dailyDataArray[index].name);
         }
     }
 
@@ -147,7 +147,7 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
 
     public bool IsEligibleForHourlyReward()
     {
-        return (true && cHourlyRewardTimestamp.AddHours(1) <= DateTime.Now);
+        return cHourlyRewardTimestamp.AddHours(1) <= DateTime.Now;
     }
 
     public void OnClaimHourlyReward()
@@ -169,7 +169,7 @@ public class DailyRewardManager : MonoSingleton<DailyRewardManager>{
 
     public bool IsEligibleForDailyReward()
     {
-        return (true && cDailyRewardTimestamp.AddDays(1) <= DateTime.Now);
+        return cDailyRewardTimestamp.AddDays(1) <= DateTime.Now;
     }
 
     public void OnClaimDailyReward()

@@ -419,7 +419,7 @@ public class InGameStateView : StateView
         enemyScoreText.Add(txt);
 
         Sequence sequence = DOTween.Sequence();
-        sequence.Append(txt.rectTransform.DOLocalMoveY(txt.rectTransform.localPosition.y + UnityEngine.Random.Range(40, 70), 0.5f))
+        sequence.Append(txt.rectTransform.DOLocalMoveY(txt.rectTransform.localPosition.y + Random.Range(40, 70), 0.5f))
                 .Join(txt.DOFade(1f, 0.2f))
                 .Insert(0.45f, txt.DOFade(0f, 0.2f))
                 .Append(txt.rectTransform.DOLocalMoveY(0f, 0f))

@@ -222,7 +222,7 @@ public class QuestInfoElement : MonoBehaviour
         for (int index = 0; index < MAXQUEST; index++) {
             if (data[index].data.isFinished == 1) {
                 data[index].data.isCurrent = 1;
-                Bingo.Talrorex.DataHandler.Save(data[index].data);
+                DataHandler.Save(data[index].data);
                 return index;
             }
         }

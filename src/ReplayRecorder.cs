@@ -248,7 +248,7 @@ public class ReplayRecorder : MonoSingleton<ReplayRecorder>
 		}
 		frameList.Add(nameList);
 		string result = Json.Serialize(frameList);
-		System.GC.Collect();
+		GC.Collect();
 		return result;
 	}
 
@@ -339,7 +339,7 @@ public class ReplayRecorder : MonoSingleton<ReplayRecorder>
 			}
 			film.Expose(frameInfo);
 		}
-		System.GC.Collect();
+		GC.Collect();
 		return film;
 	}
 
@@ -394,7 +394,7 @@ public class ReplayRecorder : MonoSingleton<ReplayRecorder>
 				// Duration, PlayAt and GetTransformInfoAt all take distance. Frames are appended
 				// in capture order, so distance must not decrease during a recording or the binary
 				// search in Evaluate gives wrong brackets.
-				currentTime = this.distance;
+				currentTime = distance;
 				accumulatedDelta = 0;
 				Film.FrameInfo frame;
 				frame = new Film.FrameInfo();

@@ -324,7 +324,7 @@ public class ShipView : View<SonicSurge> {
         // starting at 10 with a duration of 3, it ends after 13.
         if (startBoost && boostTime + boostDuration < Time.time) {
             speed = cachedSpeed;
-            DG.Tweening.DOTween.To(()=> rotationLanding, x=> rotationLanding = x,0f,0.5f);
+            DOTween.To(()=> rotationLanding, x=> rotationLanding = x,0f,0.5f);
             startBoost = false;
             Camera.main.DOFieldOfView(camFieldOfView, 1f);
             // With the booster reward, the duration is restored to the model value. This undoes
@@ -665,7 +665,7 @@ public class ShipView : View<SonicSurge> {
             Camera.main.DOShakeRotation(boostDuration, new Vector3(1.1f,1.1f,0f), 8, 90f);
         }
         boostFX.Play();
-        DG.Tweening.DOTween.To(()=> rotationLanding, x=> rotationLanding = x,8f,0.5f);
+        DOTween.To(()=> rotationLanding, x=> rotationLanding = x,8f,0.5f);
         Sequence s = DOTween.Sequence();
 
         ingameController.DisplayStatusInfo(PowerupType.Boost);

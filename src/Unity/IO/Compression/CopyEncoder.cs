@@ -38,7 +38,7 @@ namespace Unity.IO.Compression
             }
             // Stored data must start on a byte boundary.
             output.FlushBits();
-            this.WriteLenNLen((ushort) bytesToCopy, output);
+            WriteLenNLen((ushort) bytesToCopy, output);
             if ((input != null) && (bytesToCopy > 0))
             {
                 output.WriteBytes(input.Buffer, input.StartIndex, bytesToCopy);
