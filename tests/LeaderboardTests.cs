@@ -143,7 +143,7 @@ public class LeaderboardTests
         {
             REST rest = new REST(url);
             Dictionary<string, string> headers = new Dictionary<string, string> { { "Content-Type", "application/json" } };
-            WWW device = rest.Post("/devices", "{appid: 'j5', appkey: 'j5-key', platform: 'REST Client'}", headers);
+            WWW device = rest.Post("/devices", "{appid: 'test-app', appkey: 'test-app-key', platform: 'REST Client'}", headers);
             headers["Authorization"] = "Buddy " + Result(device.text)["accessToken"];
 
             Assert.Null(rest.Put("/metadata/app/motd", "{value: 'fly safe'}", headers).error);
@@ -239,7 +239,7 @@ public class LeaderboardTests
                     row.gameObject.SetActive(false);
                 }
 
-                helper.UpdateBuddyWithSocial("j5-pilot", "facebook-token");
+                helper.UpdateBuddyWithSocial("test-pilot", "facebook-token");
                 Until(() => view.globalLeaderboardElements[11].gameObject.activeSelf);
                 Assert.True(buddy.isLoggedIn);
                 Assert.False(view.leaderboardGlobalLoader.activeSelf);
@@ -248,7 +248,7 @@ public class LeaderboardTests
                 Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 6 }, new[] { 0, 1, 2, 3, 4, 5, 6, 11 }.Select(i => Array.IndexOf(badges, Get<Image>(view.globalLeaderboardElements[i], "profilePicSprite").sprite)));
 
                 long[] friends = null;
-                BuddyHelper.GetFriendsScores(new[] { "1001", "j5-pilot", "j5-stranger" }, scores => friends = scores);
+                BuddyHelper.GetFriendsScores(new[] { "1001", "test-pilot", "test-stranger" }, scores => friends = scores);
                 Until(() => friends != null);
                 Assert.Equal(new long[] { 612400000, -1, -1 }, friends);
             }
@@ -318,7 +318,7 @@ public class LeaderboardTests
             Runtime.EndLoad();
             try
             {
-                BuddyHelper.LoginSocial("j5-pilot", "facebook-token");
+                BuddyHelper.LoginSocial("test-pilot", "facebook-token");
                 Until(() => buddy.isLoggedIn);
                 bool posted = false;
                 BuddyHelper.PostMetadata("settings", new Dictionary<string, object> { { "callsign", "VEGA" }, { "music", 0 } }, () => posted = true);

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class T3Sample : BasicData
+public class SampleRecord : BasicData
 {
     public int number;
     public float ratio;
@@ -21,13 +21,13 @@ public class T3Sample : BasicData
     public int Secret { get { return secret; } set { secret = value; } }
 }
 
-public class T3Row : BasicData
+public class MissionCsvRow : BasicData
 {
     public MissionType type;
     public float target;
 }
 
-public class T3RowModel : BasicModel<T3Row>
+public class MissionCsvRowModel : BasicModel<MissionCsvRow>
 {
     public MissionType type;
     public float target;
@@ -35,7 +35,7 @@ public class T3RowModel : BasicModel<T3Row>
     public override string csvFileName { get { return "MissionData"; } }
 }
 
-public class T3RowUIModel : BasicUIModel<T3Row>
+public class MissionCsvRowUIModel : BasicUIModel<MissionCsvRow>
 {
     public float target;
 
@@ -56,7 +56,7 @@ public class RulesDataTests
     // nothing stored (DataHandler.Load gives false), which is how a test starts a record afresh.
     internal static void UseTempPrefs()
     {
-        string path = Path.Combine(Path.GetTempPath(), "t3-rules-prefs.json");
+        string path = Path.Combine(Path.GetTempPath(), "rules-prefs.json");
         File.Delete(path);
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", path);
     }
@@ -64,14 +64,14 @@ public class RulesDataTests
     [Fact]
     public void DataHandlerRoundTripsSavedFieldsOnly()
     {
-        T3Sample saved = new T3Sample { name = "t3.sample", number = -7, ratio = 2.5f, flag = true, kind = MissionType.Jump, text = "hi",
-            skipped = 9, owner = new GameObject("t3.owner") };
+        SampleRecord saved = new SampleRecord { name = "rules.sample", number = -7, ratio = 2.5f, flag = true, kind = MissionType.Jump, text = "hi",
+            skipped = 9, owner = new GameObject("rules.owner") };
         saved.Secret = 11;
         DataHandler.Save(saved);
 
-        T3Sample loaded = new T3Sample();
-        Assert.True(DataHandler.Load(loaded, "t3.sample"));
-        Assert.Equal("t3.sample", loaded.name);
+        SampleRecord loaded = new SampleRecord();
+        Assert.True(DataHandler.Load(loaded, "rules.sample"));
+        Assert.Equal("rules.sample", loaded.name);
         Assert.Equal(-7, loaded.number);
         Assert.Equal(2.5f, loaded.ratio);
         Assert.True(loaded.flag);
@@ -82,10 +82,10 @@ public class RulesDataTests
         Assert.Null(loaded.owner);
 
         // Nothing stored: false and unchanged; stored fields only overwrite their own.
-        T3Sample other = new T3Sample { text = "keep" };
-        Assert.False(DataHandler.Load(other, "t3.nothing"));
-        PlayerPrefs.SetString("t3.partial", "{\"number\":5}");
-        Assert.True(DataHandler.Load(other, "t3.partial"));
+        SampleRecord other = new SampleRecord { text = "keep" };
+        Assert.False(DataHandler.Load(other, "rules.nothing"));
+        PlayerPrefs.SetString("rules.partial", "{\"number\":5}");
+        Assert.True(DataHandler.Load(other, "rules.partial"));
         Assert.Equal(5, other.number);
         Assert.Equal("keep", other.text);
         Object.DestroyImmediate(saved.owner);
@@ -95,16 +95,16 @@ public class RulesDataTests
     public void ModelsLoadCsvRowThenSavedDataByObjectName()
     {
         PlayerPrefs.SetString("13", "");
-        T3RowModel fromCsv = new GameObject("13").AddComponent<T3RowModel>();
+        MissionCsvRowModel fromCsv = new GameObject("13").AddComponent<MissionCsvRowModel>();
         Assert.Equal(MissionType.Multiplier, fromCsv.type);
         Assert.Equal(5f, fromCsv.target);
 
-        DataHandler.Save(new T3Row { name = "14", type = MissionType.Jump, target = 99f });
-        T3RowModel fromSave = new GameObject("14").AddComponent<T3RowModel>();
+        DataHandler.Save(new MissionCsvRow { name = "14", type = MissionType.Jump, target = 99f });
+        MissionCsvRowModel fromSave = new GameObject("14").AddComponent<MissionCsvRowModel>();
         Assert.Equal(MissionType.Jump, fromSave.type);
         Assert.Equal(99f, fromSave.target);
 
-        T3RowUIModel uiModel = new GameObject("14").AddComponent<T3RowUIModel>();
+        MissionCsvRowUIModel uiModel = new GameObject("14").AddComponent<MissionCsvRowUIModel>();
         Assert.Equal(10f, uiModel.target);      // UI models ignore saved data
         PlayerPrefs.SetString("14", "");
         Object.DestroyImmediate(fromCsv.gameObject);
@@ -138,7 +138,7 @@ public class RulesDataTests
         ClearMissions();
         StoreMission(4, 0, 1);
         StoreMission(16, 0, 1);
-        MissionManager restored = new GameObject("t3.missions").AddComponent<MissionManager>();
+        MissionManager restored = new GameObject("rules.missions").AddComponent<MissionManager>();
         Assert.Equal(new[] { 4, 16 }, restored.GetDailyMissions().ConvertAll(m => m.id));
 
         ClearMissions();
@@ -146,7 +146,7 @@ public class RulesDataTests
         {
             StoreMission(id, 1, 0);         // the first mission of every type is finished
         }
-        MissionManager fresh = new GameObject("t3.missions").AddComponent<MissionManager>();
+        MissionManager fresh = new GameObject("rules.missions").AddComponent<MissionManager>();
         List<DataMission> daily = fresh.GetDailyMissions();
         Assert.Equal(3, daily.Count);
         Assert.Equal(3, new HashSet<MissionType>(daily.ConvertAll(m => m.type)).Count);
@@ -169,7 +169,7 @@ public class RulesDataTests
     public void MissionProgressCompletesAtTargetAndThenStops()
     {
         ClearMissions();
-        MissionManager manager = new GameObject("t3.missions").AddComponent<MissionManager>();
+        MissionManager manager = new GameObject("rules.missions").AddComponent<MissionManager>();
         DataMission first = manager.GetDailyMission(0), second = manager.GetDailyMission(1);
 
         manager.UpdateMission(first, first.target - 1);
@@ -197,7 +197,7 @@ public class RulesDataTests
         }
         PlayerPrefs.SetInt("DailyRewardStreak", streak);
         PlayerPrefs.SetString("DailyRewardTimestamp", (DateTime.Now - sinceLastClaim).ToString());
-        return new GameObject("t3.daily").AddComponent<DailyRewardManager>();
+        return new GameObject("rules.daily").AddComponent<DailyRewardManager>();
     }
 
     static int SavedClaim(int day)

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class T3View : BasicUIView
+public class SampleView : BasicUIView
 {
 }
 
@@ -33,7 +33,7 @@ public class RulesMenuTests
     [Fact]
     public void UIViewCollectsItsOwnWidgetsAndReplacesButtonDelegates()
     {
-        T3View view = new GameObject("t3.view", typeof(RectTransform)).AddComponent<T3View>();
+        SampleView view = new GameObject("rules.view", typeof(RectTransform)).AddComponent<SampleView>();
         Transform root = view.transform;
         Text score = Child<Text>("Score", root);
         Button play = Child<Button>("Play", root);
@@ -41,7 +41,7 @@ public class RulesMenuTests
         Transform panel = Child<RectTransform>("TopPanel", root);
         Child<RectTransform>("toppanel", root);
         uButton ok2 = Child<uButton>("Ok", panel);
-        T3View inner = Child<T3View>("t3.inner", root);
+        SampleView inner = Child<SampleView>("rules.inner", root);
         Image innerImage = inner.gameObject.AddComponent<Image>();
         Text innerText = Child<Text>("InnerText", inner.transform);
         Child<RectTransform>("InnerPanel", inner.transform);
@@ -49,7 +49,7 @@ public class RulesMenuTests
         Assert.Same(score, view.texts["Score"]);
         Assert.Null(view.texts["InnerText"]);               // belongs to the nested view
         Assert.Same(innerText, inner.texts["InnerText"]);
-        Assert.Same(innerImage, view.images["t3.inner"]);   // a nested view's root is the outer view's
+        Assert.Same(innerImage, view.images["rules.inner"]);   // a nested view's root is the outer view's
         Assert.Equal(new[] { "TopPanel" }, view.panels.cache.Keys);
         view.persistent = true;
         view.texts.Refresh(true);
@@ -67,7 +67,7 @@ public class RulesMenuTests
         Click(ok1);
         Click(ok2);
         ok1.OnPointerDown(new PointerEventData(null));
-        Assert.Equal(new[] { "second", "t3.view", "TopPanel", "down" }, calls);
+        Assert.Equal(new[] { "second", "rules.view", "TopPanel", "down" }, calls);
         Object.DestroyImmediate(view.gameObject);
     }
 
@@ -101,7 +101,7 @@ public class RulesMenuTests
         {
             quests.Add(new QuestData { id = 900 + i, type = QuestType.Parts, title = "t" + i, description = "d" + i,
                 direction = lines[(i + 2) % 5], position = i % 2, index = i,
-                data = new MissionData { name = "t3.quest" + i, isFinished = finished[i] } });
+                data = new MissionData { name = "rules.quest" + i, isFinished = finished[i] } });
         }
         return quests;
     }
@@ -109,7 +109,7 @@ public class RulesMenuTests
     [Fact]
     public void QuestNodesShowCompletedAndCurrentInPathColourAndCountThem()
     {
-        Transform root = new GameObject("t3.quests", typeof(RectTransform)).transform;
+        Transform root = new GameObject("rules.quests", typeof(RectTransform)).transform;
         QuestInfoElement element = root.gameObject.AddComponent<QuestInfoElement>();
         element.imgGrid = Child<Image>("Grid", root);
         element.mainQuest = Node("Main", root);
@@ -137,7 +137,7 @@ public class RulesMenuTests
         Assert.Equal("PATH OF POWER", element.textPath.text);
         Assert.Equal(902, MonoSingleton<QuestManager>.Instance.questID);
         MissionData saved = new MissionData();
-        Assert.True(DataHandler.Load(saved, "t3.quest2"));
+        Assert.True(DataHandler.Load(saved, "rules.quest2"));
         Assert.Equal(1, saved.isCurrent);
         Assert.False(element.btnReward.gameObject.activeSelf);
         Assert.Equal(new Vector2(-2f, 0f), element.questArray[2].GetComponent<RectTransform>().anchoredPosition);
@@ -161,8 +161,8 @@ public class RulesMenuTests
     [Fact]
     public void RankSuffixesFollowEnglishOrdinals()
     {
-        LeaderboardElement element = new GameObject("t3.rank").AddComponent<LeaderboardElement>();
-        Text rank = new GameObject("t3.suffix").AddComponent<Text>(), number = new GameObject("t3.number").AddComponent<Text>();
+        LeaderboardElement element = new GameObject("rules.rank").AddComponent<LeaderboardElement>();
+        Text rank = new GameObject("rules.suffix").AddComponent<Text>(), number = new GameObject("rules.number").AddComponent<Text>();
         typeof(LeaderboardElement).GetField("rankText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(element, rank);
         typeof(LeaderboardElement).GetField("numberText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(element, number);
         int[] ranks = { 1, 2, 3, 4, 11, 12, 13, 21, 22, 23, 101, 102, 111, 112, 113 };
@@ -181,7 +181,7 @@ public class RulesMenuTests
     [Fact]
     public void RankIndexBandsFromSToF()
     {
-        GameObject holder = new GameObject("t3.global");
+        GameObject holder = new GameObject("rules.global");
         holder.SetActive(false);                                 // no Awake/OnEnable: only the bands are used
         GlobalLeaderboardUIHelper helper = holder.AddComponent<GlobalLeaderboardUIHelper>();
         // Values just below a band edge are exactly representable as float (the bands compare floats).

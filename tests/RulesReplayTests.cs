@@ -13,8 +13,8 @@ public class RulesReplayTests
     [Fact]
     public void RecorderKeepsChangedFramesAndRoundTripsThemThroughJson()
     {
-        ReplayRecorder recorder = new GameObject("t3.recorder").AddComponent<ReplayRecorder>();
-        Transform a = new GameObject("t3.a").transform, b = new GameObject("t3.b").transform;
+        ReplayRecorder recorder = new GameObject("rules.recorder").AddComponent<ReplayRecorder>();
+        Transform a = new GameObject("rules.a").transform, b = new GameObject("rules.b").transform;
         b.position = new Vector3(5f, 0f, 0f);
         recorder.AddActor("a", a);
         recorder.AddActor("b", b, ignorePosition: true);
@@ -56,7 +56,7 @@ public class RulesReplayTests
         Assert.Equal(new Vector3(0f, 0f, 10f), whole.GetFrame(1).changedTransforms["a"].position);
         Assert.Equal(Vector3.one, whole.GetFrame(1).changedTransforms["a"].localScale);
 
-        Transform pa = new GameObject("t3.pa").transform, pb = new GameObject("t3.pb").transform;
+        Transform pa = new GameObject("rules.pa").transform, pb = new GameObject("rules.pb").transform;
         recorder.AddPlaybackActor("a", pa);
         recorder.AddPlaybackActor("b", pb, ignorePosition: true);
         recorder.PlayAt(imported, 5f, new Vector3(1f, 0f, 0f));

@@ -15,7 +15,7 @@ public class RulesStateTests
     // Log entries: tag+ enter, tag- exit, tag~ suspend, tag^ resume, tagu update.
     State S(string tag)
     {
-        State s = new State("t3." + tag + "." + (++count));
+        State s = new State("rules." + tag + "." + (++count));
         s.onEnter = () => log.Add(tag + (s.isActive ? "+" : "+(inactive)"));
         s.onExit = forced => log.Add(tag + (s.isActive ? "-" : "-(inactive)"));
         s.onSuspend = () => log.Add(tag + "~");
@@ -27,7 +27,7 @@ public class RulesStateTests
     // Machines log enter, exit, suspend and update (not resume).
     StateMachine M(string tag, IState initial)
     {
-        StateMachine m = new StateMachine("t3." + tag + "." + (++count), initial);
+        StateMachine m = new StateMachine("rules." + tag + "." + (++count), initial);
         m.onEnter = () => log.Add(tag + "+");
         m.onExit = forced => log.Add(tag + "-");
         m.onSuspend = () => log.Add(tag + "~");
@@ -194,9 +194,9 @@ public class RulesStateTests
     public void ViewFindsWiresAndCleansItsOwnButtons()
     {
         Runtime.BeginLoad();
-        PlainView view = new GameObject("t3.view").AddComponent<PlainView>();
+        PlainView view = new GameObject("rules.view").AddComponent<PlainView>();
         uButton own = Part<uButton>(view.gameObject, "Own");
-        PlainView nestedView = Part<PlainView>(view.gameObject, "t3.nested");
+        PlainView nestedView = Part<PlainView>(view.gameObject, "rules.nested");
         uButton nested = Part<uButton>(nestedView.gameObject, "Nested");
         Runtime.EndLoad();
 
@@ -217,19 +217,19 @@ public class RulesStateTests
     [Fact]
     public void GroupManagerFindsGroupsByName()
     {
-        StateMachineGroupInfo menu = new StateMachineGroupInfo { name = "t3.menu" };
-        StateMachineGroupInfo game = new StateMachineGroupInfo { name = "t3.game" };
+        StateMachineGroupInfo menu = new StateMachineGroupInfo { name = "rules.menu" };
+        StateMachineGroupInfo game = new StateMachineGroupInfo { name = "rules.game" };
         Runtime.BeginLoad();
-        StateMachineGroupManager manager = new GameObject("t3.groups").AddComponent<StateMachineGroupManager>();
+        StateMachineGroupManager manager = new GameObject("rules.groups").AddComponent<StateMachineGroupManager>();
         manager.members = new[] { menu, game };
-        StateMachineGroupManager empty = new GameObject("t3.nogroups").AddComponent<StateMachineGroupManager>();
+        StateMachineGroupManager empty = new GameObject("rules.nogroups").AddComponent<StateMachineGroupManager>();
         empty.members = new StateMachineGroupInfo[0];
         Runtime.EndLoad();
 
-        Assert.Same(game, manager.FindGroup("t3.game"));
-        Assert.Same(menu, manager.FindGroup("t3.menu"));
-        Assert.Null(manager.FindGroup("t3.other"));
-        Assert.Null(empty.FindGroup("t3.menu"));
+        Assert.Same(game, manager.FindGroup("rules.game"));
+        Assert.Same(menu, manager.FindGroup("rules.menu"));
+        Assert.Null(manager.FindGroup("rules.other"));
+        Assert.Null(empty.FindGroup("rules.menu"));
         Object.DestroyImmediate(manager.gameObject);
         Object.DestroyImmediate(empty.gameObject);
     }
