@@ -12,10 +12,6 @@ using UnityEngine.UI;
 /// </summary>
 public class GameOverStateController : StateController<GameOverStateModel, GameOverStateView>
 {
-	/// <summary>
-	/// Static so the handlers are shared by every instance; OnDisable must mirror OnEnable or ad
-	/// callbacks would reach a disabled controller.
-	/// </summary>
 	static Dictionary<string,int> MissionStatus;
 	static TweenCallback Restartthis;
 	public override void Awake ()
@@ -27,6 +23,10 @@ public class GameOverStateController : StateController<GameOverStateModel, GameO
 		Messenger.AddListener<GameEventTags> (GameEventTags.ONCONTINUEGAME,OnContinueGame);
 	}
 
+	/// <summary>
+	/// AdsManager's events are static, so the handlers are shared by every instance; OnDisable must
+	/// mirror OnEnable or ad callbacks would reach a disabled controller.
+	/// </summary>
 	void OnEnable()
 	{
 		AdsManager.onShowFinished += OnShowAdComplete;

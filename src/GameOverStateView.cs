@@ -224,10 +224,6 @@ public class GameOverStateView : StateView
         EndRun();
     }
 
-    /// <summary>
-    /// The text shows the whole seconds left, rounded up (4.2 s shows 5); the image fill runs from
-    /// 1 down to 0.
-    /// </summary>
     void HidePanels()
     {
         StopContinueTimer();
@@ -238,6 +234,10 @@ public class GameOverStateView : StateView
         gameOverPanel.SetActive(false);
     }
 
+    /// <summary>
+    /// The text shows the whole seconds left, rounded up (4.2 s shows 5); the image fill runs from
+    /// 1 down to 0.
+    /// </summary>
     void SetCountdown(float remaining)
     {
         txtCountdown.text = string.Format("{0}", (int)Math.Ceiling(remaining));

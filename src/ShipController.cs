@@ -6,10 +6,6 @@ public class ShipController : Controller<SonicSurge, ShipModel, ShipView> {
 	ShipModel shipModel;
 	
 	InGameStateMachineController ingameController;
-	/// <summary>
-	/// Called with true on Awake and false on Initialize; Initialize must run before Fire or
-	/// collisions, which need ingameController.
-	/// </summary>
 	int status = 0;
 	public bool hasShip = true;
 	
@@ -38,6 +34,10 @@ public class ShipController : Controller<SonicSurge, ShipModel, ShipView> {
 	void Start () {
 	}
 
+	/// <summary>
+	/// The view is set up with true on Awake and with false here; Initialize must run before Fire
+	/// or collisions, which need ingameController.
+	/// </summary>
 	public void Initialize ()
 	{
 		shipView.Initialize (shipModel,false);
