@@ -172,7 +172,7 @@ public class LeaderboardTests
         return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
 
-    static T Part<T>(GameObject root, string name) where T : Component
+    internal static T Part<T>(GameObject root, string name) where T : Component
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(root.transform);

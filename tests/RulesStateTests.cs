@@ -183,21 +183,14 @@ public class RulesStateTests
         }
     }
 
-    static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
-    }
-
     [Fact]
     public void ViewFindsWiresAndCleansItsOwnButtons()
     {
         Runtime.BeginLoad();
         PlainView view = new GameObject("rules.view").AddComponent<PlainView>();
-        uButton own = Part<uButton>(view.gameObject, "Own");
-        PlainView nestedView = Part<PlainView>(view.gameObject, "rules.nested");
-        uButton nested = Part<uButton>(nestedView.gameObject, "Nested");
+        uButton own = LeaderboardTests.Part<uButton>(view.gameObject, "Own");
+        PlainView nestedView = LeaderboardTests.Part<PlainView>(view.gameObject, "rules.nested");
+        uButton nested = LeaderboardTests.Part<uButton>(nestedView.gameObject, "Nested");
         Runtime.EndLoad();
 
         Assert.Same(own, view.DirectChild<uButton>("Own"));
