@@ -153,13 +153,12 @@ public class EnemyController : Controller<SonicSurge, EnemyModel, EnemyView>
                 // Nothing spawns, so nothing is counted.
                 GameManager.enemyCount--;
                 enemyCount--;
-                model.enemyList.RemoveAt(0);
-                model.enemyList.Add(e);
-                continue;
             }
-
-            e.gameObject.SetActive(true);
-            e.Initialize(shipTransform, deathTime, currentSector);
+            else
+            {
+                e.gameObject.SetActive(true);
+                e.Initialize(shipTransform, deathTime, currentSector);
+            }
 
             model.enemyList.RemoveAt(0);
             model.enemyList.Add(e);
